@@ -1,0 +1,30 @@
+using ELLEDEX.Business.Repository;
+using ELLEDEX.Business.Service;
+using ELLEDEX.Business.Service.Adapter;
+using ELLEDEX.Business.Service.Adapter.RensaTrosAdapter;
+using ELLEDEX.Constant;
+using ELLEDEX.Infrastructure;
+using ELLEDEX.Infrastructure.Config;
+using ELLEDEX.Infrastructure.Manager;
+using MM.UI.Commons;
+using MM.UI.Commons.Dialog;
+using MM.UI.Commons.Tip;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace RensaTro.View.UserModule
+{
+    /// <summary>
+    /// PaySuccess.xaml 的交互逻辑
+    /// </summary>
+    public partial class PaySuccess : UserControl
+    {
+        /// <summary>
+        /// This only loads the XAML; the view has no logic of its own.
+        /// </summary>
+        public PaySuccess()
+        {
+            InitializeComponent(); 
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using ELLEDEX.MapLibrary.Commands;
+using ELLEDEX.MapLibrary.Layout;
+using ELLEDEX.MapLibrary.Line;
+using ELLEDEX.MapLibrary.Line.Drag;
+using ELLEDEX.MapLibrary.Map;
+using ELLEDEX.MapLibrary.Node;
+using ELLEDEX.MapLibrary.Node.Costmize;
+using ELLEDEX.MapLibrary.Theme;
+using ELLEDEX.Business.Model.Line;
+using ELLEDEX.Business.Model.Node;
+using ELLEDEX.Business.Undo;
+using ELLEDEX.Constant.Enums;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace ELLEDEX.MapLibrary.FlowChart
+{
+    /// <summary>
+    /// Decides what the end of a flow chart line is over during a drag: its current end node while
+    /// inside the drag rect, otherwise the node under the point. The root node never counts, so
+    /// over it the end stays a free point.
+    /// </summary>
+    public class FlowChartLineDargEndOver : LineDargOver
+    {
+        public FlowChartLineDargEndOver(MindLine line, MindMap map, Rect dragRect) : base(line, map, dragRect)
+        {
+        }
+        public override DargOverData DragMove(Point ptNow, string strFrom = null)
+        {
+            MindBaseNode node = null;
+
+            if (dragRect.Contains(ptNow))
+            {
+                node = line.AttachedNode.GetFlowChartLineEndNode(line.LineID);
+            }
+
+            if (node == null)
+            {
+                var results = new List<MindBaseNode>();
+                map.GetPointNodes(ptNow,results);
+                results.Remove(map.RootNode);
+                if (results.Count == 0)
+                {
+                    return new DargOverData(ptNow);
+                }
+                node = results[0];
+            }
+
+            if (node.IsRootNode())
+            {
+                return new DargOverData(ptNow);
+            }
+
+            var newNodeOver = new DargOverData(node, PointInNodeType.No);
+
+            // 检测这个点在节点中的位置
+            newNodeOver.CheckNodePos(ptNow);
+            return newNodeOver;
+        }
+    }
+}

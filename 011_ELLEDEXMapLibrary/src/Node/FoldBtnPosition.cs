@@ -1,0 +1,12 @@
+namespace ELLEDEX.MapLibrary.Node
+{
+    /// <summary>
+    /// Side of a node where its fold button is drawn.
+    /// </summary>
+    public enum FoldBtnPosition
+    {
+        Left,
+        Right,
+        Bottom
+    }
+}

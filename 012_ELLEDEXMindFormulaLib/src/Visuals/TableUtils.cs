@@ -1,0 +1,11 @@
+namespace ELLEDEX.Mind.FormulaLib.Visuals
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class TableUtils
+    {
+        public TableUtils()
+        { }
+    }
+}
