@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using ELLEDEX.Infrastructure.Log;
 using System.Windows;
-using Infrastructure.Exception;
 using GoogleAnalysis.Shared;
 using Newtonsoft.Json;
 using System.Windows.Threading;

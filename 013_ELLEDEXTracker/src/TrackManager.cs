@@ -1,6 +1,5 @@
 using ELLEDEX.Tracker.Manager;
 using ELLEDEX.Tracker.Model;
-using Infrastructure.Exception;
 using ELLEDEX.Constant.Enums;
 using System;
 using System.Collections.Generic;

@@ -44,7 +44,7 @@ namespace ELLEDEX.Tracker.Manager
         /// </summary>
         public GeneralTrackerManager()
         {
-            trackBaseModel = new TrackBaseModel();
+            trackBaseModel = new TrackBaseModel(ELLEDEX.Infrastructure.ConfigHelper.GetInstallTicks());
             // Takes the client ID from the Google tracker. If that tracker has no model yet,
             // userId stays null.
             trackBaseModel.userId = GoogleTrackManager.Instance.TrackModel?.clientID;

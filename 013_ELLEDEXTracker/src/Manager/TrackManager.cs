@@ -15,7 +15,7 @@ namespace ELLEDEX.Tracker.Manager
     {
         private UATracker tracker;
         private UAClient client;
-        public TrackModel TrackModel;
+        public GoogleTrackModel TrackModel;
         private bool InnerVersion;
         // 思维导图创作
         private String Track_Event_Category_Create = "创作";
@@ -113,7 +113,7 @@ namespace ELLEDEX.Tracker.Manager
                 InnerVersion = true;
             }
         }
-        public void InitWithTrackModel(TrackModel trackData)
+        public void InitWithTrackModel(GoogleTrackModel trackData)
         {
             // Initialized becomes true only when isTrack is exactly "true". With tracking off,
             // every call builds a new tracker and client again.
@@ -125,7 +125,7 @@ namespace ELLEDEX.Tracker.Manager
             // built from its clientID and Id.
             if (TrackModel == null)
             {
-                TrackModel = new TrackModel();
+                TrackModel = new GoogleTrackModel();
             }
             client = new UAClient(TrackModel.clientID, TrackModel.Id);
 
