@@ -1,11 +1,48 @@
 namespace ELLEDEX.Constant.Enums {
     /// <summary>
-    /// Which local SQLite store a DAL opens.
+    /// Which local SQLite store a DAL opens; a MindMap also keeps the value it was loaded with,
+    /// and only maps of the user's own store are edited.
     /// </summary>
     public enum DatabaseType {
-        User,
-        Temp,
-        Recycle,
-        Formula
+        User = 0,
+        SelfBuilt = User,
+        None = User,
+        LOCAL = User,
+        Local = User,
+        LocalDB = User,
+        LocalDatabase = User,
+        LocalData = User,
+        RensaTro = User,
+        Self = User,
+        System = User,
+        GLOBAL_DATABASE = User,
+        SqlLite = User,
+        SqlCe = User,
+        wcModelDB = User,
+        RESOURCE = User,
+        SQLiteForNew = User,
+        STeMM = User,
+        Current = User,
+        MysqlUUID = User,
+        MapNodeProperty = User,
+        CloudDatabase = User,
+        DataBase = User,
+        File = User,
+        Temp = 1,
+        Sqlite = Temp,
+        SQLiteForOld = Temp,
+        CloudMap = Temp,
+        TeachingBuilt = Temp,
+        TemplateBuilt = Temp,
+        Recycle = 2,
+        RensaTroRecycle = Recycle,
+        RensaTro_Recycle = Recycle,
+        LOCAL_RECYCLE = Recycle,
+        RecycleDB = Recycle,
+        Formula = 3,
+        FormulaSymbolDb = Formula,
+        CommonDatabase = Formula,
+        Common = Formula,
+        CloudRecycle = 4 // shown from the cloud recycle bin; no local store of its own
     }
 }

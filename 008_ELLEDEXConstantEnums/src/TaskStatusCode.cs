@@ -20,6 +20,28 @@ namespace ELLEDEX.Constant.Enums {
         NetworkProblem,
         DataUploadFail,
         TimeOut,
-        Cancel
+        Cancel,
+        Fail,
+        FailedDeleteFile,
+        ConflictHandleFinish,
+        CloudFileConflictedNotFound,
+        AllMapsHaveBeenSyncedSoNoConflictFile,
+        Succeed = Success,
+        Ok = Success,
+        OK = Success,
+        SyncForbidden = Disable, // sync busy or not allowed now
+        Unauthorized = Offline, // logged out
+        UserLogined = Offline,
+        NeedLogIn = InvalidToken, // login information no longer valid
+        AuthInformationNotFoundInDB = InvalidToken,
+        SyncTokenError = InvalidToken,
+        ConflictDetected = Conflict,
+        FileConflict = Conflict,
+        LocalFileListError = FailBuildList,
+        UnknowError = Exception,
+        FailedSaveFile = DataSaveFail,
+        SyncFailed = DataSyncFail,
+        NetworkError = NetworkProblem,
+        NetworkTimeOut = TimeOut
     }
 }

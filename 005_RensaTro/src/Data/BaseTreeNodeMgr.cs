@@ -9,6 +9,7 @@ using ELLEDEX.Business.Repository;
 using ELLEDEX.Constant.Enums;
 using MM.UI.Commons;
 using System.Windows.Controls;
+using System.Windows.Controls.DragNDrop;
 
 namespace RensaTro.Data
 {

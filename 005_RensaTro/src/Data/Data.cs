@@ -12,6 +12,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.DragNDrop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 
