@@ -1,5 +1,4 @@
 using ELLEDEX.Business.Model.Adapter.Server;
-using ELLEDEX.Business.Model.Adapter.UserManagement;
 using ELLEDEX.Business.Model.Basic;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using ELLEDEX.Business.Model.Mark;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.MapLibrary.Visualize;

@@ -1,6 +1,4 @@
-using ELLEDEX.Business.Model.Document;
 using ELLEDEX.Business.Model.Map;
-using ELLEDEX.Business.Model.Map.Struct;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
@@ -25,7 +23,6 @@ using Microsoft.Practices.Prism.Events;
 using ELLEDEX.Business.Model.Events;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Business.Service.Node;
-using ELLEDEX.Business.Model.Node.Enums;
 using ELLEDEX.IncidentReporting.Operation;
 using MM.UI.Commons;
 using ELLEDEX.IncidentReporting.Report;

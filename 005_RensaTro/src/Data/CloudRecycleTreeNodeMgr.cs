@@ -16,7 +16,6 @@ using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.ServiceLocation;
 using ELLEDEX.Business.Model.Events;
 using ELLEDEX.Business.Model.Node;
-using ELLEDEX.Business.Model.Session.Session;
 using ELLEDEX.Business.Service.Node;
 using ELLEDEX.Business.Service.ServerRequest;
 using ELLEDEX.Business.Service.Session;
@@ -26,7 +25,6 @@ using ELLEDEX.Infrastructure.Log;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using MM.CanvasDesign.Draw;
-using ELLEDEX.Business.Model.Node.Enums;
 using ELLEDEX.Business.Model.Adapter.Server.FileOperation;
 
 namespace RensaTro.Data

@@ -1,4 +1,3 @@
-using ELLEDEX.Business.Model.Map.EventEntity;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.MapLibrary.Data;
 using PList;

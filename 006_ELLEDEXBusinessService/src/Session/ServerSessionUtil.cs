@@ -1,31 +1,21 @@
 using System;
 using ELLEDEX.Constant;
 using System.Collections.Generic;
-using ELLEDEX.Infrastructure.IO.Path;
 using System.Net;
-using ELLEDEX.Constant.ClientInfo;
 using GoogleAnalysis.Shared;
 using ELLEDEX.Business.Model.Map;
-using ELLEDEX.Business.Model.Adapter.Local.PCFileSystem;
 using ELLEDEX.Business.Model.Sync;
 using ELLEDEX.Business.Model.Adapter;
-using ELLEDEX.Business.Model.Adapter.Local;
-using ELLEDEX.Business.Model.Caxiang;
 using System.Text.RegularExpressions;
-using ELLEDEX.Business.Model.Adapter.AliOSS;
 using System.Collections.Concurrent;
-using ELLEDEX.Infrastructure.UTC2DateTime;
 using ELLEDEX.Infrastructure.Log;
-using Infrastructure.Exception;
 using System.Configuration;
 using ELLEDEX.Business.Model.Adapter.Server;
 using ELLEDEX.Business.Model.Extension;
 using ELLEDEX.Business.Model.Basic;
-using ELLEDEX.Constant.Cloud;
 using Newtonsoft.Json.Linq;
 using ELLEDEX.Business.Model.Node;
 using Newtonsoft.Json;
-using ELLEDEX.Constant.ABTest;
 
 namespace ELLEDEX.Business.Service.Session
 {

@@ -1,5 +1,4 @@
 using ELLEDEX.Business.Model.Line;
-using ELLEDEX.Business.Model.Skin;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.MapLibrary.Layout;
 using ELLEDEX.MapLibrary.Line;

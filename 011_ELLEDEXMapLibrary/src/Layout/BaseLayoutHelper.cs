@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.MapLibrary.Bracket;
 using ELLEDEX.MapLibrary.FlowChart;
-using ELLEDEX.Business.Utils;
 using ELLEDEX.Mind.Editor.Commons;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure.Log;

@@ -1,9 +1,6 @@
 using ELLEDEX.Business.Model.ContentMap;
-using ELLEDEX.Business.Model.History;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
-using ELLEDEX.Business.Model.Node.Res;
-using ELLEDEX.Business.Model.Skin;
 using ELLEDEX.Business.Repository;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;

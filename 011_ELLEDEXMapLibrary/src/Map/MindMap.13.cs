@@ -1,11 +1,8 @@
 using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Business.Model.Bracket;
-using ELLEDEX.Business.Model.Image;
-using ELLEDEX.Business.Model.IncidentReport;
 using ELLEDEX.Business.Model.Line;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
-using ELLEDEX.Business.Model.Upgrade;
 using ELLEDEX.Business.Repository;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
@@ -37,11 +34,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Clipboard = System.Windows.Clipboard;
-using ELLEDEX.Business.Model.Node.Custom.StyleCategory;
 using ELLEDEX.MapLibrary.Layout;
-using ELLEDEX.Business.Model.Node.Custom;
-using ELLEDEX.Business.Model.Node.Custom.StyleInContainerCategory;
-using ELLEDEX.Business.Model.Line.Custom;
 
 namespace ELLEDEX.MapLibrary.Map
 {

@@ -1,17 +1,10 @@
 using HandyControl.Controls;
 using HandyControl.Data;
 using ELLEDEX.Business.Model;
-using ELLEDEX.Business.Model.Cell;
-using ELLEDEX.Business.Model.Document;
-using ELLEDEX.Business.Model.Exhibition;
-using ELLEDEX.Business.Model.Image;
 using ELLEDEX.Business.Model.Link;
 using ELLEDEX.Business.Model.Map;
-using ELLEDEX.Business.Model.Object;
-using ELLEDEX.Business.Model.Theme;
 using ELLEDEX.Business.Repository;
 using ELLEDEX.Business.Service;
-using ELLEDEX.Business.StaticUtility;
 using ELLEDEX.Business.Undo;
 using ELLEDEX.Constant.Enums;
 using MM.Controls;

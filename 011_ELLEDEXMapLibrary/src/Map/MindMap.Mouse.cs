@@ -1,7 +1,6 @@
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Business.Repository;
-using ELLEDEX.Business.Repository.DataProvider;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Mind.FormulaLib.Commons;

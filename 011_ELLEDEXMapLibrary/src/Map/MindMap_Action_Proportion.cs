@@ -5,16 +5,13 @@ using System.Windows;
 using ELLEDEX.MapLibrary.Connector;
 using ELLEDEX.MapLibrary.Common;
 using ELLEDEX.Business.Model.Node;
-using ELLEDEX.Business.Model.Group;
 using ELLEDEX.MapLibrary.Annotation;
 using ELLEDEX.Infrastructure.Log;
-using ELLEDEX.Business.Model.Connector;
 using ELLEDEX.MapLibrary.FlowChart;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.ImageCountain;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.MapLibrary.Data;
-using ELLEDEX.Business.Model.Ontology;
 using ELLEDEX.Business.Model.Map;
 
 namespace ELLEDEX.MapLibrary.Map

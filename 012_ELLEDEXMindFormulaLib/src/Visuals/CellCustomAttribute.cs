@@ -1,4 +1,3 @@
-using Infrastructure.Exception;
 using ELLEDEX.Business.Model.Font;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using Newtonsoft.Json;

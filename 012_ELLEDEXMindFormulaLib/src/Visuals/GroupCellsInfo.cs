@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using ELLEDEX.Business.ImageWatermark;
 using ELLEDEX.Mind.FormulaLib.Data;
 
 namespace ELLEDEX.Mind.FormulaLib.Visuals

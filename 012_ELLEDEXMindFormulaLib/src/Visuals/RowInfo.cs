@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows;
-using ELLEDEX.Business.ImageWatermark;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Data;
 

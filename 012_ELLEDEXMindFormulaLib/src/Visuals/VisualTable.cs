@@ -9,7 +9,6 @@ using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Data;
 using ELLEDEX.Mind.FormulaLib.Drawer;
-using ELLEDEX.Mind.FormulaLib.Utils;
 using ELLEDEX.Mind.FormulaLib.Visuals;
 using Newtonsoft.Json;
 using System;

@@ -1,14 +1,10 @@
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.Generic;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Log;
-using ELLEDEX.Mind.EngCommons;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Drawer;
 using ELLEDEX.Mind.FormulaLib.Drawer.TextLayout;
-using ELLEDEX.Mind.FormulaLib.TextLayout.Tools;
 using ELLEDEX.Tracker;
 using System;
 using System.Collections.Generic;

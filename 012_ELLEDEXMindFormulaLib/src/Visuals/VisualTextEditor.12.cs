@@ -15,7 +15,6 @@ using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Business.Undo;
 using System.Windows.Media.Animation;
 using ELLEDEX.Infrastructure.Log;
-using ELLEDEX.Mind.Editor.Commons;
 
 namespace ELLEDEX.Mind.FormulaLib.Visuals
 {

@@ -1,16 +1,13 @@
 using ELLEDEX.Business.Model.Basic;
-using ELLEDEX.Constant.Enums.Mind;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Drawer.TextLayout;
-using ELLEDEX.Mind.FormulaLib.Mind.VisualTrees.Texts;
 using System.Windows;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using ELLEDEX.Mind.FormulaLib.Mind.VisualTrees;
 
 
 namespace ELLEDEX.Mind.FormulaLib.Visuals

@@ -9,12 +9,9 @@ using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Drawer;
 using ELLEDEX.Mind.FormulaLib.Drawer.TextLayout;
 using ELLEDEX.Business.Model.Basic;
-using ELLEDEX.Mind.FormulaLib.Formulings;
 using Newtonsoft.Json;
 using ELLEDEX.IncidentReporting;
 using System.Windows.Controls;
-using ELLEDEX.Mind.FormulaLib.Assist;
-using Infrastructure.Exception;
 
 namespace ELLEDEX.Mind.FormulaLib.Visuals
 {

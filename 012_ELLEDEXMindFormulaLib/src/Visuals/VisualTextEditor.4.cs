@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Drawer.TextLayout;
-using ELLEDEX.Mind.FormulaLib.Interfaces;
-using ELLEDEX.Mind.FormulaLib.Layouters;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using ELLEDEX.Mind.FormulaLib.Commands;
-using ELLEDEX.Mind.FormulaLib.Json;
 using ELLEDEX.Business.Undo;
-using ELLEDEX.Mind.Editor.Commons;
-using ELLEDEX.Mind.FormulaLib.UIElements;
 using ELLEDEX.Business.Model.Basic;
 using Range= ELLEDEX.Business.Model.Basic.Range;
 

@@ -1,11 +1,9 @@
 using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure.Log;
-using ELLEDEX.Mind.Editor.Commons;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Drawer.TextLayout;
-using ELLEDEX.Mind.FormulaLib.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,7 @@
-using Infrastructure.Exception;
 using ELLEDEX.Business;
 using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Business.Model.Table;
 using ELLEDEX.Business.Undo;
-using ELLEDEX.Business.VO;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Mind.FormulaLib.Commons;

@@ -5,8 +5,6 @@ using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Data;
 using ELLEDEX.Mind.FormulaLib.Drawer.TextLayout;
-using ELLEDEX.Mind.FormulaLib.PropertyDescriptor.Convertor;
-using ELLEDEX.Mind.FormulaLib.PropertyDescriptor.Handler;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Data;
 using ELLEDEX.Mind.FormulaLib.Drawer;
 using ELLEDEX.Mind.FormulaLib.Drawer.TextLayout;
-using ELLEDEX.Mind.FormulaLib.InputMethod;
 using ELLEDEX.Mind.FormulaLib.Render;
 using Newtonsoft.Json;
 using System;
@@ -1094,8 +1093,6 @@ public partial class VisualTextEditor : EditorInnerVisual
     {
         get { return _textDrawer; }
     }
-
-    public string FontName { get { return _textDrawer?.FontName; } }
 
     public TextAlignment Alignment
     {

@@ -74,8 +74,6 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
 
         public Brush Background { get; set; }
 
-        public Point Location { get; set; }
-
         public bool IsEdting
         {
             get

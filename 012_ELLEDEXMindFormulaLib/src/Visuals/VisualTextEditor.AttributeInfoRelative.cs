@@ -1,11 +1,6 @@
 using ELLEDEX.Business.Model.Basic;
-using ELLEDEX.Business.Model.Model.SimpleText;
 using ELLEDEX.Business.Undo;
 using ELLEDEX.Mind.FormulaLib.Commons;
-using ELLEDEX.Mind.FormulaLib.Commons.Style;
-using ELLEDEX.Mind.FormulaLib.Config.Styles.SimpleText;
-using ELLEDEX.Mind.FormulaLib.Operations;
-using ELLEDEX.Mind.FormulaLib.Operations.Formulas;
 using System;
 using System.Collections.Generic;
 using System.Linq;

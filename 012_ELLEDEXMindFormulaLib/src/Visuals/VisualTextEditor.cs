@@ -91,8 +91,6 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         /// </summary>
         private GlyphFormulaText _formulaText;
 
-        public double FontSize { get; set; } = 24;
-
         public string FontName
         {
             get

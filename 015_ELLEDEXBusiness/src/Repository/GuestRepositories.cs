@@ -50,6 +50,9 @@ namespace ELLEDEX.Business.Repository
     {
         private readonly GuestRecycleTableDAL recycleDal = new GuestRecycleTableDAL();
 
+        /// <summary>
+        /// 访客回收站只有一个库，databaseType 与其它仓库的构造保持一致
+        /// </summary>
         public GuestRecycleRepository(DatabaseType databaseType)
         {
         }

@@ -44,7 +44,8 @@ namespace ELLEDEX.Business.Repository
 
         public void SaveToDatabase(List<MapModel> mapModels, Action<bool> callback)
         {
-            callback?.Invoke(SaveToDatabase(mapModels));
+            bool success = SaveToDatabase(mapModels);
+            callback?.Invoke(success);
         }
 
         /// <summary>
@@ -392,7 +393,8 @@ namespace ELLEDEX.Business.Repository
         {
             new NodeRepository(databaseType).RemoveContentMapModel(contentMap, nodeModel);
             var nodeMap = nodeModel.MapModel;
-            var target = nodeMap.RootFileModel.GetAllMapModel().Find(p => p.identifier == contentMapInfo?.OriginalParentId)
+            var allMaps = nodeMap.RootFileModel.GetAllMapModel();
+            var target = (contentMapInfo?.ParentPath ?? new List<string>()).Select(id => allMaps.Find(p => p.identifier == id)).LastOrDefault(p => p != null)
                 ?? nodeMap.ParentFileModel ?? nodeMap.RootFileModel;
             AddSubModel(contentMap, true, target);
             return target;
@@ -451,6 +453,7 @@ namespace ELLEDEX.Business.Repository
                     foreach (var info in node.ContentMapInfos)
                     {
                         info.ContentMapId = idMap.TryGetValue(info.ContentMapId ?? "", out string mapId) ? mapId : info.ContentMapId;
+                        info.ParentPath = info.ParentPath?.Select(id => idMap.TryGetValue(id, out string pathId) ? pathId : id).ToList();
                     }
                     node.ContentMapModels = new ObservableCollection<MapModel>(maps.Where(p => node.ContentMapIds.Contains(p.identifier)));
                     foreach (var contentMap in node.ContentMapModels)

@@ -42,7 +42,8 @@ namespace ELLEDEX.Business.Repository
 
         public void SaveToDatabase(List<NodeModel> nodeModels, Action<bool> callback)
         {
-            callback?.Invoke(SaveToDatabase(nodeModels));
+            bool success = SaveToDatabase(nodeModels);
+            callback?.Invoke(success);
         }
 
         /// <summary>
@@ -286,11 +287,21 @@ namespace ELLEDEX.Business.Repository
                 {
                     ContentMapId = mapModel.identifier,
                     ContentMapType = contentMapType,
-                    OriginalParentId = oldParentModel?.identifier
+                    ParentPath = FilePath(oldParentModel)
                 });
             }
             mapModel.SourceNodeModel = nodeModel;
             SaveToDatabase(nodeModel);
+        }
+
+        private static List<string> FilePath(MapModel mapModel)
+        {
+            var path = new List<string>();
+            for (var map = mapModel; map != null; map = map.ParentFileModel)
+            {
+                path.Insert(0, map.identifier);
+            }
+            return path;
         }
 
         public void RemoveContentMapModel(MapModel mapModel, NodeModel nodeModel)

@@ -49,7 +49,8 @@ namespace ELLEDEX.Business.Repository
 
         public void SaveToDatabase(List<RecycleRecord> records, Action<bool> callback)
         {
-            callback?.Invoke(recycleDal.Save(records.Select(p => new RecycleTable { identifier = p.Identifier, name = p.Name, type = p.Type }).ToList()));
+            bool success = recycleDal.Save(records.Select(p => new RecycleTable { identifier = p.Identifier, name = p.Name, type = p.Type }).ToList());
+            callback?.Invoke(success);
         }
 
         /// <summary>

@@ -158,7 +158,7 @@ namespace ELLEDEX.Business.Repository
                 MainNodeColorNumber = table.mainNodeColorNumber,
                 isFloatingTheme = table.isFloatingTheme,
                 FloatingThemePosition = table.floatingThemePosition,
-                CoordinatesAfterDragging = MMNodeBaseUtils.StringToPoint(table.coordinatesAfterDragging),
+                CoordinatesAfterDragging = MMNodeBaseUtils.StringToPoint(table.coordinatesAfterDragging) ?? default(System.Windows.Point),
                 IsFolded = table.isFolded,
                 Text = table.text,
                 ChildIds = Split(table.childIds),

@@ -1,10 +1,5 @@
-using ELLEDEX.Business.Model.Common;
-using ELLEDEX.Business.Model.FileTree;
 using ELLEDEX.Business.Model.Map;
-using ELLEDEX.Business.Model.Module;
 using ELLEDEX.Business.Model.Node;
-using ELLEDEX.Business.Model.Spider;
-using ELLEDEX.Business.Model.Spider.Node;
 using ELLEDEX.Business.Repository;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using ELLEDEX.Business.Model.Adapter;
 using ELLEDEX.Business.Model.Adapter.Server;
-using ELLEDEX.Business.Model.Enums;
 using ELLEDEX.Business.Model.Events;
 using ELLEDEX.Business.Model.Extension;
 using ELLEDEX.Business.Model.Map;

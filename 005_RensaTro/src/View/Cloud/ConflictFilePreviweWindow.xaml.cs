@@ -1,7 +1,6 @@
 using RensaTro.Data;
 using RensaTro.Data.Sync;
 using RensaTro.Properties;
-using ELLEDEX.Business.Constant;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Sync;
 using ELLEDEX.Constant.Enums;

@@ -1,7 +1,6 @@
 using HandyControl.Controls;
 using HandyControl.Data;
 using RensaTro.View.Controls;
-using ELLEDEX.Business.Model.Menu;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
 using MM.Extension;

@@ -1,7 +1,5 @@
 using RensaTro.Data.Document;
 using RensaTro.Data.Setting;
-using ELLEDEX.Business.Model.Entity;
-using ELLEDEX.Business.Model.Enum;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Constant.LocalString;
 using ELLEDEX.Infrastructure;

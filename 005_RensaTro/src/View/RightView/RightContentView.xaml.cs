@@ -1,5 +1,4 @@
 using ELLEDEX.Business.Model;
-using ELLEDEX.Business.Model.MindMap;
 using ELLEDEX.Business.Repository;
 using ELLEDEX.Constant.Enums;
 using System.Windows;

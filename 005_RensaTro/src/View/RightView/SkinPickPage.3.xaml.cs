@@ -1,6 +1,4 @@
 using RensaTro.Data;
-using ELLEDEX.Business.Adapter;
-using ELLEDEX.Business.Model.Model;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.MapLibrary.Data;

@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GoogleAnalysis.Shared;
 using RensaTro.Data;
 using ELLEDEX.Business.Model.Basic;
-using ELLEDEX.Business.Model.EventArg;
 using ELLEDEX.Business.Service;
 using ELLEDEX.Constant;
 using ELLEDEX.IncidentReporting.Operation;

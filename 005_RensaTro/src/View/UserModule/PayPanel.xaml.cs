@@ -1,7 +1,6 @@
 using GoogleAnalysis.Shared;
 using RensaTro.UserAccount;
 using ELLEDEX.Business.Model.Basic;
-using ELLEDEX.Business.Model.Pay;
 using ELLEDEX.Business.Repository;
 using ELLEDEX.Business.Service;
 using ELLEDEX.Business.Service.Session;

@@ -1,12 +1,9 @@
 using ELLEDEX.Business.Model.Basic;
-using ELLEDEX.Infrastructure.ConfigurationFile;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.Mind.FormulaLib.Commons;
-using ELLEDEX.Mind.FormulaLib.Constants;
 using ELLEDEX.Mind.FormulaLib.Data;
 using ELLEDEX.Mind.FormulaLib.Drawer;
 using ELLEDEX.Mind.FormulaLib.Drawer.TextLayout;
-using ELLEDEX.Mind.FormulaLib.Layout;
 using ELLEDEX.Mind.FormulaLib.Render;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,6 @@
 using System;
+using ELLEDEX.Constant.Enums;
+using Newtonsoft.Json;
 
 namespace ELLEDEX.Business.Model.Basic
 {
@@ -14,6 +16,7 @@ namespace ELLEDEX.Business.Model.Basic
         /// <summary>
         /// 结束位置（不含）
         /// </summary>
+        [JsonIgnore]
         public int End => Location + Length;
 
         public Range(int location, int length)
@@ -80,6 +83,31 @@ namespace ELLEDEX.Business.Model.Basic
                 }
             }
             return this;
+        }
+
+        /// <summary>
+        /// range 落在本范围内的位置关系；不在本范围内时为 0
+        /// </summary>
+        public RangeRelation rangeRelation(Range range)
+        {
+            if (range.Location == Location && range.Length == Length)
+            {
+                return RangeRelation.Equal;
+            }
+            if (range.Location < Location || range.End > End)
+            {
+                return 0;
+            }
+            if (range.Location == Location)
+            {
+                return RangeRelation.LeftEqual;
+            }
+            return range.End == End ? RangeRelation.RightEqual : RangeRelation.In;
+        }
+
+        public static RangeRelation GetRangeRelation(Range range, Range other)
+        {
+            return range.rangeRelation(other);
         }
 
         public bool Equals(Range range)

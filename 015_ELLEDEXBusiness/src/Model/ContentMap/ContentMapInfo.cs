@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace ELLEDEX.Business.Model.ContentMap
 {
     /// <summary>
@@ -21,8 +23,8 @@ namespace ELLEDEX.Business.Model.ContentMap
         public ContentMapType ContentMapType { get; set; }
 
         /// <summary>
-        /// 加为子图前所在的父文件，撤销时移回
+        /// 加为子图前所在父文件的路径（根文件夹到父文件的 id），撤销时移回
         /// </summary>
-        public string OriginalParentId { get; set; }
+        public List<string> ParentPath { get; set; } = new List<string>();
     }
 }

@@ -99,7 +99,7 @@ namespace ELLEDEX.Business.Model.Node
 
         public Point? RelativeLocation { get; set; }
 
-        public Point? CoordinatesAfterDragging { get; set; }
+        public Point CoordinatesAfterDragging { get; set; }
 
         public Dictionary<string, int> CustomWidth { get; set; } = new Dictionary<string, int>();
 
@@ -227,7 +227,6 @@ namespace ELLEDEX.Business.Model.Node
             foreach (var node in GetAllNodes())
             {
                 node.RelativeLocation = null;
-                node.CoordinatesAfterDragging = null;
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ELLEDEX.Business.Model.Table
 {
@@ -18,6 +19,14 @@ namespace ELLEDEX.Business.Model.Table
         public string colW { get; set; }
 
         public List<CellInfo> cells { get; set; }
+
+        /// <summary>
+        /// 第一个含关键字的单元格文本，没有时为 null
+        /// </summary>
+        public string ContainKeyword(string keyword)
+        {
+            return cells?.FirstOrDefault(p => p.txt != null && p.txt.Contains(keyword))?.txt;
+        }
 
         /// <summary>
         /// 新建表格节点时的默认表格：文本首位的 3 行 3 列空表格
