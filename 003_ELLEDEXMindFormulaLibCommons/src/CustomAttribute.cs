@@ -17,9 +17,6 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private static string _selectedForeground;
-        private static string _selectedBackground;
-
         private string _fontName;
         private double _fontSize;
         private bool _isBold;
@@ -86,11 +83,11 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
         public bool IsDefaultSkinColor { get; set; }
 
         /// <summary>
-        /// 最近一次在取色器中选定的前景色，各面板共用，供再次点击时重新应用
+        /// 最近一次在取色器中选定的前景色：各面板共用，编辑器应用前景色时读取它
         /// </summary>
-        public string SelectedForeground { get => _selectedForeground; set => _selectedForeground = value; }
+        public static string SelectedForeground { get; set; }
 
-        public string SelectedBackground { get => _selectedBackground; set => _selectedBackground = value; }
+        public static string SelectedBackground { get; set; }
 
         private void Set<T>(ref T field, T value, AttributeChangeType changeType, [CallerMemberName] string propertyName = null)
         {

@@ -44,23 +44,15 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
         }
 
         /// <summary>
-        /// 把最近选定的前景色再次应用到当前内容
+        /// 把最近选定的前景色（CustomAttribute.SelectedForeground）再次应用到当前内容
         /// </summary>
         public void SendForegroundColor()
         {
-            if (_customAttribute == null) return;
-            _customAttribute.IsShared = false;
-            _customAttribute.ForegroundColor = _customAttribute.SelectedForeground;
-            _customAttribute.IsShared = true;
             SendAttributeChanged(_customAttribute, AttributeChangeType.ChangeForegroundColor);
         }
 
         public void SendBackgroundColor()
         {
-            if (_customAttribute == null) return;
-            _customAttribute.IsShared = false;
-            _customAttribute.BackgroundColor = _customAttribute.SelectedBackground;
-            _customAttribute.IsShared = true;
             SendAttributeChanged(_customAttribute, AttributeChangeType.ChangeBackgroundColor);
         }
 

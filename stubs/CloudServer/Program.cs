@@ -173,7 +173,7 @@ namespace CloudServer
                     return State("200");
                 // no points are ever earned, no order is ever paid, a store purchase makes no one VIP
                 case "api/user/integral":
-                case "api/pay/qrCodeX":
+                case "api/pay/qrCode":
                 case "api/vip/microsoft":
                     return State("201");
                 case "api/feedback":
@@ -252,7 +252,7 @@ namespace CloudServer
                     break;
                 case "cloud/download":
                     reply["tfiles"] = new JArray(ids.Where(p => files[p] != null).Select(p => files[p]));
-                    reply["tnodes"] = new JArray();
+                    reply["tnodes"] = new JArray(nodes.PropertyValues().Where(p => ids.Contains((string)p["mapId"])));
                     break;
                 case "cloud/deleted":
                     reply["list"] = deleted;

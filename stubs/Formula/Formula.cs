@@ -405,6 +405,14 @@ namespace ELLEDEX.Mind.FormulaLib.Controls
             _caret = Math.Max(0, _caret - movefor);
         }
 
+        /// <summary>
+        /// Typed text becomes LaTeX source as it stands.
+        /// </summary>
+        public static string FormateInputText(string text)
+        {
+            return text;
+        }
+
         public void InsertString(string text, bool clearSelection)
         {
             InsertAtCaret(text ?? "");

@@ -10,7 +10,6 @@ using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Business.Model.Adapter.Server;
 using ELLEDEX.Business.Model.Adapter;
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.Infrastructure.NetworkHelp;
 
 namespace ELLEDEX.MapLibrary.Data
 {

@@ -1,12 +1,9 @@
-using ELLEDEX.MapLibrary.Commands;
-using ELLEDEX.MapLibrary.Data.ChartCtrl;
 using ELLEDEX.MapLibrary.Layout;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Line.Drag;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.MapLibrary.Other.Customize;
-using ELLEDEX.MapLibrary.Theme;
 using ELLEDEX.MapLibrary.Visualize;
 using ELLEDEX.Business.Model.Line;
 using ELLEDEX.Business.Model.Node;
@@ -21,10 +18,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using ELLEDEX.MapLibrary.MoveToOtherMap;
-using ELLEDEX.MapLibrary.Node.Costmize;
-using ELLEDEX.MapLibrary.MindMapStrategy;
-using ELLEDEX.MapLibrary.PowerBlock;
 using ELLEDEX.MapLibrary.Other;
 
 namespace ELLEDEX.MapLibrary.FlowChart

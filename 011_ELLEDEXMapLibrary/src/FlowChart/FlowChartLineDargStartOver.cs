@@ -1,11 +1,8 @@
-using ELLEDEX.MapLibrary.Commands;
 using ELLEDEX.MapLibrary.Layout;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Line.Drag;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.MapLibrary.Node;
-using ELLEDEX.MapLibrary.Node.Costmize;
-using ELLEDEX.MapLibrary.Theme;
 using ELLEDEX.Business.Model.Line;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Business.Undo;

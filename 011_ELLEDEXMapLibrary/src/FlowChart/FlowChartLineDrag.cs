@@ -1,5 +1,4 @@
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.Mind.FormulaLib.ViewModel;
 using ELLEDEX.MapLibrary.Layout;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.Business.Model.Line;

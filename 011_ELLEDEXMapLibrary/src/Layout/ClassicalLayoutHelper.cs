@@ -6,7 +6,6 @@ using ELLEDEX.MapLibrary.Layout.LineLayout;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.MapLibrary.Node;
-using ELLEDEX.MapLibrary.Rules;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using ELLEDEX.Constant.Enums;
 using ELLEDEX.MapLibrary.Bracket;
 using ELLEDEX.MapLibrary.Layout.Utils;
 using ELLEDEX.MapLibrary.Line;
-using ELLEDEX.MapLibrary.LineDrawer;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.Tracker;

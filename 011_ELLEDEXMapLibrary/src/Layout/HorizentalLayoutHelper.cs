@@ -2,7 +2,6 @@ using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.MapLibrary.Bracket;
-using ELLEDEX.MapLibrary.Core;
 using ELLEDEX.MapLibrary.Layout.LineLayout;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Map;

@@ -1,6 +1,5 @@
 using ELLEDEX.Business.Model.Line;
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.DAL.Component;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Node;
 using System;

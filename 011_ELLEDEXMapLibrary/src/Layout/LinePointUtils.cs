@@ -1,8 +1,6 @@
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Node;
-using ELLEDEX.Constant.Enums; using ELLEDEX.Business.Model.Commons; using ELLEDEX.Business.Model.Map; using ELLEDEX.Business.Model.Node; using ELLEDEX.Business.Model.Line; using ELLEDEX.Business.Model.In;
-using ELLEDEX.MapLibrary.Property.Layout;
-using ELLEDEX.Mind.Properties;
+using ELLEDEX.Constant.Enums; using ELLEDEX.Business.Model.Map; using ELLEDEX.Business.Model.Node; using ELLEDEX.Business.Model.Line;
 using System;
 using System.Windows;
 

@@ -1,11 +1,6 @@
 using System.Windows;
-using ELLEDEX.MapLibrary.Sublines;
 using ELLEDEX.MapLibrary.Map;
-using ELLEDEX.MapLibrary.Subnodes;
-using ELLEDEX.MapLibrary.Script;
-using ELLEDEX.MapLibrary.Common;
 using ELLEDEX.MapLibrary.Line.Drag;
-using ELLEDEX.MapLibrary.UndoRedo;
 using ELLEDEX.Business.Model.Node;
 
 namespace ELLEDEX.MapLibrary.Line

@@ -2,7 +2,7 @@ using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Business.Model.Line;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Infrastructure.Log.Logger;
+using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.MapLibrary.FlowChart;
 using ELLEDEX.MapLibrary.Layout;
 using ELLEDEX.MapLibrary.Node;

@@ -13,7 +13,6 @@ using ELLEDEX.MapLibrary.Layout.Utils;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Business.Model.Line;
-using ELLEDEX.MapLibrary.Skin;
 using ELLEDEX.Infrastructure;
 
 namespace ELLEDEX.MapLibrary.Line {

@@ -1,6 +1,5 @@
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.MapLibrary.Interface;
 using ELLEDEX.MapLibrary.Layout;
 using ELLEDEX.MapLibrary.Layout.Utils;
 using ELLEDEX.MapLibrary.Node;

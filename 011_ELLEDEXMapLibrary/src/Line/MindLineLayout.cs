@@ -1,4 +1,3 @@
-using Infrastructure.Exception;
 using ELLEDEX.Business.Model.Line;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure.Log;

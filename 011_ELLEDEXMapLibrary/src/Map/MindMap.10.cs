@@ -359,7 +359,7 @@ namespace ELLEDEX.MapLibrary.Map
 
                 // If the user does not confirm the delete, stopNewNode is set for about 100 ms, so
                 // the key press that closed the dialog does not create a new node.
-                if (showTipWindow && DeleTipShow != null && DeleTipShow() != UI.Commons.Tip.MindMessageResult.Delete)
+                if (showTipWindow && DeleTipShow != null && DeleTipShow() != MM.UI.Commons.Tip.MindMessageResult.Delete)
                 {
                     stopNewNode = true;
                     Task.Run(() =>

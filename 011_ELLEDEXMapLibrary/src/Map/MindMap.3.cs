@@ -18,23 +18,15 @@ using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.Business.Model.Adapter;
-using ELLEDEX.MapLibrary.Line.Base;
-using ELLEDEX.MapLibrary.Model;
-using ELLEDEX.MapLibrary.Note;
-using ELLEDEX.MapLibrary.Projector;
-using ELLEDEX.MapLibrary.FunctionIcons;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.Mind.FormulaLib.Interfaces;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.Editor;
 using System.Windows.Documents;
 using ELLEDEX.MapLibrary.Line;
-using Matrix = ELLEDEX.Business.Model.Map.Matrix;
 using ELLEDEX.Mind.Editor.Bracket;
 using System.Windows.Markup;
-using ELLEDEX.MapLibrary.Tag;
 using ELLEDEX.MapLibrary.Other.visual;
 using ELLEDEX.MapLibrary.Bracket;
 using System.Drawing.Imaging;
@@ -45,13 +37,8 @@ using ELLEDEX.MapLibrary.FlowChart;
 using Clipboard = System.Windows.Clipboard;
 using System.Windows.Documents.DocumentStructures;
 using System.Windows.Shapes;
-using ELLEDEX.MapLibrary.InfoPath;
-using ELLEDEX.Constant.AppSettings;
-using ELLEDEX.Constant.Constants;
 using MM.UI.Commons;
 using PList;
-using ELLEDEX.MapLibrary.Node.Small;
-using ELLEDEX.MapLibrary.Other.visual.Small;
 
 namespace ELLEDEX.MapLibrary.Map
 {
@@ -335,23 +322,23 @@ namespace ELLEDEX.MapLibrary.Map
         {
             // This is a parent item with no handler of its own. It groups the per-attribute clear
             // actions. The "clear all" action is added as a separate top-level item after it.
-            var menuItem = UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ClearNodeTextCustomAttribute"), null);
-            var clearSelectedBgColorItem = UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("BackgroundColor"), clearSelectedBgColorInfos);
+            var menuItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ClearNodeTextCustomAttribute"), null);
+            var clearSelectedBgColorItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("BackgroundColor"), clearSelectedBgColorInfos);
             menuItem.Items.Add(clearSelectedBgColorItem);
 
-            var clearSelectedFgColorItem = UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ForegroundColor"), clearSelectedFgColorInfo);
+            var clearSelectedFgColorItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ForegroundColor"), clearSelectedFgColorInfo);
             menuItem.Items.Add(clearSelectedFgColorItem);
 
-            var clearSelectedTestAttributeItem = UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("FontSizeFontStyle"), clearSelectedTextAttributeInfos);
+            var clearSelectedTestAttributeItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("FontSizeFontStyle"), clearSelectedTextAttributeInfos);
             menuItem.Items.Add(clearSelectedTestAttributeItem);
 
-            var clearSelectedUnderLineItem = UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("UnderLine"), clearSelectedUnderLineInfos);
+            var clearSelectedUnderLineItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("UnderLine"), clearSelectedUnderLineInfos);
             menuItem.Items.Add(clearSelectedUnderLineItem);
-            var clearSelectedStrikeThroughItem = UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Strikethrough"), clearSelectedStrikeThroughInfos);
+            var clearSelectedStrikeThroughItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Strikethrough"), clearSelectedStrikeThroughInfos);
             menuItem.Items.Add(clearSelectedStrikeThroughItem);
             menu.Items.Add(menuItem);
 
-            var clearSelectedAttributeItem = UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ClearSelectTextCustomAttribute"), clearSelectedAttributeInfos);
+            var clearSelectedAttributeItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ClearSelectTextCustomAttribute"), clearSelectedAttributeInfos);
             menu.Items.Add(clearSelectedAttributeItem);
         }
 

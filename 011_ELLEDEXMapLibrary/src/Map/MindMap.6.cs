@@ -23,33 +23,23 @@ using ELLEDEX.Business.Repository;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Infrastructure.Exportation;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.IncidentReporting;
 using ELLEDEX.Infrastructure.Manager;
-using ELLEDEX.MapLibrary.Brush;
 using ELLEDEX.MapLibrary.Data;
-using ELLEDEX.MapLibrary.Effect;
-using ELLEDEX.MapLibrary.Map.Operations;
 using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.MapLibrary.PrintScreenshot;
-using ELLEDEX.MapLibrary.UI;
 using ELLEDEX.Mind.FormulaLib.Controls;
-using ELLEDEX.Mind.FormulaLib.Editors;
-using ELLEDEX.Mind.FormulaLib.SuperTip;
-using ELLEDEX.Mind.FormulaLib.Utilis;
 using ELLEDEX.Tracker;
-using ELLEDEX.UI.Commons;
-using ELLEDEX.UI.Commons.Tip;
+using MM.UI.Commons;
+using MM.UI.Commons.Tip;
 using Newtonsoft.Json;
 using GoogleAnalysis.Shared;
 using ELLEDEX.Mind.Editor;
 using NetPowAnalysisUnite;
 using System.Windows.Interop;
 using System.Windows.Ink;
-using WindowsMessageManagementUnite;
 using Window = System.Windows.Window;
-using ELLEDEX.MapLibrary.Kit;
 
 namespace ELLEDEX.MapLibrary.Map
 {

@@ -15,7 +15,7 @@ using ELLEDEX.Mind.FormulaLib;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Render;
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.UI.Commons;
+using MM.UI.Commons;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -5,7 +5,7 @@ using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Tracker;
-using ELLEDEX.UI.Commons;
+using MM.UI.Commons;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,12 +19,9 @@ using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.FlowChart;
 using System.Windows.Controls;
 using ELLEDEX.MapLibrary.Layout;
-using NodesItemEx = ELLEDEX.MapLibrary.Commons.NodesItemEx;
 using ELLEDEX.MapLibrary.Other;
-using ELLEDEX.MapLibrary.Other.Version;
 using ELLEDEX.MapLibrary.Other.Customize;
 using ELLEDEX.Mind.FormulaLib.Controls;
-using ELLEDEX.MapLibrary.Visualize.Picture;
 
 namespace ELLEDEX.MapLibrary.Map
 {

@@ -1,15 +1,9 @@
 using ELLEDEX.MapLibrary.Node;
-using ELLEDEX.MapLibrary.Group;
-using ELLEDEX.MapLibrary.Relationship;
 using System.Windows;
-using ELLEDEX.MapLibrary.Connector;
-using ELLEDEX.MapLibrary.Common;
 using ELLEDEX.Business.Model.Node;
-using ELLEDEX.MapLibrary.Annotation;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.MapLibrary.FlowChart;
 using ELLEDEX.MapLibrary.Line;
-using ELLEDEX.MapLibrary.ImageCountain;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.MapLibrary.Data;
 using ELLEDEX.Business.Model.Map;

@@ -8,8 +8,6 @@ using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.MapLibrary.Bracket;
 using ELLEDEX.MapLibrary.Node;
 using System;
-using ELLEDEX.MapLibrary.ImageCountain;
-using ELLEDEX.MapLibrary.Proportion;
 using System.Windows;
 using ELLEDEX.Business.Model.Basic;
 using System.Windows.Media;
@@ -20,12 +18,9 @@ using System.Windows.Controls;
 using MM.UI.Commons;
 using ELLEDEX.Mind.Editor.Commons.HC;
 using HandyControl.Controls;
-using ELLEDEX.MapLibrary.Group;
-using ELLEDEX.MapLibrary.Annotation;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.MapLibrary.Data;
-using ELLEDEX.Tracker.TD;
 
 namespace ELLEDEX.MapLibrary.Map
 {

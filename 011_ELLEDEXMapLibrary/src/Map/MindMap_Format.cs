@@ -8,7 +8,6 @@ using ELLEDEX.MapLibrary.Node;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ELLEDEX.Tracker.TD;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.FlowChart;
 using ELLEDEX.Constant.Enums;

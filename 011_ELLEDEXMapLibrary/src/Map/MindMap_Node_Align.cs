@@ -1,4 +1,3 @@
-using MM.Back.Commons;
 using ELLEDEX.MapLibrary.Data;
 using ELLEDEX.MapLibrary.Node;
 using System;

@@ -1,14 +1,11 @@
-using MM.Back.Commons;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Business.Undo;
 using ELLEDEX.Infrastructure.Log;
-using ELLEDEX.MapLibrary.Connector;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.Tracker;
-using ELLEDEX.Tracker.TD;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;

@@ -15,7 +15,6 @@ using System.IO;
 using System.Windows.Media.Effects;
 using ELLEDEX.Business.Model.Line;
 using ELLEDEX.MapLibrary.Line;
-using ELLEDEX.MapLibrary.Tool;
 using ELLEDEX.Mind.FormulaLib;
 using ELLEDEX.Mind.FormulaLib.Render;
 using ELLEDEX.MapLibrary.Layout;

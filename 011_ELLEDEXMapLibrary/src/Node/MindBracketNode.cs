@@ -6,7 +6,7 @@ using ELLEDEX.Infrastructure;
 using ELLEDEX.MapLibrary.Bracket;
 using ELLEDEX.MapLibrary.Data;
 using ELLEDEX.Mind.Editor.Commons;
-using ELLEDEX.UI.Commons;
+using MM.UI.Commons;
 using System;
 using System.Linq;
 using System.Windows;

@@ -8,7 +8,6 @@ using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.Mind.FormulaLib.Drawer;
 using ELLEDEX.Mind.FormulaLib.Render;
-using ELLEDEX.Mind.FormulaLib.View;
 using System;
 using System.Collections.Generic;
 using System.IO;

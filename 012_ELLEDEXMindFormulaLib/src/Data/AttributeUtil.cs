@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using System.Windows.Media;
 using ELLEDEX.Infrastructure.Log;

@@ -1399,7 +1399,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         /// Entering from above lands in the bottom row, and from below in the top row, choosing the
         /// cell under the caret's X. A caret X outside every cell enters no cell.
         /// </summary>
-        internal void MoveCaretToTable(Direction direction, Point caretPoint)
+        internal void MoveCaretToTable(Direction direction, Point caretPoint = default(Point))
         {
             switch (direction)
             {
@@ -2228,7 +2228,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
 
                 CaptureArea resizeType = item.CaptureAreaAtPoint(pt);
 
-                if (resizeType != CaptureArea.None && !isFind)
+                if (resizeType != CaptureArea.Unknown && !isFind)
                 {
                     InsertGroupInfo = item;
                     isFind = true;

@@ -1119,7 +1119,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
 		/// 插入字符串带撤销
 		/// </summary>
 		/// <param name="str"></param>
-		public void InsertTextWithUndo(string str, Range replaceRange)
+		public void InsertTextWithUndo(string str, Range replaceRange = default(Range))
 		{
             if (this.ActiveVisual != null)
             {

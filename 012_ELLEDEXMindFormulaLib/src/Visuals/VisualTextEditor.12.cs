@@ -493,7 +493,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         /// <param name="location"></param>
         /// <param name="offset"></param>
         /// <returns></returns>
-        private ELLEDEX.Business.Model.Basic.Range GetNumOrLetterRangeBeforeInsertLocation(int location, int offset)
+        private ELLEDEX.Business.Model.Basic.Range GetNumOrLetterRangeBeforeInsertLocation(int location, int offset = 0)
         {
             int start = location - offset;
             // The typed character sits at the start, so the range covers everything from 0 to the
@@ -750,7 +750,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         }
 
 
-        private void RemoveTextAndClearSelection(ELLEDEX.Business.Model.Basic.Range range, bool needCombineFormula)
+        private void RemoveTextAndClearSelection(ELLEDEX.Business.Model.Basic.Range range, bool needCombineFormula = true)
         {
             if (range.Length > 0)
             {
@@ -1104,7 +1104,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         {
             using (DrawingContext dc = this.TextVisual.RenderOpen())
             {
-                this.RenderInContext(dc, size);
+                this.RenderInContext(dc, size, false);
                 dc.Close();
             }
 

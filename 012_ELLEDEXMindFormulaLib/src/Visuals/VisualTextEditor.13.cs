@@ -28,7 +28,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         #region EditorInnerVisual
 
         //渲染内容
-        public void RenderInContext(DrawingContext context, Size size, bool usingOutContext)
+        public void RenderInContext(DrawingContext context, Size size, bool usingOutContext = true)
         {
             try
             {

@@ -241,7 +241,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         }
 
 
-        internal void ResetTextAndFormulaWithUndo(string text, List<FormulaInfo> formulas, List<LinkInfo> linkInfos, bool needUndo = true)
+        internal void ResetTextAndFormulaWithUndo(string text, List<FormulaInfo> formulas, List<LinkInfo> linkInfos = null, bool needUndo = true)
         {
             if (needUndo)
             {
@@ -251,6 +251,22 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 });
             }
             else { resetTextAndFormula(text, formulas, linkInfos); }
+        }
+
+        /// <summary>
+        /// 用给定的文本、公式和链接替换编辑器内容（文本属性由调用方先设好），光标移到末尾
+        /// </summary>
+        private void resetTextAndFormula(string text, List<FormulaInfo> formulas, List<LinkInfo> linkInfos)
+        {
+            ClearSelectionState(true);
+            if (ActiveVisual is Formula)
+            {
+                ActiveVisual = null;
+            }
+            UpdateFormulaVisual(new List<FormulaBlock>());
+            LoadContent(text, formulas, null, _textDrawer, linkInfos ?? new List<LinkInfo>());
+            _EditPlace = null;
+            UpdateContentRender("");
         }
 
 

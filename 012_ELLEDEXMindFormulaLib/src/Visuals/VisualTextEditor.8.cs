@@ -976,7 +976,7 @@ public partial class VisualTextEditor : EditorInnerVisual
         }
     }
 
-    private static MenuItem CreateMenuItem(string name, RoutedEventHandler e)
+    private MenuItem CreateMenuItem(string name, RoutedEventHandler e)
     {
         MenuItem item = new();
         item.Header = name;

@@ -23,12 +23,18 @@ namespace RensaTro.Tests.Server
     /// </summary>
     public sealed class CloudServerFixture : IDisposable
     {
-        private readonly CloudServer.Program server = new CloudServer.Program(new Uri(ConfigurationManager.AppSettings["ServerUrl"]).Port,
-            Path.Combine(Path.GetTempPath(), "rensatro-cloud-" + Guid.NewGuid().ToString("N")));
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "rensatro-cloud-" + Guid.NewGuid().ToString("N"));
+        private readonly CloudServer.Program server;
+
+        public CloudServerFixture()
+        {
+            server = new CloudServer.Program(new Uri(ConfigurationManager.AppSettings["ServerUrl"]).Port, folder);
+        }
 
         public void Dispose()
         {
             server.Dispose();
+            Directory.Delete(folder, true);
         }
     }
 

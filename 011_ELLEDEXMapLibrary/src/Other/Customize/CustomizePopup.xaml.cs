@@ -5,7 +5,6 @@ using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.MapLibrary.Data;
 using ELLEDEX.Mind.FormulaLib.Commons;
-using ELLEDEX.Mind.UndoRedo;
 using MM.UI.Commons;
 using System;
 using System.ComponentModel;
@@ -14,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Interactivity;
 using System.Windows.Media;
 
 namespace ELLEDEX.MapLibrary.Other.Customize

@@ -1,5 +1,4 @@
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.Tracker.Fx;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -146,7 +146,7 @@ namespace ELLEDEX.Mind.FormulaLib.Drawer.TextLayout
         /// <summary>
         /// 获取光标的坐标。
         /// </summary>
-        public Point GetEditPoint(double caretSize, VisualTextEditor editor)
+        public Point GetEditPoint(double caretSize, VisualTextEditor editor = null)
         {
             bool excludeFormulaBlock = false;
             //Note 可能为空，只是Util函数调来调去的

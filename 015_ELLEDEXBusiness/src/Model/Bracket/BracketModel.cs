@@ -17,7 +17,7 @@ namespace ELLEDEX.Business.Model.Bracket
 
         public string customColor { get; set; }
 
-        public int thickness { get; set; }
+        public MMLineThickness thickness { get; set; } = MMLineThickness.Pt1;
 
         public string attachedNodeId { get; set; }
 

@@ -24,11 +24,14 @@ namespace ELLEDEX.Business.Model.Line
 
         public string color { get; set; }
 
-        public int thickness { get; set; }
+        /// <summary>
+        /// 粗细与两端样式为 -1 时未自定义，按主题绘制
+        /// </summary>
+        public int thickness { get; set; } = -1;
 
-        public int fCap { get; set; }
+        public int fCap { get; set; } = -1;
 
-        public int eCap { get; set; }
+        public int eCap { get; set; } = -1;
 
         public string lineText { get; set; }
 

@@ -263,6 +263,26 @@ namespace ELLEDEX.Business.Model.Map
             }
         }
 
+        /// <summary>
+        /// 借用来源图片的图片节点（复制、导入的节点），把图片存为以本节点 id 命名的文件
+        /// </summary>
+        public void SaveImage()
+        {
+            foreach (var node in GetAllMapModel().SelectMany(p => p.GetNodeModels()))
+            {
+                if (node.NodeType != MMNodeType.Image || string.IsNullOrEmpty(node.SourceImageID)
+                    || !string.IsNullOrEmpty(ImageUtil.GetImageNodeResFile(node.identifier)))
+                {
+                    continue;
+                }
+                var source = ImageUtil.GetImageNodeResFile(node.SourceImageID);
+                if (!string.IsNullOrEmpty(source))
+                {
+                    File.Copy(source, ImageUtil.CreateImageResPath(node.identifier), true);
+                }
+            }
+        }
+
         public string ExportFileName(string extension = "")
         {
             return ToFileName(string.IsNullOrEmpty(Name) ? RootNodeModel?.Text : Name) + extension;

@@ -65,10 +65,4 @@ namespace ELLEDEX.Business.Model.Adapter
 
         public Dictionary<string, ImageRecord> imageMap { get; set; }
     }
-
-    public enum ImageUploadType
-    {
-        UploadFromLocal,
-        CloneInCloud
-    }
 }
