@@ -50,16 +50,19 @@ namespace ELLEDEX.Business.Repository
 
         /// <summary>
         /// 在账户数据库的一个事务中执行 action（嵌套时并入外层事务），完成后回调是否成功；
-        /// firstInitDataBase 时先打开当前账户的数据库
+        /// firstInitDataBase 时先打开当前账户的数据库，needTrack 时计入 ORMDataManager 的进行中任务
         /// </summary>
-        public static bool DataTransactionChangeAction(Action action, Action<bool> completion = null, bool firstInitDataBase = false)
+        public static bool DataTransactionChangeAction(Action action, Action<bool> completion = null, bool firstInitDataBase = false, bool needTrack = true)
         {
             if (firstInitDataBase)
             {
                 UserDataManager.ShareManager();
                 RecycleDataManager.ShareManager();
             }
-            ORMDataManager.GetInstance().TaskStarted();
+            if (needTrack)
+            {
+                ORMDataManager.GetInstance().TaskStarted();
+            }
             bool success;
             try
             {
@@ -67,7 +70,10 @@ namespace ELLEDEX.Business.Repository
             }
             finally
             {
-                ORMDataManager.GetInstance().TaskFinished();
+                if (needTrack)
+                {
+                    ORMDataManager.GetInstance().TaskFinished();
+                }
             }
             completion?.Invoke(success);
             return success;
