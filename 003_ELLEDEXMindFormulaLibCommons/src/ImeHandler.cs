@@ -54,7 +54,7 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
             text = GetString(himc, GCS_COMPSTR);
             if ((lParam & GCS_CURSORPOS) != 0)
             {
-                cursorPosition = APINative.ImmGetCompositionString(himc, GCS_CURSORPOS, null, 0) & 0xffff;
+                cursorPosition = APINative.ImmGetCompositionString(himc, GCS_CURSORPOS, null, 0);
             }
             if ((lParam & GCS_COMPCLAUSE) != 0 && underlines != null)
             {

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.Collections.Generic;
 using ELLEDEX.Infrastructure;
+using Log = ELLEDEX.Infrastructure.Log;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Business.Model.Adapter.Server;
 using ELLEDEX.Business.Model.Adapter;

@@ -1,6 +1,7 @@
 using System.Windows;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.MapLibrary.Line;
+using ELLEDEX.MapLibrary.Line.Drag;
 using ELLEDEX.MapLibrary.Map;
 
 namespace ELLEDEX.MapLibrary.FlowChart

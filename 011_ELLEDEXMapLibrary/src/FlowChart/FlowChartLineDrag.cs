@@ -17,7 +17,7 @@ namespace ELLEDEX.MapLibrary.FlowChart {
     /// </summary>
     public class FlowChartLineDrag : MindLineDragBase {
         protected LineDargOver DragOver;
-        protected Drag.DargOverData OverData;
+        protected Line.Drag.DargOverData OverData;
 
         public FlowChartLineDrag(MindLine line) : base(line) {
         }

@@ -1,6 +1,7 @@
 using ELLEDEX.Business.Model.Line;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.MapLibrary.Data;
+using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Node;
 using System.Collections.Generic;
 using System.Windows;
@@ -195,7 +196,7 @@ namespace ELLEDEX.MapLibrary.FlowChart
             {
                 FlowChartLineModel data = line.GetFlowChartLineModel();
                 data.eID = "";
-                data.ePos = (int)ConnectPosition.none;
+                data.ePos = (int)Constant.Enums.PointInNodeType.None;
                 data.ePoint = new Point((int)line.EndPointNoCap.X, (int)line.EndPointNoCap.Y);
                 line.AttachedNode.SetLineDataWithUndo(data, true, false);
             }

@@ -80,7 +80,7 @@ namespace ELLEDEX.MapLibrary.FlowChart
         public Brush Background = Brushes.Transparent;
 
         public Brush m_activedBorderColor = Brushes.Transparent;
-        internal LineTextBox(MindLine line, GlyphRunTextDrawer textDrawer, bool shouldShowCaret)
+        internal LineTextBox(MindLine line, GlyphRunTextDrawer textDrawer = null, bool shouldShowCaret = true)
         {
             TextEditor = new VisualTextEditor();
             AttachedLine = line;
@@ -116,7 +116,7 @@ namespace ELLEDEX.MapLibrary.FlowChart
         {
             if (AttachedLine != null)
             {
-                irect cRect = TextEditor.GetCompositionRect();
+                Rect cRect = TextEditor.GetCompositionRect();
                 AttachedLine.Map?.SetCompositionRect(cRect);
             }
         }

@@ -910,6 +910,11 @@ namespace ELLEDEX.MapLibrary.Layout
             return Direction.AloadBranch;
         }
 
+        public virtual Direction GetRelativeDirection(MindBaseNode node)
+        {
+            return GetRelativeDirection(new List<MindBaseNode> { node });
+        }
+
         //被子类覆盖
         public virtual bool SupportBrackets()
         {

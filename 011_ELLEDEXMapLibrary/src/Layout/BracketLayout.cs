@@ -14,7 +14,7 @@ namespace ELLEDEX.MapLibrary.Layout
     /// <summary>
     /// 括号视图布局辅助类
     /// </summary>
-    public class BracketLayout : BaseLayoutHelper
+    public abstract class BracketLayout : BaseLayoutHelper
     {
         #region 重新设置括号位置大小以及更新路径信息
         /// <summary>
@@ -22,7 +22,7 @@ namespace ELLEDEX.MapLibrary.Layout
         /// </summary>
         /// <param name="node">括号依附的节点</param>
         /// <param name="braketID">括号ID</param>
-        public static void ConfigBracket(MindBaseNode node, int braketID)
+        public static void ConfigBracket(MindBaseNode node, string braketID)
         {
             ConfigAndRender(node.GetBracket(braketID));
         }
@@ -60,14 +60,14 @@ namespace ELLEDEX.MapLibrary.Layout
         protected static void BuildBracketRect(MindBracket bracket)
         {
             // An empty index range has nothing to enclose, so the existing rect is kept.
-            if (bracket == null || bracket.Model == null || bracket.Model.nodeIndexRange.Length <= 0)
+            if (bracket == null || bracket.BracketModel == null || bracket.BracketModel.nodeIndexRange.Length <= 0)
                 return;
             //括号依附的父节点
             MindBaseNode parent = bracket.AttachedNode;
             if (parent == null || parent.ChildNodes == null || !parent.ChildNodes.Any())
                 return;
             BaseLayoutHelper layout = BaseLayoutHelper.GetLayoutHelper(parent.NodeModel.MapModel);
-            Range nodeRange = bracket.Model.nodeIndexRange;
+            Range nodeRange = bracket.BracketModel.nodeIndexRange;
             int start = nodeRange.Location;
             // The end index is inclusive. The range is assumed to fit inside ChildNodes, because
             // an out-of-range Location or Length throws on indexing.
@@ -140,11 +140,11 @@ namespace ELLEDEX.MapLibrary.Layout
         /// <returns></returns>
         public override Direction GetRelativeDirection(MindBaseNode node)
         {
-            MindMap map = node.NodeModel.MapModel;
+            MapModel map = node.NodeModel.MapModel;
             MindBracketNode brnode = node as MindBracketNode;
             if (brnode != null)
             {
-                MindBaseNode parent = brnode.AtttachBracket?.AttachedSourceNode;
+                MindBaseNode parent = brnode.AttachBracket?.AttachedSourceNode;
                 List<MindBaseNode> brothers = parent?.ChildNodes;
                 if (brothers != null && brothers.Any())
                 {

@@ -1,3 +1,4 @@
+using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure.Log;

@@ -546,7 +546,7 @@ namespace ELLEDEX.MapLibrary.Layout
         static public LineDrawData _DrawLineDataPoint(MindLine AttachLine, LineDrawParas paras, Point _startPoint, Point _endPoint, Brush lineColor = null)
         {
             MindBaseNode node = AttachLine.AttachedNode;
-            LineType lineType = AttachLine.LineType;
+            MMLineType lineType = AttachLine.LineType;
             if (lineColor == null)
                 lineColor = AttachLine.LineColor;
 

@@ -9,6 +9,7 @@ using ELLEDEX.Constant.Enums;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Infrastructure;
+using Log = ELLEDEX.Infrastructure.Log;
 
 
 namespace ELLEDEX.MapLibrary.Layout

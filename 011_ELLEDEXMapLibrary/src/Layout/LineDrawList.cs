@@ -2,6 +2,7 @@ using ELLEDEX.Business.Model.Line;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Node;
+using ELLEDEX.Infrastructure.Log;
 using System;
 using System.Collections.Generic;
 using System.Windows;

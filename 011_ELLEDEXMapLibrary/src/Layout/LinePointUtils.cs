@@ -240,7 +240,7 @@ namespace ELLEDEX.MapLibrary.Layout
             // LAYOUT_RIGHT joins nodes horizontally. Every other layout type joins them
             // vertically. The side is chosen by comparing X or Y of the top-left corners, so equal
             // values take the else branch.
-            if (LayType == LayoutType.LAYOUT_RIGHT)
+            if (LayType == LayoutType.Horizental)
             {
                 if (node.ContentRect.X > nodeParent.ContentRect.X)//在右边
                 {

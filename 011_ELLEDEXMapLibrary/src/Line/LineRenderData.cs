@@ -19,7 +19,7 @@ namespace ELLEDEX.MapLibrary.Line {
 		/// </summary>
 		public MindBaseNode StartNode = null;
 
-		public LineRenderData(int Mode, bool RenderDraw, bool RenderCap) {
+		public LineRenderData(int Mode, bool RenderDraw, bool RenderCap = true) {
 			this.Mode = Mode;
 			this.RenderDraw = RenderDraw;
 			this.RenderCap = RenderCap;

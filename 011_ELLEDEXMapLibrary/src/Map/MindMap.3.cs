@@ -42,7 +42,7 @@ using PList;
 
 namespace ELLEDEX.MapLibrary.Map
 {
-    public partial class MindMap : ScrollMap, IKeyboardOwner
+    public partial class MindMap : IKeyboardOwner, ScrollMap
     {
 
         #region 实现contextmennu

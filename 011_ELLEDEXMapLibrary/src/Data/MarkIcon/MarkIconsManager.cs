@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Media;
 using PList;
 using ELLEDEX.Infrastructure;
+using Log = ELLEDEX.Infrastructure.Log;
 
 namespace ELLEDEX.MapLibrary.Data.MarkIcon
 {

@@ -1,0 +1,1 @@
+namespace ELLEDEX.MapLibrary.Map { public interface ScrollMap {} public interface BaseRichTextBox {} }
