@@ -40,6 +40,11 @@ namespace ELLEDEX.Constant
 
         public string LenovoID { get; set; }
 
+        /// <summary>
+        /// The account's ID as the official edition shows it: the user's own ID.
+        /// </summary>
+        public string EvritraID => UserID;
+
 
 
         public GoogleAnalysis.Shared.DataServicesPlatform Platform { get; set; }
@@ -304,10 +309,13 @@ namespace ELLEDEX.Constant
     public enum UserLevel
     {
         Try,
+        Free = Try,
         /// <summary>
         /// 普通会员
         /// </summary>
         VIP,
+        Member = VIP,
+        Pro = VIP,
         /// <summary>
         /// 永久会员
         /// </summary>

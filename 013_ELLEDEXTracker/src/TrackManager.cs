@@ -72,6 +72,14 @@ namespace ELLEDEX.Tracker
             RecordEvent(new TrackModel(category, action, label));
         }
 
+        /// <summary>
+        /// Use of a function that members pay for.
+        /// </summary>
+        public void RecordChargeableEvent(string action, string label = null)
+        {
+            RecordEvent("Chargeable", action, label);
+        }
+
         public void RecordClickEvent(string pageName, string eventName)
         {
             // The TrackModel constructor takes only category, action and label, so the page has to

@@ -32,6 +32,6 @@ namespace NetPowAnalysisUnite {
 
 namespace NetPowAnalysisUnite.MsgModels {
     public class PurchaseEventParamModel {
-        public enum PurchaseCategory { Unknown, VipMonth, VipQuarter, VipYear, VipTrial }
+        public enum PurchaseCategory { Unknown, VipMonth, VipQuarter, VipYear, VipTrial, Yearly_13, Other = Unknown, Monthly = VipMonth, QuarterLy = VipQuarter, Yearly = VipYear }
     }
 }

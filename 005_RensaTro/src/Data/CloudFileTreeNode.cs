@@ -2,7 +2,6 @@ using ELLEDEX.Business.Model.Map;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Controls.DragNDrop;
-using ELLEDEX.Business.Service.Node.GlobalNodeOperation;
 
 namespace RensaTro.Data
 {

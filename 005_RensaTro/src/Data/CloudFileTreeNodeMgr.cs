@@ -2,7 +2,6 @@ using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.Constant.Theme;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -10,22 +9,16 @@ using System.IO.Compression;
 using ELLEDEX.Business.Model.Adapter.Server;
 using System.Threading.Tasks;
 using System.Windows;
-using ELLEDEX.Business.Service.AccessStatistics;
-using ELLEDEX.Business.Service.LatestSettings;
-using Microsoft.Practices.ServiceLocation;
 using ELLEDEX.Business.Service.Session;
 using System.Timers;
 using System.Windows.Controls;
 using ELLEDEX.Infrastructure.Log;
-using MM.Model.Statisitcs;
 using ELLEDEX.Business.Model.Adapter;
 using Microsoft.Practices.Prism.Events;
 using ELLEDEX.Business.Model.Events;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Business.Service.Node;
 using ELLEDEX.IncidentReporting.Operation;
 using MM.UI.Commons;
-using ELLEDEX.IncidentReporting.Report;
 
 
 namespace RensaTro.Data

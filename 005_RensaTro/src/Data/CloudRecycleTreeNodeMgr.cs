@@ -1,31 +1,18 @@
 using ELLEDEX.Business.Model.Map;
-using MM.Client;
-using ELLEDEX.Constant.Theme;
 using System.Collections.Generic;
 using System.IO.Compression;
-using ELLEDEX.Business.Service.AccessStatistics;
-using ELLEDEX.Business.Service.LatestSettings;
-using MM.Convertor;
 using ELLEDEX.Infrastructure;
-using MM.Model.Statisitcs;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Business.Model.Adapter.Server;
 using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
 using ELLEDEX.Business.Model.Events;
 using ELLEDEX.Business.Model.Node;
-using ELLEDEX.Business.Service.Node;
-using ELLEDEX.Business.Service.ServerRequest;
 using ELLEDEX.Business.Service.Session;
-using MM.Convertor.ApiList.Model;
-using MM.Convertor.Server;
 using ELLEDEX.Infrastructure.Log;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using MM.CanvasDesign.Draw;
-using ELLEDEX.Business.Model.Adapter.Server.FileOperation;
 
 namespace RensaTro.Data
 {

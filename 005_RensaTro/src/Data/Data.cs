@@ -196,6 +196,21 @@ namespace RensaTro.Data
         }
 
         /// <summary>
+        /// The skin at that position in the list loaded for the current layout, else the first.
+        /// </summary>
+        public SkinInfo GetSkinAccordingToIndex(int skinIndex)
+        {
+            foreach (var item in SkinInfos)
+            {
+                if (item.ListIndex == skinIndex)
+                {
+                    return item;
+                }
+            }
+            return SkinInfos[0];
+        }
+
+        /// <summary>
         /// Expects "#AARRGGBB": index 0 is skipped, then four hex pairs become alpha, red, green
         /// and blue. For example "#FF336699" gives A=255, R=51, G=102, B=153.
         /// </summary>

@@ -426,7 +426,7 @@ namespace RensaTro.Data
         /// Only folders accept drops onto themselves. Maps and folders both accept inserts between
         /// items. Name is copied once here and not kept in sync with the model.
         /// </summary>
-        public FileTreeNode(MapModel mapModel, FileTreeNode parentNode)
+        public FileTreeNode(MapModel mapModel, FileTreeNode parentNode = null)
         {
             Children = new ObservableCollection<FileTreeNode>();
             Parent = parentNode;

@@ -35,7 +35,7 @@ namespace RensaTro.UserAccount
         /// <summary>
         /// 请求登录的URl
         /// </summary>
-        public const string Longin_Url = "https://accounts.example/rensaTro/user/userLogin";
+        public static readonly string Longin_Url = System.Configuration.ConfigurationManager.AppSettings["ServerUrl"] + "rensaTro/user/userLogin";
 
         /// <summary>
         /// 初始化

@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.MapLibrary.Bracket;
 using ELLEDEX.MapLibrary.FlowChart;
-using ELLEDEX.Mind.Editor.Commons;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.Constant;

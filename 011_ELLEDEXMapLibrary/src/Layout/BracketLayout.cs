@@ -144,7 +144,7 @@ namespace ELLEDEX.MapLibrary.Layout
             MindBracketNode brnode = node as MindBracketNode;
             if (brnode != null)
             {
-                MindBaseNode parent = brnode.AttachBracket?.AttachedSourceNode;
+                MindBaseNode parent = brnode.AttachBracket?.AttachedNode;
                 List<MindBaseNode> brothers = parent?.ChildNodes;
                 if (brothers != null && brothers.Any())
                 {

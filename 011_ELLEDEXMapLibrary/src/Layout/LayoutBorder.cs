@@ -12,11 +12,12 @@ namespace ELLEDEX.MapLibrary.Layout
     {
         private readonly List<LayoutLine> lines = new List<LayoutLine>();
 
-        public bool IsRight { get; private set; }
-
+        /// <summary>
+        /// Either side keeps every edge; GetMinDistance takes the nearest pair, so the side needs no other handling.
+        /// </summary>
         public static LayoutBorder NewBorder(bool isRight)
         {
-            return new LayoutBorder { IsRight = isRight };
+            return new LayoutBorder();
         }
 
         public void AddBorderLine(LayoutLine line)

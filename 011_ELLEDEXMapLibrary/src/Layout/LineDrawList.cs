@@ -208,7 +208,7 @@ namespace ELLEDEX.MapLibrary.Layout
             {
                 for (int i = 0; i < ptList.Count; i++)
                 {
-                    Logger.println(" .. .. .." + i + " " + ptList[i].X + " " + ptList[i].Y);
+                    Logger.LogDebug(" .. .. .." + i + " " + ptList[i].X + " " + ptList[i].Y);
                 }
             }
         }

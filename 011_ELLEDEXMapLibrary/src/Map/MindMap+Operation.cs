@@ -7,8 +7,6 @@ using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.IncidentReporting;
-using ELLEDEX.Mind.Editor.Commons;
-using ELLEDEX.Mind.Editor.Commons.Utils;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Render;
 using ELLEDEX.MapLibrary.Node;
@@ -767,7 +765,7 @@ namespace ELLEDEX.MapLibrary.Map
             }
             // The file name is taken from the node. The clipboard variant below passes an empty
             // name and true instead.
-            MapExportImageEvent(_currentRightClickNode, _currentRightClickNode.NodeModel.ExportFileName());
+            MapExportImageEvent(_currentRightClickNode, _currentRightClickNode.NodeModel.ExportFileName(), false);
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace ELLEDEX.MapLibrary.Map
                 {
                     // The target is unfolded first so the new children are visible and placed next
                     // to expanded siblings.
-                    targetNode.UnfoldSelf(needRefreshMap: false, needAdjustLocation: true);
+                    targetNode.UnfoldSelf(needRefreshMap: false);
 
 
                     RunUndoTransection(() =>
@@ -195,7 +195,7 @@ namespace ELLEDEX.MapLibrary.Map
                                 MapModel.UndoMG.RunAndRegisterUndoAction(
                                     () =>
                                     {
-                                        AddNodeControl(ref node);
+                                        AddNodeControl(ref node, null);
                                     },
                                     () =>
                                     {
@@ -602,7 +602,7 @@ namespace ELLEDEX.MapLibrary.Map
             return new GuidelineSet(new double[] { x, width }, new double[] { y, height });
         }
 
-        public void RunUndoTransection(Action action, bool needSaveData, bool needRefreshMap)
+        public void RunUndoTransection(Action action, bool needSaveData = true, bool needRefreshMap = true)
         {
             if (MapModel == null)
             {

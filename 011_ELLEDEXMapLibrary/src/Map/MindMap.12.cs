@@ -7,8 +7,6 @@ using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.DAL;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Mind.Editor;
-using ELLEDEX.Mind.Editor.Commons;
 using ELLEDEX.Mind.FormulaLib;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.MapLibrary.Bracket;

@@ -12,7 +12,6 @@ using ELLEDEX.MapLibrary.Data;
 using ELLEDEX.MapLibrary.FlowChart;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Node;
-using ELLEDEX.Mind.Editor.Commons.MessageCommands;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using MM.UI.Commons.Tip;
 using System;
@@ -86,7 +85,7 @@ namespace ELLEDEX.MapLibrary.Map
                     RootNode.SetLineColor(null, oldType);
                     MapChanged.Invoke(this.MapModel);
                 });
-            }, saveUndoIfSucceed: true, isRefreshMap: true);
+            }, needSaveData: true, needRefreshMap: true);
             // After the root change, any node with its own line colour is reset to an empty colour
             // in a second transaction, so it follows the root again; this is a separate undo step.
             List<MindBaseNode> listNodes = new List<MindBaseNode>();
@@ -100,7 +99,7 @@ namespace ELLEDEX.MapLibrary.Map
                     {
                         item.SetLineColorUndo(null, defType);
                     }
-                }, saveUndoIfSucceed: true, isRefreshMap: true);
+                }, needSaveData: true, needRefreshMap: true);
             }
         }
 
@@ -133,7 +132,7 @@ namespace ELLEDEX.MapLibrary.Map
                     {
                         line.AttachedNode.SetLineColorUndo(line, lineColor);
                     }
-                }, saveUndoIfSucceed: true, isRefreshMap: false);
+                }, needSaveData: true, needRefreshMap: false);
             }
         }
 
@@ -163,7 +162,7 @@ namespace ELLEDEX.MapLibrary.Map
                     RootNode.SetLineThickness(null, oldType);
                     MapChanged.Invoke(this.MapModel);
                 });
-            }, saveUndoIfSucceed: true, isRefreshMap: true);
+            }, needSaveData: true, needRefreshMap: true);
             // Nodes with their own thickness are reset to Default so they inherit the new root
             // thickness; this runs as a separate undo step.
             List<MindBaseNode> listNodes = new List<MindBaseNode>();
@@ -177,7 +176,7 @@ namespace ELLEDEX.MapLibrary.Map
                     {
                         item.SetLineThicknessUndo(null, defType);
                     }
-                }, saveUndoIfSucceed: true, isRefreshMap: true);
+                }, needSaveData: true, needRefreshMap: true);
             }
         }
 
@@ -209,7 +208,7 @@ namespace ELLEDEX.MapLibrary.Map
                     RootNode.SetLineCaps(null, oldType);
                     MapChanged.Invoke(this.MapModel);
                 });
-            }, saveUndoIfSucceed: true, isRefreshMap: true);
+            }, needSaveData: true, needRefreshMap: true);
             // Nodes with their own caps are reset to a new two-element array, whose elements hold
             // the enum's zero value, so they fall back to the root caps.
             List<MindBaseNode> listNodes = new List<MindBaseNode>();
@@ -223,7 +222,7 @@ namespace ELLEDEX.MapLibrary.Map
                     {
                         item.SetLineCapsWithUndo(null, defType);
                     }
-                }, saveUndoIfSucceed: true, isRefreshMap: true);
+                }, needSaveData: true, needRefreshMap: true);
             }
         }
 
@@ -424,7 +423,7 @@ namespace ELLEDEX.MapLibrary.Map
                         {
                             DeleteNode(ref targetNode);
                         });
-                    }, saveUndoIfSucceed: false, isRefreshMap: true);
+                    }, needSaveData: false, needRefreshMap: true);
 
                     // Selecting the new summary happens outside the undo action, so redo does not
                     // reselect it.
@@ -549,7 +548,7 @@ namespace ELLEDEX.MapLibrary.Map
                                 }
                             }
                         }
-                    }, saveUndoIfSucceed: true, isRefreshMap: true);
+                    }, needSaveData: true, needRefreshMap: true);
                 }, null, false);
             }
         }
@@ -758,7 +757,7 @@ namespace ELLEDEX.MapLibrary.Map
                 {
                     FileModifyCheckManager.GetInstance().CheckFileModifyState(this.MapModel);
                 }
-            }, saveUndoIfSucceed: true, isRefreshMap: false);
+            }, needSaveData: true, needRefreshMap: false);
         }
 
         /// <summary>

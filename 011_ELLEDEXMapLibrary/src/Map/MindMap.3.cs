@@ -22,10 +22,8 @@ using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Controls;
-using ELLEDEX.Mind.Editor;
 using System.Windows.Documents;
 using ELLEDEX.MapLibrary.Line;
-using ELLEDEX.Mind.Editor.Bracket;
 using System.Windows.Markup;
 using ELLEDEX.MapLibrary.Other.visual;
 using ELLEDEX.MapLibrary.Bracket;
@@ -42,7 +40,7 @@ using PList;
 
 namespace ELLEDEX.MapLibrary.Map
 {
-    public partial class MindMap : IKeyboardOwner, ScrollMap
+    public partial class MindMap : IKeyboardOwner
     {
 
         #region 实现contextmennu
@@ -369,22 +367,22 @@ namespace ELLEDEX.MapLibrary.Map
                                 switch (attrType)
                                 {
                                     case Constant.Enums.CustomAttributeType.TextStyleAttribute:
-                                        editor.ClearSelectedTextAttributeInfos();
+                                        editor.ClearSelectedTextAttributeInfos(true);
                                         break;
                                     case Constant.Enums.CustomAttributeType.BackgroundColor:
-                                        editor.ClearSelectedBgColorInfos();
+                                        editor.ClearSelectedBgColorInfos(true);
                                         break;
                                     case Constant.Enums.CustomAttributeType.TextColor:
-                                        editor.ClearSelectedFgColorInfo();
+                                        editor.ClearSelectedFgColorInfo(true);
                                         break;
                                     case Constant.Enums.CustomAttributeType.TextUnderLineAttribute:
-                                        editor.ClearSelectedUnderLineInfos();
+                                        editor.ClearSelectedUnderLineInfos(true);
                                         break;
                                     case Constant.Enums.CustomAttributeType.StrikethroughAttribute:
-                                        editor.ClearSelectedStrikeThroughInfos();
+                                        editor.ClearSelectedStrikeThroughInfos(true);
                                         break;
                                     case Constant.Enums.CustomAttributeType.AllAttribute:
-                                        editor.ClearAllAttributeInfos();
+                                        editor.ClearAllAttributeInfos(true);
                                         break;
                                     // An unknown attribute type clears nothing, but the undo
                                     // recording still runs.
@@ -486,7 +484,7 @@ namespace ELLEDEX.MapLibrary.Map
             foreach (var line in CurrentSelectedLines)
 
             {
-                if (line.isInDragRect(pt) != MidArea.None)
+                if (line.isInDragRect(pt, nameof(isOverLineCap)) != LineSelectType.None)
                 {
                     line.Hover(pt);
                     return true;

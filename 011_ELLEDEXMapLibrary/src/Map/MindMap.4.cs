@@ -170,7 +170,7 @@ namespace ELLEDEX.MapLibrary.Map
 
                 MapRightMouseDown?.Invoke();
 
-                popContextMenu();
+                popContextMenu(null);
             }
             else if (visualHit is VisualComment)
             {
@@ -351,7 +351,7 @@ namespace ELLEDEX.MapLibrary.Map
                 FloatingThemeLayoutSizeCalculation(size, OriginalSize);
 
                 //布局根节点以及子节点
-                _layoutHelper.LayoutNodeAndSubnodes(RootNode);
+                _layoutHelper.LayoutNodeAndSubnodes(RootNode, new Point(), false);
 
                 // Runs after layout: it measures the real node bounds, resizes the canvas and
                 // shifts every node so the bounds sit centered in it.

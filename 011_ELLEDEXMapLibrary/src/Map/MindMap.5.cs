@@ -17,7 +17,7 @@ using System.Windows.Media;
 
 namespace ELLEDEX.MapLibrary.Map
 {
-    public partial class MindMap : IKeyboardOwner, BaseRichTextBox
+    public partial class MindMap : IKeyboardOwner
     {
         #region 节点右键菜单
 

@@ -35,7 +35,6 @@ using MM.UI.Commons;
 using MM.UI.Commons.Tip;
 using Newtonsoft.Json;
 using GoogleAnalysis.Shared;
-using ELLEDEX.Mind.Editor;
 using NetPowAnalysisUnite;
 using System.Windows.Interop;
 using System.Windows.Ink;
@@ -453,7 +452,7 @@ namespace ELLEDEX.MapLibrary.Map
                 return;
             }
 
-            this.PaymentSource = "新建标注"; //付费来源：新建标注
+            PaymentSource = "新建标注"; //付费来源：新建标注
 
             AnalysisServices.SendDataBuriedPoint("新建标注");
             NetPowAnalysisManager.ReportPageLoad("新建标注");
@@ -541,7 +540,7 @@ namespace ELLEDEX.MapLibrary.Map
         /// <param name="e"></param>
         private void Item_CreateChildMap_Click(object sender, EventArgs e)
         {
-            this.PaymentSource = "新建子图"; //付费来源：新建子图
+            PaymentSource = "新建子图"; //付费来源：新建子图
 
             AnalysisServices.SendDataBuriedPoint("新建子图");
             NetPowAnalysisManager.ReportPageLoad("新建子图");

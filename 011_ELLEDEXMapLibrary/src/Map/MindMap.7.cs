@@ -877,7 +877,7 @@ namespace ELLEDEX.MapLibrary.Map {
             return HitTestResultBehavior.Continue;
         }
 
-        private void renderMap(bool render) {
+        private void renderMap(bool render = true) {
             if (render) {
                 RenderWithFocusNode(this.RootNode);
             }

@@ -9,8 +9,6 @@ using ELLEDEX.Business.Repository;
 using ELLEDEX.Business.Undo;
 using ELLEDEX.IncidentReporting;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Mind.Editor;
-using ELLEDEX.Mind.Editor.Commons;
 using ELLEDEX.Mind.FormulaLib;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Render;
@@ -337,7 +335,7 @@ namespace ELLEDEX.MapLibrary.Map
                     }
                 }
 
-                InitBracket(parentNode, shouldAddToMap, alreadyReRun: false);
+                InitBracket(parentNode, shouldAddToMap, false);
             }
 
         }
@@ -550,7 +548,7 @@ namespace ELLEDEX.MapLibrary.Map
                 LineTextBox v = i as LineTextBox;
                 if (v != null)
                 {
-                    v.UpdateTextBackandSkin(updateUI: true);
+                    v.UpdateTextBackandSkin(needRefresh: true);
                 }
             }
 
@@ -559,7 +557,7 @@ namespace ELLEDEX.MapLibrary.Map
                 LineTextBox v = i as LineTextBox;
                 if (v != null)
                 {
-                    v.UpdateTextBackandSkin(updateUI: true);
+                    v.UpdateTextBackandSkin(needRefresh: true);
                 }
             }
         }

@@ -21,7 +21,6 @@ using ELLEDEX.MapLibrary.Data;
 using ELLEDEX.MapLibrary.FlowChart;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Node;
-using ELLEDEX.Mind.Editor.Commons;
 using ELLEDEX.Mind.FormulaLib.Controls;
 using ELLEDEX.Mind.FormulaLib.Data;
 using ELLEDEX.Tracker;
@@ -223,7 +222,7 @@ namespace ELLEDEX.MapLibrary.Map
                     // The node is offset from the line end: 6 to the right when the line ends on
                     // the right, else 80 to the left, and 15 up in both cases. For an end point of
                     // (200, 100) on the right this gives (206, 85).
-                    if (endType == RealEndPointType.Right)
+                    if (endType == PointInNodeType.Right)
                     {
                         x = location.X + 6;
                         y = location.Y - 15;
@@ -285,7 +284,7 @@ namespace ELLEDEX.MapLibrary.Map
                 {
                     MapModel.UndoMG.RunAndRegisterUndoAction(() =>
                     {
-                        renderMap(isInvalidate: false);
+                        renderMap(render: false);
                     }, () =>
                     {
                         renderMap();
@@ -323,7 +322,7 @@ namespace ELLEDEX.MapLibrary.Map
                         }
                     }, () =>
                     {
-                        renderMap(isInvalidate: false);
+                        renderMap(render: false);
                     });
                 });
 
@@ -724,7 +723,7 @@ namespace ELLEDEX.MapLibrary.Map
                             }
                             this.DeleteNode(ref targetNode);
                         });
-                    }, needTrack: false, registerUndo: true);
+                    });
                     this.SelectNode(node);
                 });
             }

@@ -223,9 +223,9 @@ namespace ELLEDEX.MapLibrary.Map
                 return;
             }
 
-            ButtonType btype = chartButton.ButtonType;
+            ChartButtonType btype = chartButton.ButtonType;
             // A button of type None is ignored, and the chart buttons stay configured.
-            if (btype == ButtonType.None)
+            if (btype == ChartButtonType.None)
             {
                 return;
             }
@@ -787,7 +787,7 @@ namespace ELLEDEX.MapLibrary.Map
                 {
                     // The formula button inserts an empty LaTeX item into the edited node before
                     // the keyboard opens.
-                    CurrentEditNode.InsertLatex("");
+                    CurrentEditNode.InsertLatex("", 0);
                     OpenFormulaKeyboard();
                 }
             }

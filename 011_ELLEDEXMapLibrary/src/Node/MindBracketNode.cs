@@ -5,7 +5,6 @@ using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.MapLibrary.Bracket;
 using ELLEDEX.MapLibrary.Data;
-using ELLEDEX.Mind.Editor.Commons;
 using MM.UI.Commons;
 using System;
 using System.Linq;

@@ -617,7 +617,7 @@ namespace ELLEDEX.MapLibrary.Node
             // otherwise the new top-left corner is written directly.
             if (Map.MapModel.isFreelayout)
             {
-                UpdateRelativePositionWithDrag(new Point(tempX - _x, tempY - _y), new Point(_x, _y), isKeepParentLocation : false);
+                UpdateRelativePositionWithDrag(new Point(tempX - _x, tempY - _y), new Point(_x, _y));
             }
             else
             {
@@ -893,7 +893,7 @@ namespace ELLEDEX.MapLibrary.Node
             var location = Location;
             // When the fold button sits on the right, the drawing is shifted by the button's width
             // so the two do not overlap.
-            if (this.FoldBtnPosition == FoldBtnPosition.right)
+            if (this.FoldBtnPosition == FoldBtnPosition.Right)
             {
                 location = new Point(Location.X + foldBtnSize, Location.Y);
             }

@@ -1671,7 +1671,7 @@ namespace ELLEDEX.MapLibrary.Node
                 if (Map.MapModel.isFreelayout)
                 {
                     Point preRelative = new Point(x - _x, 0);//向右移动为正
-                    UpdateRelativePositionWithDrag(preRelative, new Point(_x, _y), isDropNode: false, speed: 10);
+                    UpdateRelativePositionWithDrag(preRelative, new Point(_x, _y), needSaveData: false, ignoreDistance: 10);
                 }
                 else
                 {

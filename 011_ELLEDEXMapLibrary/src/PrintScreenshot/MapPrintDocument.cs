@@ -93,6 +93,31 @@ namespace ELLEDEX.MapLibrary.PrintScreenshot
             this.flowDocument.ColumnWidth = this.flowDocument.PageWidth;
         }
 
+        /// <summary>
+        /// Paginates the text document and writes it in the background into an in-memory XPS
+        /// package; the viewer gets it when every page is written. Returns the page count.
+        /// </summary>
+        public int LoadXps(DocumentViewer docViewer)
+        {
+            this.documentViewer = docViewer;
+            this.flowDocumentPaginator = new FlowDocumentPaginator(this.flowDocument);
+            this.DocumentPaginator = this.flowDocumentPaginator;
+            this.pageCount = this.flowDocumentPaginator.PageCount;
+            this.loadingNum = 0;
+            this.LoadingVisibleChanged?.Invoke(true);
+
+            Package package = Package.Open(new MemoryStream(), FileMode.Create, FileAccess.ReadWrite);
+            Uri uri = new Uri("pack://PrintPreviewDocument.xps");
+            PackageStore.RemovePackage(uri);
+            PackageStore.AddPackage(uri, package);
+            this.xpsDoc = new XpsDocument(package, CompressionOption.SuperFast, uri.AbsoluteUri);
+            XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(this.xpsDoc);
+            writer.WritingProgressChanged += Writer_WritingProgressChanged;
+            writer.WritingCompleted += Writer_WritingCompleted;
+            writer.WriteAsync(this.DocumentPaginator);
+            return this.pageCount;
+        }
+
         private void Writer_WritingProgressChanged(object sender, System.Windows.Documents.Serialization.WritingProgressChangedEventArgs e)
         {
             // Progress may report the same page number more than once. Only increases are stored

@@ -85,7 +85,7 @@ namespace ELLEDEX.MapLibrary.Visualize
         {
             //读取geometry
             ResourceDictionary resDic = new ResourceDictionary();
-            resDic.Source = new Uri(@"/MM.MapLibrary;component/Resource/Geometries.xaml", UriKind.Relative);
+            resDic.Source = new Uri(@"/ELLEDEX.MapLibrary;component/Resource/Geometries.xaml", UriKind.Relative);
             if (resDic.Contains("markIcon_background"))
             {
                 defaultGeometry_1 = resDic["markIcon_background"] as Geometry;

@@ -60,6 +60,7 @@ namespace RensaTro.Tests.Lower
             Assert.Equal(new[] { "\\sqrt{x}", "x^2" }, items.GetAllOrderByIndex(g1.identifier).Select(i => i.key));
             Assert.True(items.DeleteByGroup(g1.identifier));
             Assert.Empty(items.GetAllOrderByIndex(g1.identifier));
+            Assert.True(groups.Delete(g1.identifier) && groups.Delete(g2.identifier));
         }
     }
 }

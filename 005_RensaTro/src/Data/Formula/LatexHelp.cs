@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using NetPowAnalysis_Unite;
 
 namespace RensaTro.Data.Formula
 {

@@ -352,7 +352,7 @@ namespace RensaTro.Data.Image
                 }
                 List<NodeModel> nodeModels = new List<NodeModel>(renderingMap.GetNodeModels());
                 List<NodeModel> imageNodes = nodeModels.FindAll(p => p.NodeType == MMNodeType.Image);
-                string currentAccount = UserAccount.Account;
+                string currentAccount = ELLEDEX.Constant.UserAccount.Account;
                 List<NodeModel> removedNodeModels = new List<NodeModel>(imageNodes);
                 // Images whose URL already contains the current account are skipped. The loop runs
                 // over a copy because imageNodes is changed inside it.
@@ -550,7 +550,7 @@ namespace RensaTro.Data.Image
             List<MapModel> nonRenderingMaps = mapModels.FindAll(p => p.FileType == MMMapType.CloudMap && p.RootNodeModel != null);
             nonRenderingMaps.Remove(renderingMap);
             List<ImageURIFetchModel> URIFetchModels = new List<ImageURIFetchModel>();
-            string currentAccount = UserAccount.Account;
+            string currentAccount = ELLEDEX.Constant.UserAccount.Account;
             nonRenderingMaps.ForEach(mapModel =>
             {
                 List<NodeModel> nodeModels = new List<NodeModel>(mapModel.GetNodeModels());

@@ -297,7 +297,7 @@ namespace RensaTro.Data.Image
                 return;
             }
 
-            string currentUserAccount = UserAccount.Account;
+            string currentUserAccount = ELLEDEX.Constant.UserAccount.Account;
             var failedImages = imageUploadModels.FindAll(p => !p.UserAccount.Equals(currentUserAccount));
             if (failedImages.Count > 0)
             {
@@ -370,7 +370,7 @@ namespace RensaTro.Data.Image
         /// </summary>
         public void UploadImages2Cloud(List<NodeModel> nodeModels, bool isForce = false)
         {
-            string currentUserAccount = UserAccount.Account;
+            string currentUserAccount = ELLEDEX.Constant.UserAccount.Account;
             if (nodeModels == null || nodeModels.Count == 0)
             {
                 return;
@@ -575,7 +575,7 @@ namespace RensaTro.Data.Image
             }
 
             UploadContinueStarted = true;
-            var currentUserAccount = UserAccount.Account;
+            var currentUserAccount = ELLEDEX.Constant.UserAccount.Account;
             System.Threading.Tasks.Task.Run(() =>
             {
                 string path = GetImageUploadRecordPath(currentUserAccount);

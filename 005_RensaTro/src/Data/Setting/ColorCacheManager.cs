@@ -6,7 +6,6 @@ using System.Linq;
 
 using System.Windows.Media;
 using ELLEDEX.Infrastructure;
-using MM.ConstantImmutable;
 
 namespace RensaTro.Data.Setting
 {

@@ -18,7 +18,6 @@ using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.IncidentReporting.Operation;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Infrastructure.Exceptions;
 using ELLEDEX.Infrastructure.Log;
 using MM.UI.Commons;
 using RensaTro.UserAccount;

@@ -2,7 +2,6 @@ using RensaTro.UserAccount.BrileZo.Model;
 using ELLEDEX.Constant;
 using ELLEDEX.Infrastructure;
 using MM.UI;
-using NetPowAnalysis.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.InteropServices;
@@ -70,7 +69,7 @@ namespace RensaTro.UserAccount.BrileZo
         /// This field is public and mutable. The URL getters concatenate on every read, so changing
         /// it redirects all of them.
         /// </summary>
-        public static string DomainUrl = "https://cloud-rest.lenovomm.com/";
+        public static string DomainUrl = System.Configuration.ConfigurationManager.AppSettings["ServerUrl"];
 
         /// <summary>
         /// 创建支付订单的URL地址(乐言账户服务器地址)

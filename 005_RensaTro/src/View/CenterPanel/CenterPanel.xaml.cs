@@ -174,6 +174,7 @@ public partial class CenterPanel : Grid, INotifyPropertyChanged
         this.mindMap.NodeSelectedChanged += MindMap_NodeSelectedChanged;
         this.mindMap.CreatedNewNode += MindMap_CreatedNewNode;
 
+        this.mindMap.DeleTipShow += MindMap_DeleTipShow;
         this.mindMap.WarningInfoShow += MindMap_WarningInfoShow;
         this.mindMap.ErrorInfoShow += MindMap_ErrorInfoShow;
         this.mindMap.NoticeInfoShow += MindMap_NoticeInfoShow;
@@ -198,6 +199,7 @@ public partial class CenterPanel : Grid, INotifyPropertyChanged
         FormulaPanelView.LatexOutputInvoker += OnLatexOutputInvoked;
         FormulaPanelView.ActiveNodeFocusInvoker += NodeFocusInvoked;
 
+        EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<FormulaModeChangeEvent>().Subscribe(UpdateFormulaModeSign);
         EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<SendAssoStateEvent>().Subscribe(SetAssociateForm);
 
         this.scroll.PreviewMouseWheel += Scroll_PreviewMouseWheel;
@@ -1163,7 +1165,7 @@ public partial class CenterPanel : Grid, INotifyPropertyChanged
 		
             MindNormalNode editNode = node as MindNormalNode;
             this.mindMap.HideNewBtn();
-            LinkNodeAssociateWindow.GetInstance().ShowWithNode(editNode);
+            LinkNodeAssociateWindow.GetInstance().ShowWithNode(editNode, null);
         }
     }
 

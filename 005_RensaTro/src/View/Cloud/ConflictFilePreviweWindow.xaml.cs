@@ -1,6 +1,5 @@
 using RensaTro.Data;
 using RensaTro.Data.Sync;
-using RensaTro.Properties;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Business.Model.Sync;
 using ELLEDEX.Constant.Enums;

@@ -212,7 +212,7 @@ namespace RensaTro.View.Cloud
                         ELLEDEX.Tracker.Manager.TrackManager.Instance.RecordConflictDownload();
                         break;
                 }
-                FileSyncManager.GetInstance().SyncFiles(fileSyncInfo, syncBegin: () =>
+                FileSyncManager.GetInstance().SyncFiles(fileSyncInfo, beginCallback: () =>
                 {
                     SyncBegin?.Invoke();
                     MindMessageNotice.ShowNotice($"正在同步中...", MessageNoticeType.Loading);

@@ -252,7 +252,7 @@ namespace RensaTro.View.Cloud
             {
                 // A ModifyPriority of 1 or less counts as a plain upload even when a modify time
                 // exists.
-                if (node.MapModel.ModifyPriority > 1)
+                if ((int)node.MapModel.ModifyPriority > 1)
                 {
                     node.SetFileState(FileTreeNode.FileMarkState.Modified);
                     node.SetParentFileState(FileTreeNode.FileMarkState.Modified);

@@ -6,7 +6,7 @@ using ELLEDEX.Business.Model.Formula;
 using System.Windows.Controls;
 using System.Linq;
 using ELLEDEX.Business.Repository;
-using ELLEDEX.Tracker.Manager;
+using ELLEDEX.Tracker;
 using Application = System.Windows.Application;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.DAL;

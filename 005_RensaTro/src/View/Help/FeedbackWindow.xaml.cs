@@ -28,7 +28,7 @@ namespace RensaTro.View.Help
         public FeedbackWindow()
         {
             InitializeComponent();
-            this.SetOwnerToMainWindow();
+            UIUtil.SetOwnerToMainWindow(this);
             commitBtn.IsEnabled = false;
             tipsTextBlock.Visibility = Visibility.Collapsed;
             string content = User.Instance.Email;

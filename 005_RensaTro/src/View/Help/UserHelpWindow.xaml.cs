@@ -36,8 +36,9 @@ namespace RensaTro.View.Help
         public UserHelpWindow()
         {
             InitializeComponent();
-            this.SetOwnerToMainWindow();
+            UIUtil.SetOwnerToMainWindow(this);
             string edition = Utils.GetEdition();
+            versionBlock.Text = string.Format("版本 {0}", edition);
 
             this.MouseLeftButtonDown += (s, e) =>
             {

@@ -4,23 +4,14 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using RensaTro.View.UserModule;
-using RensaTro.View.Tutorial;
-using RensaTro.View.SettingModule;
-using ELLEDEX.Business.Service.UserFileSelectionRecordService;
-using MXDocsTreeViewEx.Collections;
 using ELLEDEX.MapLibrary.Other;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Business.Model.Events;
-using MM.Common;
-using ELLEDEX.Business.Service.FileSynce;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using ELLEDEX.Business.Service.UserService;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Business.Repository;
 using ELLEDEX.Tracker.Manager;
-using ELLEDEX.Mind.Editor.Commons;
-using MM.Common.Mind;
 using ELLEDEX.Business.Service.Session;
 
 namespace RensaTro.View.LeftView

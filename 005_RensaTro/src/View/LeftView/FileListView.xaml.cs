@@ -21,7 +21,6 @@ using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.Infrastructure.Manager;
-using ELLEDEX.Mind.Editor.Commons.Util;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.Tracker;
 using MM.UI.Commons;
@@ -924,7 +923,7 @@ namespace RensaTro.View.LeftView
                     index = rootMap.ChildFileModels.Count;
                 }
 
-                FileMG.Node_InsertTopNode(treeNode, parent: null, updateOtherinfo: true, index: index);
+                FileMG.Node_InsertTopNode(treeNode, sourceNode: null, refreshListView: true, index: index);
                 FileMG.SetSelectFile(treeNode.MapModel);
             });
             return treeNode;
@@ -2117,7 +2116,7 @@ namespace RensaTro.View.LeftView
                                                 Application.Current?.Dispatcher.Invoke(new Action(() =>
                                                 {
                                                     FileTreeNode node = FileMG.LoadTreeNode(null, newMap);
-                                                    FileMG.Node_InsertTopNode(node, updateOtherinfo: true);
+                                                    FileMG.Node_InsertTopNode(node, sourceNode: null, refreshListView: true);
                                                     if (loading != null)
                                                     {
                                                         loading.Close();
@@ -2353,6 +2352,11 @@ namespace RensaTro.View.LeftView
             {
                 UserLogin(source);
             }
+        }
+
+        public void LogOrSync(FileSyncConflictHandleType conflictHandleType)
+        {
+            LogOrSync(ELLEDEX.IncidentReporting.Operation.LoginOrRegistrationOperation.Source.SyncCloud, conflictHandleType);
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace RensaTro.View.LeftView
             // Dispatcher.Invoke, which runs at once on the UI thread and marshals from any other
             // thread.
             RecycleRepository repository = new RecycleRepository(ELLEDEX.Constant.Enums.DatabaseType.Local);
-            List<ELLEDEX.Business.Model.Basic.RecycleRecord> records = repository.GetAll();
+            List<RecycleRecord> records = repository.GetAll();
             Application.Current.Dispatcher.Invoke(new Action(() => {
                 recycleListView.headView.SetRecycleItemCount(records.Count);
                 recycleListView.LoadRecycleData();

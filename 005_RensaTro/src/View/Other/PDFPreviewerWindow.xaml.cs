@@ -1,5 +1,4 @@
 using ELLEDEX.Business.Undo;
-using MM.LatexAssociation;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Mind.FormulaLib.Visuals;
 using ELLEDEX.Tracker;

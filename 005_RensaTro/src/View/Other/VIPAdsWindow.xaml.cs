@@ -8,6 +8,7 @@ using ELLEDEX.MapLibrary.Other;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure.Manager;
 using ELLEDEX.Tracker.Manager;
+using Constant = ELLEDEX.Constant;
 
 namespace RensaTro.View.Other
 {
@@ -36,7 +37,7 @@ namespace RensaTro.View.Other
             Close();
             if (!Constant.User.Instance.isOnline)
             {
-                UserLoginWindow ulw = new UserLoginWindow();
+                UserLoginWindow ulw = new UserLoginWindow(ELLEDEX.IncidentReporting.Operation.LoginOrRegistrationOperation.Source.UpgradeVIPRecommendationPageNow);
                 ulw.ShowDialog();
             }
 

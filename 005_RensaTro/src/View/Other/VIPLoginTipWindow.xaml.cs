@@ -8,6 +8,7 @@ using ELLEDEX.MapLibrary.Other;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure.Manager;
 using ELLEDEX.Tracker.Manager;
+using Constant = ELLEDEX.Constant;
 using ELLEDEX.Constant;
 
 namespace RensaTro.View.Other
@@ -32,7 +33,7 @@ namespace RensaTro.View.Other
             // Login is modal, so the online check below runs only after that dialog closes.
             if (!Constant.User.Instance.isOnline)
             {
-                UserLoginWindow ulw = new UserLoginWindow();
+                UserLoginWindow ulw = new UserLoginWindow(ELLEDEX.IncidentReporting.Operation.LoginOrRegistrationOperation.Source.UpgradeToVIPPage);
                 ulw.ShowDialog();
             }
 

@@ -11,7 +11,6 @@ using CroppingImageLibrary.Services;
 using Microsoft.Win32;
 using RensaTro.Data;
 using RensaTro.View.Print.CutImage;
-using ELLEDEX.Mind.Editor.Commons;
 using ELLEDEX.Business.Model.Events;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
@@ -165,7 +164,7 @@ namespace RensaTro.View.Print
                 : _mindMap.GetNodeDrawingVisual(_mindBaseNode, false);
             // This always renders the whole node, so changing quality or background discards any
             // earlier crop.
-            return visual.DrawingVisualToBitmap(_imageExportQuality);
+            return DrawingVisualUtils.DrawingVisualToBitmap(visual, _imageExportQuality);
         }
 
         private void CropImage()

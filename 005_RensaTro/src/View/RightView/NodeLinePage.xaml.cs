@@ -1,14 +1,10 @@
-using RensaTro.Data.Document;
 using RensaTro.Data.Setting;
 using ELLEDEX.Constant.Enums;
-using ELLEDEX.Constant.LocalString;
 using ELLEDEX.Infrastructure;
-using MM.Localization;
 using ELLEDEX.MapLibrary.Layout;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.MapLibrary.Node;
-using ELLEDEX.Mind.Editor.Commons.Util;
 using ELLEDEX.Tracker;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using GoogleAnalysis.Commons;
 using HandyControl.Controls;
 using HandyControl.Data;
 using HandyControl.Tools;
@@ -7,14 +6,11 @@ using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.IncidentReporting;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Infrastructure.Settings;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.Mind.FormulaLib.Commons;
 using ELLEDEX.Tracker;
 using MM.UI.Commons;
-using RensaTro.Business;
 using RensaTro.Data.Setting;
-using RensaTro.View.Mine;
 using NetPowAnalysisUnite;
 using System;
 using System.Collections.Generic;
@@ -632,7 +628,7 @@ namespace RensaTro.View.RightView
             // Top. It is clamped against the primary screen only, using a 250 by 600 box. For
             // example, on a 1920 by 1080 screen, x = 1800 becomes 1920 - 270 = 1650 and y = 700
             // becomes 1080 - 600 = 480.
-            Window window = Window.GetWindow(this);
+            System.Windows.Window window = System.Windows.Window.GetWindow(this);
 
             Point location = Mouse.GetPosition(window);
             double senderX = location.X;

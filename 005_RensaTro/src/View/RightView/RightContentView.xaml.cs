@@ -3,7 +3,6 @@ using ELLEDEX.Business.Repository;
 using ELLEDEX.Constant.Enums;
 using System.Windows;
 using System.Windows.Controls;
-using RensaTro.ViewModel;
 
 namespace RensaTro.View.RightView
 {

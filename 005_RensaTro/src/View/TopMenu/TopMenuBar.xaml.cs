@@ -467,6 +467,19 @@ namespace RensaTro.View.TopMenu
             TreeMap
         }
 
+        public enum EditMenuType
+        {
+            Copy,
+            Clip,
+            Cut = Clip,
+            Paste,
+            Delete,
+            Find,
+            Search = Find,
+            FormulaOpen,
+            FormulaClose,
+        }
+
         public enum ViewMenuType
         {
             ZoomOut,

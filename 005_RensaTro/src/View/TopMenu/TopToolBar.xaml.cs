@@ -18,6 +18,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
+using EditMenuType = RensaTro.View.TopMenu.TopMenuBar.EditMenuType;
 
 namespace RensaTro.View.TopMenu
 {

@@ -7,7 +7,6 @@ using ELLEDEX.Constant;
 using ELLEDEX.IncidentReporting.Operation;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Infrastructure.Manager;
-using ELLEDEX.Mind.Editor.Commons;
 using ELLEDEX.Tracker;
 using ELLEDEX.Tracker.Model;
 using MM.UI.Commons.Util;

@@ -5,6 +5,7 @@ using ELLEDEX.Business.Service.Session;
 using ELLEDEX.Constant;
 using ELLEDEX.Infrastructure.Manager;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -125,7 +126,7 @@ namespace RensaTro.View.UserModule
             }
             else
             {
-                GoodsInfo productInfo = ServerSessionUtil.GetGoodsInfoById(VIPFunctionManager.VIPProductID);
+                List<GoodsInfo> productInfo = ServerSessionUtil.GetGoodsInfoById(VIPFunctionManager.VIPProductID);
                 VipWindow.ShowVipWindow(productInfo, VIPFunctionIDs.LogInfo);
             }
         }

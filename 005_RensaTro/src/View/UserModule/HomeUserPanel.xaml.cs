@@ -1,4 +1,3 @@
-using RensaTro.Business.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,10 +11,8 @@ using RensaTro.Data.Sync;
 using RensaTro.Data;
 using MM.UI.Commons;
 using ELLEDEX.Business.Repository;
-using MM.UI.General;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
-using RensaTro.Utils;
 using ELLEDEX.Business.Model;
 using ELLEDEX.Business.Model.Node;
 using ELLEDEX.Business.Model.Sync;

@@ -5,7 +5,6 @@ using ELLEDEX.Business.Service.Session;
 using ELLEDEX.Constant;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.Infrastructure.Manager;
-using ELLEDEX.Infrastructure.UIHelper;
 using NetPowAnalysisUnite;
 using System;
 using System.Collections.Generic;

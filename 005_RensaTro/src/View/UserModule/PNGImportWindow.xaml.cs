@@ -1,4 +1,3 @@
-using RensaTro.ViewModel.CommonVM;
 using ELLEDEX.Constant.Enums;
 using MM.UI.Commons;
 using System;

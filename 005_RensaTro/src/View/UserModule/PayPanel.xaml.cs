@@ -7,7 +7,6 @@ using ELLEDEX.Business.Service.Session;
 using ELLEDEX.Constant;
 using ELLEDEX.IncidentReporting;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.MapLibrary.Model;
 using ELLEDEX.Tracker;
 using ELLEDEX.Tracker.Model;
 using MM.UI.Commons;
@@ -606,7 +605,7 @@ namespace RensaTro.View.UserModule
                 //将内容复制到系统剪贴板
                 Clipboard.SetDataObject("https://invite.example/index.html");
                 MMMessageBox.Show(LanguageHelper.GetValue("Invited_Succ"),1500);
-                SelfBuiltWarehouseDataUpload.UserInviteAccount("邀请");
+                SelfBuiltWarehouseDataUpload.UserInviteAccount("邀请", false);
             }
             else
             {

@@ -1,13 +1,9 @@
 using ELLEDEX.Business.Repository;
 using ELLEDEX.Business.Service;
-using ELLEDEX.Business.Service.Adapter;
-using ELLEDEX.Business.Service.Adapter.RensaTrosAdapter;
 using ELLEDEX.Constant;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Infrastructure.Config;
 using ELLEDEX.Infrastructure.Manager;
 using MM.UI.Commons;
-using MM.UI.Commons.Dialog;
 using MM.UI.Commons.Tip;
 using System.Windows;
 using System.Windows.Controls;

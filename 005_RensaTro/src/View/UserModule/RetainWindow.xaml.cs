@@ -10,7 +10,7 @@ using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.IncidentReporting;
 using ELLEDEX.IncidentReporting.Operation;
 using MM.UI.Commons;
-using MM.UI.Commons.Utility;
+using MM.UI.Commons.Tip;
 using NetPowAnalysisUnite;
 using System;
 using System.Threading.Tasks;
@@ -82,7 +82,7 @@ namespace RensaTro.View.UserModule
                     }
                     else
                     {
-                        Tip.MindMessageBox.ShowError("加载二维码失败，请稍后重试！");
+                        MindMessageBox.ShowError("加载二维码失败，请稍后重试！");
                     }
                 }
             });

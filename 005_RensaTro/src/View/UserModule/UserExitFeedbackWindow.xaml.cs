@@ -9,7 +9,6 @@ using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.IncidentReporting;
 using ELLEDEX.Infrastructure;
-using MM.UI.Commons.Extension;
 using MM.UI.Commons.Tip;
 using NetPowAnalysisUnite;
 

@@ -12,14 +12,12 @@ using ELLEDEX.Tracker;
 using RensaTro.UserAccount;
 using ELLEDEX.Infrastructure.Log;
 using ELLEDEX.Infrastructure;
-using ELLEDEX.Tracker.Manager;
 using ELLEDEX.Infrastructure.Manager;
 using ELLEDEX.Business.Service.Session;
 using ELLEDEX.Business.Model.Basic;
 using ELLEDEX.Business.Model.Events;
 using Microsoft.Practices.Prism.Events;
 using ELLEDEX.IncidentReporting.Operation;
-using ELLEDEX.Mind.Editor.View;
 using ELLEDEX.Business.Model;
 using MM.UI.Commons;
 

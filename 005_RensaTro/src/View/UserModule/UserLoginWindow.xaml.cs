@@ -317,11 +317,11 @@ namespace RensaTro.View.UserModule
             // panel, 1 after the forgot-password panel.
             if(topControl is RegisterPanel)
             {
-                setPwdPanel.UpdateUserInfo(0, source);
+                setPwdPanel.UpdateUserInfo(0);
             }
             else if(topControl is ForgetPwdPanel)
             {
-                setPwdPanel.UpdateUserInfo(1, source);
+                setPwdPanel.UpdateUserInfo(1);
             }
 
             UpdateTitle();

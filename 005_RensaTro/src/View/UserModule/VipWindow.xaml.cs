@@ -50,7 +50,7 @@ namespace RensaTro.View.UserModule
         {
             this.InitializeComponent();
 
-            this.SetOwnerToMainWindow();
+            UIUtil.SetOwnerToMainWindow(this);
             // VipWindow_Closed is attached before MainWindow_Closed, so it runs first and starts
             // the user refresh before Purchased is computed.
             this.Closed += VipWindow_Closed;

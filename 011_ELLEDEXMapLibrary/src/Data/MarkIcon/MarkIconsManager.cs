@@ -48,8 +48,8 @@ namespace ELLEDEX.MapLibrary.Data.MarkIcon
         }
         private void LoadDataFromXml(string xml)
         {
-            // For example, "MarkIcon" gives "WPFMindControls.Resource.MarkIcon.plist".
-            string filePath = "WPFMindControls.Resource." + xml + ".plist";
+            // For example, "MarkIcon" gives "ELLEDEX.MapLibrary.Resource.MarkIcon.plist".
+            string filePath = "ELLEDEX.MapLibrary.Resource." + xml + ".plist";
 
             // Any failure below is logged, and MarkIconGroups keeps its previous list, which is
             // empty.
@@ -116,7 +116,7 @@ namespace ELLEDEX.MapLibrary.Data.MarkIcon
             string keyColors = "Colors";
 
             ResourceDictionary resourceDictionary = new ResourceDictionary();
-            resourceDictionary.Source = new Uri("/WPFMindControls;component/Resource/Geometries.xaml", UriKind.Relative);
+            resourceDictionary.Source = new Uri("/ELLEDEX.MapLibrary;component/Resource/Geometries.xaml", UriKind.Relative);
 
             PListDict colorsDict = markIconDatas[keyColors] as PListDict;        
 

@@ -126,7 +126,7 @@ namespace ELLEDEX.MapLibrary.Layout.Utils
             if (string.IsNullOrEmpty(uriString))
             {
                 // This is a pack-relative path into this assembly's resources.
-                uriString = "/MM.MapLibrary;component/Resource/Geometries.xaml";
+                uriString = "/ELLEDEX.MapLibrary;component/Resource/Geometries.xaml";
             }
             // The dictionary is loaded again on every call; nothing is cached.
             ResourceDictionary resourceDict = new ResourceDictionary()

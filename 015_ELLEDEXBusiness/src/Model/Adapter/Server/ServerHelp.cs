@@ -288,7 +288,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
             return Send(httpWebRequest, new { ids = imageRecords.Select(p => p.identifier) }).ToObject<ImageURIResult>();
         }
 
-        public void DownloadImage(string imageUrl, ref HttpWebRequest httpWebRequest, ImageDownloadCallBack callback)
+        public void DownloadImage(string imageUrl, ref HttpWebRequest httpWebRequest, ImageDownloadCallBack callback, bool loadFromAliOSS = false)
         {
             byte[] buffer;
             try

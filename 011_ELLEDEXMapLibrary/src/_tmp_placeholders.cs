@@ -1,1 +1,0 @@
-namespace ELLEDEX.MapLibrary.Map { public interface ScrollMap {} public interface BaseRichTextBox {} }
