@@ -28,7 +28,6 @@ using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
 using ELLEDEX.Infrastructure;
 using ELLEDEX.Infrastructure.Log;
-using ELLEDEX.Infrastructure.Model;
 using ELLEDEX.MapLibrary.Data;
 using ELLEDEX.Mind.FormulaLib.Data;
 using ELLEDEX.Mind.FormulaLib.Drawer;
@@ -373,6 +372,7 @@ namespace RensaTro
                 long installTicks = ConfigHelper.GetInstallTicks();
 
                 TrackManager.Instance.InitWithTrackModel(googleTrackModel, installTicks);
+                ELLEDEX.Tracker.Manager.TrackManager.Instance.InitWithTrackModel(googleTrackModel);
 
                 // The model is written back after initialisation, so the state the object holds
                 // after InitWithTrackModel is kept for the next launch.

@@ -28,7 +28,6 @@ using RensaTro.Data;
 using RensaTro.Data.Image;
 using RensaTro.Data.Sync;
 using RensaTro.View;
-using RensaTro.View.Export;
 using RensaTro.View.Formula;
 using RensaTro.View.Help;
 using RensaTro.View.LeftView;
@@ -73,6 +72,7 @@ namespace RensaTro
             set { _rootMap = value; }
         }
         public string FilePath { get; set; }
+        public static GoogleAnalysis.Shared.DataServicesPlatform CurrentPlatform => App.Platform;
 
         IntPtr hWndNextViewer;
         UserPreferences Preferences;
@@ -216,6 +216,7 @@ namespace RensaTro
             MainContentView.centerPanel.ShowSpace += CenterPanel_ShowSpace;
             MainContentView.centerPanel.mindMap.sourceWindow = this;
             MainContentView.centerPanel.mindMap.ImageExportWithoutVIP += MindMap_ImageExportWithoutVIP;
+            MainContentView.centerPanel.mindMap.ShowVIPPage += (functionID, showVIPTips) => VIPTipManager.ShowTip(showVIPTips, functionID);
             MainContentView.centerPanel.mindMap.NodeSelectedChanged += MindMap_NodeSelectedChanged;
             MainContentView.centerPanel.mindMap.ShowTip += MindMap_ShowTip;
             MainContentView.RightContentView.CloudSplitView.cloudFileListView.FileMG.FileLoadEvent += FileMG_FileLoadEvent;
@@ -486,7 +487,7 @@ namespace RensaTro
             TopMenu.HelpEvent += TopMenu_HelpEvent;
         }
 
-        private void TopMenu_HelpEvent(TopMenuBar.HelpMenuType helpMenuType)
+        private void TopMenu_HelpEvent(TopMenuBar.HelpMenuType helpMenuType, string source = "文件搜索")
         {
             switch (helpMenuType)
             {
@@ -1306,7 +1307,7 @@ namespace RensaTro
         /// </summary>
         private void ToolBar_ScreenShotCommand()
         {
-            TrackManager.Instance.RecordEvent("导出", "截图", "从工具栏截图");
+            ELLEDEX.Tracker.TrackManager.Instance.RecordEvent("导出", "截图", "从工具栏截图");
             ELLEDEX.MapLibrary.Map.MindMap map = MainContentView.centerPanel.mindMap;
 
             if (ELLEDEX.Constant.User.Instance.IsVIP == false)
@@ -1564,7 +1565,7 @@ namespace RensaTro
                             {
                                 break;
                             }
-                            SettingTabPage settingTabPage =MainContentView.RightContentView.FontStylePage;
+                            SettingTabPage settingTabPage =MainContentView.RightContentView.SettingTabPage;
                             CellSettingPage cellSettingPage=settingTabPage.cellSetting;
                            NodeSettingPage nodeSettingPage= settingTabPage.nodeSetting;
                             // The cell settings page is tested by the bounds of its parent
@@ -1990,7 +1991,7 @@ namespace RensaTro
                                         if (node != null)
                                         {
                                             map.NewTextNode(node, false, true, null, null);
-                                            MainContentView.RightContentView.FontStylePage.SetCurrentTabPage(8, MainContentView.centerPanel.mindMap.IsFlowChart());
+                                            MainContentView.RightContentView.SettingTabPage.SetCurrentTabPage(8);
                                             e.Handled = true;
                                         }
                                     }
@@ -2189,7 +2190,7 @@ namespace RensaTro
             List<MindBaseNode> slectedNodes = new List<MindBaseNode>();
             ELLEDEX.MapLibrary.Map.MindMap map = MainContentView.centerPanel.mindMap;
             if (map == null) { return; }
-            map.DeleteSelected();
+            map.DeleteSelected(ELLEDEX.IncidentReporting.Operation.NodeOperation.Source.ShortcutKey);
         }
 
         private void find()
@@ -2242,7 +2243,7 @@ namespace RensaTro
                 // tried first. PasteNode runs only when that attempt does not take the paste.
                 if(PasteBoard.DefaultPasteBoard().VaildPasteType== CurrentVaildPasteType.CopyFormula)
                 {
-                    if (targetNode.PasteSystemClipBoradImage())
+                    if (targetNode.PasetNodeBySystemClipBoard())
                     {
                         return;
                     }
@@ -2325,8 +2326,8 @@ namespace RensaTro
             }
             else
             {
-                UserLoginWindow userLoginWindow = new UserLoginWindow();
-                userLoginWindow.ShowLoginPanel();
+                UserLoginWindow userLoginWindow = new UserLoginWindow(ELLEDEX.IncidentReporting.Operation.LoginOrRegistrationOperation.Source.Toolbar);
+                userLoginWindow.ShowLoginPanel(null);
                 
             }
             

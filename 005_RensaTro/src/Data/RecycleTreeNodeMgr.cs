@@ -99,6 +99,18 @@ namespace RensaTro.Data
             return Nodes[index].MapModel;
         }
 
+        /// <summary>
+        /// Selects the file's node; with loadFile the file becomes the current map.
+        /// </summary>
+        public void SetSelectFile(MapModel mapModel, bool loadFile = true)
+        {
+            SetSelectNode(mapModel.Identifier);
+            if (loadFile)
+                CurrentMapModel = mapModel;
+            else
+                _curMap = mapModel;
+        }
+
         public new RecycleTreeNode GetTreeNode(string id)
         {
             return base.GetTreeNode(id) as RecycleTreeNode;

@@ -19,7 +19,6 @@ using ELLEDEX.MapLibrary.Data;
 using ELLEDEX.MapLibrary.Line;
 using ELLEDEX.MapLibrary.Map;
 using ELLEDEX.MapLibrary.Node;
-using ELLEDEX.Mind.Editor.Commons;
 using MM.UI.Commons;
 using MM.UI.Commons.Tip;
 using System;
@@ -137,6 +136,7 @@ namespace RensaTro.View
 
 			this.leftSplitView.recycleListView.RecycleMG.MapClear += FileMG_MapClear;
 			this.leftSplitView.fileListView.FileMG.MapClear += FileMG_MapClear;
+			FileSyncManager.GetInstance().CheckEditStateEvent += MainContentView_CheckEditStateEvent;
 		}
 
 		private void MindMap_TableActiveChanged(bool value)
@@ -846,7 +846,7 @@ namespace RensaTro.View
 							this.Dispatcher.Invoke(() =>
 							{
 								TopFileDeleteManager.GetInstance().RemoveRecord(copyMap);
-								fileListView.LoadFileNode(null, copyMap, false);
+								fileListView.LoadFileNode(null, copyMap, false, index: -1);
 								recycleListView.UpdateRecycleList();
 							});
 						}
@@ -1759,7 +1759,7 @@ namespace RensaTro.View
 				{
 					fontSize = MindNormalNode.GetDefaultFontSize(normalNode.NodeModel);
 				}
-				normalNode.SetFontSizeWithUndo(fontSize);
+				normalNode.SetFontSizeWithUndo(fontSize, false);
 			});
 
 		}
@@ -1777,7 +1777,7 @@ namespace RensaTro.View
 					fontStyle = 0;
 				}
 				var typeface = FontUtil.CreateTypeface(fontName, fontStyle);
-				normalNode.SetFontWithUndo(typeface, fontStyle);
+				normalNode.SetFontWithUndo(typeface, fontStyle, false);
 			});
 		}
 
@@ -1811,7 +1811,7 @@ namespace RensaTro.View
 					}
 				}
 				var typeface = FontUtil.CreateTypeface(normalNode.NodeModel.FontName, fontStyle);
-				normalNode.SetFontWithUndo(typeface, fontStyle);
+				normalNode.SetFontWithUndo(typeface, fontStyle, false);
 			});
 		}
 
@@ -1842,7 +1842,7 @@ namespace RensaTro.View
 					}
 				}
 				var typeface = FontUtil.CreateTypeface(normalNode.NodeModel.FontName, fontStyle);
-				normalNode.SetFontWithUndo(typeface, fontStyle);
+				normalNode.SetFontWithUndo(typeface, fontStyle, false);
 			});
 		}
 

@@ -11,6 +11,14 @@ namespace ELLEDEX.MapLibrary.Map
         Load = 0,
         UseSkin = 1,
         KeepCus = 2,
+        // the settings pages' names: a skin shown without restyling, the skin over every style,
+        // the skin keeping the nodes' own styles
+        Preview = Load,
+        ChangeImmediately = Load,
+        Force = UseSkin,
+        Global = UseSkin,
+        SkinConfigLayout = KeepCus,
+        Child = KeepCus,
     }
 
     
