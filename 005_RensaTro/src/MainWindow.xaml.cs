@@ -198,6 +198,15 @@ namespace RensaTro
             toolBar.ShareCommand += ToolBar_ShareCommand;
             toolBar.SurveyCommand += ToolBar_SurveyCommand;
             toolBar.NewConnectorCommand += ToolBar_NewConnectorCommand;
+            toolBar.NewThemeCommand += ToolBar_NewThemeCommand;
+            toolBar.NewChildThemeCommand += ToolBar_NewChildThemeCommand;
+            toolBar.NewFloatThemeCommand += () => MainContentView.centerPanel.mindMap.NewFloatTheme();
+            toolBar.InsertTableCommand += () => MainContentView.centerPanel.mindMap.RunNodeMenuItem(MainContentView.centerPanel.mindMap.Item_InsertTableItem_Click);
+            toolBar.CommentCommand += () => MainContentView.centerPanel.mindMap.PopupCommentWindowForNode();
+            toolBar.NewBracketCommand += ToolBar_NewBracketCommand;
+            toolBar.NewLineCommand += () => MainContentView.centerPanel.mindMap.RunNodeMenuItem(MainContentView.centerPanel.mindMap.Item_CreateLabelNode_Click);
+            toolBar.PictureCommand += () => MainContentView.centerPanel.mindMap.CreateImageNode(ImageImportQuality.Hight);
+            toolBar.FormulateBrushCommand += ToolBar_FormulateBrushCommand;
             toolBar.HelpCommand += ToolBar_HelpCommand;
             toolBar.SetNodesPosAlignment += ToolBar_SetNodesPosAlignment;
             toolBar.SetNodesSpace += ToolBar_SetNodesSpace;
@@ -292,6 +301,59 @@ namespace RensaTro
             }
 
             MainContentView.centerPanel.mindMap.CreateNewConnector();
+        }
+
+        /// <summary>
+        /// As the Tab key: a new topic beside the first selected node, none for the root.
+        /// </summary>
+        private void ToolBar_NewThemeCommand()
+        {
+            MindBaseNode node = MainContentView.centerPanel.mindMap.CurrentSelectedNodes.FirstOrDefault();
+            if (node?.ParentNode != null)
+            {
+                MainContentView.centerPanel.mindMap.NewTextNode(node.ParentNode);
+            }
+        }
+
+        /// <summary>
+        /// As the map's new-child button: a non-member's tree holds at most 20 nodes.
+        /// </summary>
+        private void ToolBar_NewChildThemeCommand()
+        {
+            ELLEDEX.MapLibrary.Map.MindMap map = MainContentView.centerPanel.mindMap;
+            MindBaseNode node = map.CurrentSelectedNodes.FirstOrDefault();
+            if (node == null) { return; }
+            if (ELLEDEX.Constant.User.Instance.IsVIP == false && map.RootNode.GetAllNodes().Count > 19)
+            {
+                VIPTipManager.ShowTip(true, VIPFunctionIDs.CreateANewNodeBtn);
+                return;
+            }
+            map.NewTextNode(node, false);
+        }
+
+        /// <summary>
+        /// The summary is a trial function (VIPFunctionIDs.BracketID), gated as the connector is.
+        /// </summary>
+        private void ToolBar_NewBracketCommand()
+        {
+            if (!ELLEDEX.Infrastructure.Manager.VIPFunctionManager.GetInstance().UseAndCheck(VIPFunctionIDs.BracketID))
+            {
+                VIPTipManager.ShowTip(true, VIPFunctionIDs.BracketID, "试用机会已用完,会员可无限次使用");
+                return;
+            }
+            MainContentView.centerPanel.mindMap.CreateNewBracket();
+        }
+
+        /// <summary>
+        /// Takes the format of the single selected node; the center panel applies it to the next
+        /// node selected.
+        /// </summary>
+        private void ToolBar_FormulateBrushCommand()
+        {
+            if (MainContentView.centerPanel.mindMap.GetCurrentNormalNode() is MindNormalNode node)
+            {
+                MainContentView.centerPanel.EnterFormulationBrushMode(new { attribute = node.GetCustomAttribute(true), fontAligm = node.TextAlignment, borderColor = node.BorderColor, borderShape = node.NodeModel.BorderType, nodeBackColor = node.BackColor });
+            }
         }
 
         void CenterPanel_ShowSpace(bool enabled)

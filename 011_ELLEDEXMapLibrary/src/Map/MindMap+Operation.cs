@@ -433,7 +433,7 @@ namespace ELLEDEX.MapLibrary.Map
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Item_InsertTableItem_Click(object sender, EventArgs e)
+        public void Item_InsertTableItem_Click(object sender, EventArgs e)
         {
             Logger.LogInfo("用户事件-插入表格！");
             TrackManager.Instance.RecordClickEvent("Node", "插入表格");
@@ -447,6 +447,15 @@ namespace ELLEDEX.MapLibrary.Map
             {
                 NodeTableInsert?.Invoke(_currentRightClickNode);
             }
+        }
+
+        /// <summary>
+        /// 工具栏入口：对第一个选中节点执行右键菜单项，与右键点击该节点后选择此项相同。
+        /// </summary>
+        public void RunNodeMenuItem(RoutedEventHandler item)
+        {
+            _currentRightClickNode = CurrentSelectedNodes?.FirstOrDefault();
+            item(this, null);
         }
 
         /// <summary>

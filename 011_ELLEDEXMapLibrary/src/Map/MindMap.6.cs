@@ -445,7 +445,7 @@ namespace ELLEDEX.MapLibrary.Map
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Item_CreateLabelNode_Click(object sender, RoutedEventArgs e)
+        public void Item_CreateLabelNode_Click(object sender, RoutedEventArgs e)
         {
             if (_currentRightClickNode == null)
             {
