@@ -4,7 +4,8 @@
 // and recycle bin as JSON files in a data folder. Sign-in is a plain stand-in: any verification code
 // passes. Payment, VIP and the store always answer unpaid. Prices, A/B tests, update information and
 // web texts are read from files in the data folder (goods.json, abTestInfos.json, abTestType.json,
-// update.json, specialWebUrl.json, html/<name>); without them there is nothing to offer.
+// update.json, specialWebUrl.json, html/<name>); prices for one A/B test and group come from
+// goods_<test name>_<group>.json where there is one. Without them there is nothing to offer.
 // Usage: CloudServer <port> [data folder]
 using System;
 using System.Collections.Generic;
@@ -193,6 +194,11 @@ namespace CloudServer
             if (path.StartsWith("api/static/"))
             {
                 var file = Path.Combine(folder, Path.GetFileName(path) + ".json");
+                var testFile = Path.Combine(folder, Path.GetFileName(path + "_" + body["testName"] + "_" + body["value"]) + ".json");
+                if (body["testName"] != null && File.Exists(testFile))
+                {
+                    file = testFile;
+                }
                 return State("200", new JObject { ["data"] = File.Exists(file) ? JToken.Parse(File.ReadAllText(file)) : null });
             }
             if (!path.StartsWith("api/"))

@@ -728,7 +728,7 @@ namespace RensaTro.Data
                                 {
                                     var map = node.MapModel;
 
-                                    mapRepository.DeleteByRecursion(map);
+                                    mapRepository.DeleteSubModel(map, true, false, map.ParentFileModel);
 
                                     if (map.SourceNodeModel != null)
                                     {

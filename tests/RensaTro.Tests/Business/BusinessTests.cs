@@ -124,6 +124,38 @@ namespace RensaTro.Tests.Business
         }
 
         [Fact]
+        public void MapDeletedFromTheFileListStaysDeletedWhenItsFolderIsMovedAndReloaded()
+        {
+            CreateAndLoadDefaultMap(out MapModel root);
+            var mapRepository = new MapRepository(DatabaseType.RensaTro);
+            var folder = mapRepository.CreateNewMapModel(20, PageLayoutType.CENTER, mapType: MMMapType.Folder);
+            var other = mapRepository.CreateNewMapModel(20, PageLayoutType.CENTER, mapType: MMMapType.Folder);
+            var map = mapRepository.CreateNewMapModel(20, PageLayoutType.CENTER);
+            DataInstanceManager.DataTransactionChangeAction(() =>
+            {
+                mapRepository.AddSubModel(folder, true, root);
+                mapRepository.AddSubModel(other, true, root);
+                mapRepository.AddSubModel(map, true, folder);
+                mapRepository.SaveData(map);
+            });
+
+            // FileTreeNodeMgr.DeleteNodes: a copy to the recycle bin, then the map leaves the file list
+            Assert.True(new ELLEDEX.DAL.TransactionManager(DatabaseType.RensaTroRecycle).ExecuteTransaction(() => new RecycleRepository(DatabaseType.RensaTroRecycle).RecycleData(map)));
+            DataInstanceManager.DataTransactionChangeAction(() => mapRepository.DeleteSubModel(map, true, false, map.ParentFileModel));
+            Assert.False(MapRepository.ContainSameMap(root, map));
+
+            // its folder dragged into the other folder (FileTreeNode.AddTo), then the next start
+            DataInstanceManager.DataTransactionChangeAction(() =>
+            {
+                mapRepository.AddSubModel(folder, true, other);
+                mapRepository.SaveData(folder);
+            });
+            var all = mapRepository.LoadAllData().GetAllMapModel();
+            Assert.Empty(all.Single(m => m.identifier == folder.identifier).ChildIds);
+            Assert.DoesNotContain(all, m => m.identifier == map.identifier);
+        }
+
+        [Fact]
         public void FormulaGroupWithItemsIsSavedAndReadInOrder()
         {
             var group = new FormulaGroupModel { Identifier = Guid.NewGuid().ToString(), Name = "mine", GroupIndex = 7, Type = FormulaGroupType.Custom };

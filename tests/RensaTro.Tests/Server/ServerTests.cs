@@ -13,7 +13,9 @@ using ELLEDEX.Business.Model.Sync;
 using ELLEDEX.Business.Service.Session;
 using ELLEDEX.Constant;
 using ELLEDEX.Constant.Enums;
+using ELLEDEX.Infrastructure;
 using Newtonsoft.Json;
+using RensaTro.Data.Sync;
 using Xunit;
 
 namespace RensaTro.Tests.Server
@@ -128,6 +130,46 @@ namespace RensaTro.Tests.Server
             var back = maps.Single();
             Assert.Equal("goal", back.RootNodeModel.Text);
             Assert.Equal(new[] { "step one", "step two" }, back.RootNodeModel.Children.Select(p => p.Text));
+        }
+
+        [Fact]
+        public void SyncListIsBuiltOnceTheRootFolderIsUploaded()
+        {
+            SignUp();
+            // the root folder as MapRepository.CreateRootMap makes it, without a parent
+            var root = new MapModel { identifier = MapModel.DefaultRootFileID, FileType = MMMapType.Folder };
+            var first = UploadMap(root, "first", "one");
+            var second = UploadMap(root, "second", "two");
+
+            FileSyncManager.GetInstance().RequestCloudFileList(out MapModel cloudRoot, out _, out DataRequestResult result);
+            Assert.Equal("200", result.State);
+            Assert.Equal(new[] { first.identifier, second.identifier }, cloudRoot.ChildFileModels.Select(p => p.identifier));
+        }
+
+        [Fact]
+        public void MapChangedHereAndOnAnotherDeviceIsAConflict()
+        {
+            SignUp();
+            var root = new MapModel { identifier = MapModel.DefaultRootFileID, FileType = MMMapType.Folder };
+            var map = UploadMap(root, "plan", "goal");
+            // the local copy as the first sync saved it
+            FileSyncManager.GetInstance().RequestCloudFileList(out MapModel localRoot, out _, out _);
+            var localMap = localRoot.ChildFileModels.Single();
+
+            // another device uploads its change of the map, this one changes its own copy
+            map.RootNodeModel.Text = "other goal";
+            var info = new UploadDataInfo();
+            info.MapModels.Add(map);
+            info.NodeModels.AddRange(map.GetNodeModels());
+            ServerSessionUtil.UploadFileData(User.Instance, info, out DataUploadResult uploaded);
+            Assert.True(uploaded.Success);
+            localMap.SetHighModifyPriority(Utils.GetCurrentTimeStamp());
+
+            FileSyncManager.GetInstance().RequestCloudFileList(out MapModel cloudRoot, out _, out _);
+            var result = new SyncCompareResultModel();
+            FileSyncComparator.CompareLocalAndCloudFile(localRoot, cloudRoot, result);
+            Assert.Same(localMap, result.ConflictMaps[cloudRoot.ChildFileModels.Single()]);
+            Assert.Empty(result.NeedUploadMaps);
         }
 
         [Fact]

@@ -314,7 +314,7 @@ namespace RensaTro.Data.Sync
 
             // The root's direct children are rebuilt from ParentId, not only from ChildIds, so
             // files whose parent link exists only on the child side still attach.
-            var rootMaps = maps.FindAll(p => !string.IsNullOrEmpty(p.identifier) && p.ParentId.Equals(rootMap.identifier));
+            var rootMaps = maps.FindAll(p => !string.IsNullOrEmpty(p.identifier) && rootMap.identifier.Equals(p.ParentId));
             //添加根文件的子文件
             if (rootMaps != null && rootMaps.Count > 0 && rootMap != null)
             {

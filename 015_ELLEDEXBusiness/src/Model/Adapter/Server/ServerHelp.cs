@@ -119,7 +119,7 @@ namespace ELLEDEX.Business.Model.Adapter.Server
 
         public List<GoodsInfo> GetABTestPrice(string testName, int value)
         {
-            return Static("goods")?.ToObject<List<GoodsInfo>>() ?? new List<GoodsInfo>();
+            return Static("goods", new { testName, value })?.ToObject<List<GoodsInfo>>() ?? new List<GoodsInfo>();
         }
 
         public string GetLYPayQrCode(GoodsInfo goodsInfo)
@@ -375,9 +375,9 @@ namespace ELLEDEX.Business.Model.Adapter.Server
 
         #region 请求
 
-        private JToken Static(string name)
+        private JToken Static(string name, object body = null)
         {
-            var data = Post("static/" + name, null)["data"];
+            var data = Post("static/" + name, body)["data"];
             return data == null || data.Type == JTokenType.Null ? null : data;
         }
 

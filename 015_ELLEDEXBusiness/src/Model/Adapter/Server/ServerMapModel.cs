@@ -41,7 +41,8 @@ namespace ELLEDEX.Business.Model.Adapter.Server
 
         public static List<MapModel> ToModelList(this IEnumerable<ServerMapModel> mapModels)
         {
-            return mapModels?.Select(TableConvert.ToModel).ToList() ?? new List<MapModel>();
+            // the server's time of a file's last upload is the time of its last change in the cloud
+            return mapModels?.Select(p => { var map = TableConvert.ToModel(p); map.CloudHightPriorityModifyTime = p.uploadTime; return map; }).ToList() ?? new List<MapModel>();
         }
 
         public static List<NodeModel> ToModelList(this IEnumerable<ServerNodeModel> nodeModels)
