@@ -560,7 +560,7 @@ namespace RensaTro
                     {
                         this.userHelpWindow = new UserHelpWindow();
                     }
-                    this.userHelpWindow.ShowUserHelp();
+                    this.userHelpWindow.ShowUserHelp().CurrentMainWindow = this;
                     break;
                 case TopMenuBar.HelpMenuType.Log:
                     // Explorer opens with the log folder selected.
@@ -574,6 +574,29 @@ namespace RensaTro
                     break;
                 case TopMenuBar.HelpMenuType.HelpLatex:
                     LatexHelpWindow.ShowLatexHelp();
+                    break;
+                case TopMenuBar.HelpMenuType.HelpDoc:
+                    // The guide's "save to local" runs on a worker thread, as in UserHelpWindow.
+                    HelpDocWindow helpDocWindow = new HelpDocWindow();
+                    helpDocWindow.SaveDocToLocal += map => this.Dispatcher.Invoke(new Action(() => MainContentView.leftSplitView.fileListView.CreateTreeNodebyMaps(new List<MapModel>() { map })));
+                    helpDocWindow.ShowDialog();
+                    break;
+                case TopMenuBar.HelpMenuType.DataPath:
+                    // Explorer opens the folder the program keeps its data in.
+                    System.Diagnostics.Process.Start("Explorer.exe", Utils.GetRootFolder());
+                    break;
+                case TopMenuBar.HelpMenuType.Feedback:
+                    ToolBar_FeedCommand();
+                    break;
+                case TopMenuBar.HelpMenuType.ProductOfficial:
+                    Process.Start("https://product.vendor.example/index.html");
+                    break;
+                // The same pages as the user popup's links, English for the Global edition.
+                case TopMenuBar.HelpMenuType.UserAgreement:
+                    Process.Start(CurrentPlatform == GoogleAnalysis.Shared.DataServicesPlatform.Global ? "https://www.vendor.example/protocol/audioEditor/protocol_en.html" : "https://www.vendor.example/protocol/audioEditor/protocol_cn.html");
+                    break;
+                case TopMenuBar.HelpMenuType.PrivacyPolicy:
+                    Process.Start(CurrentPlatform == GoogleAnalysis.Shared.DataServicesPlatform.Global ? "https://www.vendor.example/moreapps/privacy_policy/mindmap/policy_mind_en.html" : "https://www.vendor.example/moreapps/privacy_policy/mindmap/policy_mind_cn.html");
                     break;
                 default:
                     break;
@@ -1347,7 +1370,7 @@ namespace RensaTro
             {
                 this.userHelpWindow = new UserHelpWindow();
             }
-            this.userHelpWindow.ShowUserHelp();
+            this.userHelpWindow.ShowUserHelp().CurrentMainWindow = this;
         }
 
 
@@ -1566,6 +1589,11 @@ namespace RensaTro
                             // arrive even when the window was minimized or hidden.
                             this.BringToFront();
                             MainContentView.leftSplitView.fileListView.ImportFile(filePath);
+                        }
+                        // App's sentinel for a second start without a file.
+                        else if (filePath == "OpenMainWindow")
+                        {
+                            this.BringToFront();
                         }
                     }
                     catch (Exception e)

@@ -61,6 +61,10 @@ namespace ELLEDEX.Tracker
         /// </summary>
         public void RecordEvent(TrackModel obj)
         {
+            foreach (var track in trackList)
+            {
+                track.RecordEvent(obj);
+            }
         }
 
         /// <summary>
