@@ -332,15 +332,10 @@ namespace RensaTro
         }
 
         /// <summary>
-        /// The summary is a trial function (VIPFunctionIDs.BracketID), gated as the connector is.
+        /// Adds a summary to the selection, as the map's own summary command does.
         /// </summary>
         private void ToolBar_NewBracketCommand()
         {
-            if (!ELLEDEX.Infrastructure.Manager.VIPFunctionManager.GetInstance().UseAndCheck(VIPFunctionIDs.BracketID))
-            {
-                VIPTipManager.ShowTip(true, VIPFunctionIDs.BracketID, "试用机会已用完,会员可无限次使用");
-                return;
-            }
             MainContentView.centerPanel.mindMap.CreateNewBracket();
         }
 

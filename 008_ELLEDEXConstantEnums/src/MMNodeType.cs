@@ -29,7 +29,7 @@ namespace ELLEDEX.Constant.Enums {
         FreeNode = 3,
         Title = 4,
         MultiLine = 5,
-        Callout = 6,
+        Callout = Label,
         Annotation = Callout,
         MMNodeTypeTag = Callout,
         RemarkNode = Callout,

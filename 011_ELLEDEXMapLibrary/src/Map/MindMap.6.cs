@@ -468,7 +468,7 @@ namespace ELLEDEX.MapLibrary.Map
             }
             else
             {
-                NewTextNode(_currentRightClickNode);
+                NewTextNode(_currentRightClickNode, true);
             }
 
             // This is reported even when the label node was not created.

@@ -8,7 +8,8 @@ namespace MM.LatexAssociation
     /// <summary>
     /// Formula suggestions for the word typed before the caret. The repo holds no keyword table of
     /// its own, so the candidates come from the program's formula catalogue: an entry matches when
-    /// its LaTeX command, without the backslash, starts with the keyword. The catalogue has no
+    /// its LaTeX command, without the backslash, starts with the keyword without its backslash
+    /// (a formula sends the word with it, as in "\fr"). The catalogue has no
     /// vector forms, so isVector changes nothing.
     /// </summary>
     public class AssociateManager
@@ -27,7 +28,8 @@ namespace MM.LatexAssociation
         public List<Associate> AssociaText(string keyword, bool isVector)
         {
             List<Associate> associates = new List<Associate>();
-            if (string.IsNullOrEmpty(keyword))
+            string word = keyword?.TrimStart('\\');
+            if (string.IsNullOrEmpty(word))
             {
                 return associates;
             }
@@ -36,7 +38,7 @@ namespace MM.LatexAssociation
                 .Concat(processor.GreekItemModels).Concat(processor.FunctionItemModels);
             foreach (var item in items)
             {
-                if (string.IsNullOrEmpty(item.Latex) || !item.Latex.TrimStart('\\').StartsWith(keyword))
+                if (string.IsNullOrEmpty(item.Latex) || !item.Latex.TrimStart('\\').StartsWith(word))
                 {
                     continue;
                 }
@@ -44,7 +46,7 @@ namespace MM.LatexAssociation
                 asso.keyword = keyword;
                 asso.latex = item.Latex;
                 // The editor counts the range back from the caret, so only its length matters:
-                // the typed keyword is replaced.
+                // the typed keyword is replaced, with its backslash.
                 asso.TextRange = new Range(0, keyword.Length);
                 processor.MoveForInfo.TryGetValue(item.Latex, out int movefor);
                 asso.movefor = movefor;

@@ -636,6 +636,7 @@ public partial class CenterPanel : Grid, INotifyPropertyChanged
     public void UnZoom()
     {
         this.Scale = 1.0;
+        UpdateZoomValue();
     }
 
     public void ZoomIn()
@@ -1315,6 +1316,12 @@ public partial class CenterPanel : Grid, INotifyPropertyChanged
 
     private void ComboBox_DropDownClosed(object sender, EventArgs e)
     {
+        // A scale picked from the list, such as "150%", becomes ZoomValue 1.5; the setter rescales
+        // and keeps the view centre.
+        if (mapScaleBox.SelectedItem is string scaleText && Int32.TryParse(scaleText.Replace("%", ""), out int value))
+        {
+            ZoomValue = value / 100d;
+        }
         // Closing the scale drop-down publishes a focus request so keyboard input returns to the
         // map.
         EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<SetFocusEvent>().Publish(true);
