@@ -218,6 +218,7 @@ namespace RensaTro
             TopMenu.OnDataBackupEvent += TopMenu_OnDataBackupEvent;
             MainContentView.centerPanel.mindMap.RefreshUndoBtnState += MindMap_RefreshUndoBtnState;
             MainContentView.RightViewFolded += MainContentView_RightViewFolded;
+            RightTabBar.DisplayTypeChanged += RightTabBar_DisplayTypeChanged;
 
             MainContentView.centerPanel.mindMap.MemoryClear += MindMap_MemoryClear;
             MainContentView.centerPanel.RegHotkeyEvent += CenterPanel_RegHotkeyEvent;

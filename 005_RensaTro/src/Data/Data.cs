@@ -73,18 +73,23 @@ namespace RensaTro.Data
         }
         public void LoadData()
         {
+            SkinInfos = GetSkinModelFromXml(GetSkinFileName(_currentMapLayout));
+        }
+
+        private static string GetSkinFileName(MapLayoutType layoutType)
+        {
             string fileName = "";
             // Classical maps to the vertical skin file, and both fish-bone layouts share one file.
             // Every other layout uses the classical skin file.
-            if (_currentMapLayout == MapLayoutType.Classical)
+            if (layoutType == MapLayoutType.Classical)
                 fileName = "VerticalSkin_1_0.xml";
-            else if (_currentMapLayout == MapLayoutType.FishBone)
+            else if (layoutType == MapLayoutType.FishBone)
                 fileName = "FishBoneSkin_1_0.xml";
-            else if (_currentMapLayout == MapLayoutType.FishBoneLeft)
+            else if (layoutType == MapLayoutType.FishBoneLeft)
                 fileName = "FishBoneSkin_1_0.xml";
             else
                 fileName = "ClassicalSkin_1_0.xml";
-            SkinInfos = GetSkinModelFromXml(fileName);
+            return fileName;
         }
 
         public List<SkinInfo> GetSkinModelFromXml(string xml)
@@ -270,11 +275,11 @@ namespace RensaTro.Data
                 return; // 此处用于设置皮肤的预览图
 
             int index = 0;
-            // The list is reloaded only when Classical is on one side of the change. Between other
-            // layouts the loaded list is kept and only its preview paths are rewritten.
+            // The list is reloaded only when the new layout reads another skin file. Between layouts
+            // of one file the loaded list is kept and only its preview paths are rewritten.
             if (layoutType != _currentMapLayout)
             {
-                if (_currentMapLayout == MapLayoutType.Classical || layoutType == MapLayoutType.Classical)
+                if (GetSkinFileName(_currentMapLayout) != GetSkinFileName(layoutType))
                 {
                     _currentMapLayout = layoutType;
                     LoadData();
@@ -328,7 +333,7 @@ namespace RensaTro.Data
             int index = 0;
             if (layoutType != _currentMapLayout)
             {
-                if (_currentMapLayout == MapLayoutType.Classical || layoutType == MapLayoutType.Classical)
+                if (GetSkinFileName(_currentMapLayout) != GetSkinFileName(layoutType))
                 {
                     _currentMapLayout = layoutType;
                     LoadData();

@@ -116,6 +116,8 @@ namespace RensaTro.View
 			this.RightContentView.CloudSplitView.recycleListView.FileMG.CurrentMapChanged += CloudRecycleFileMG_CurrentMapChanged;
 			this.RightContentView.CloudSplitView.cloudFileListView.FileMG.CurrentMapChanged += FileMG_CurrentMapChanged;
 			this.RightContentView.SettingTabPage.MapSetting.SkinChanged += SkinPickPage_SkinChanged;
+			this.RightContentView.SkinPickPage.SkinChanged += SkinPickPage_SkinChanged;
+			this.RightTabBar.DisplayTypeChanged += RightTabBar_DisplayTypeChanged;
 			this.RightContentView.SettingTabPage.MapSetting.StyleChanged += StyleChanged_SkinChanged;
 			this.leftSplitView.fileListView.FileMG.TabNodesChanged += FileMG_TabNodesChanged;
 			this.leftSplitView.fileListView.FileMG.TabIndexChanged += FileMG_TabIndexChanged;
@@ -1486,6 +1488,7 @@ namespace RensaTro.View
 			}
 			var layoutType = SkinManager.GetInstance().GetMapLayoutType(mapModel);
 			RightContentView.SettingTabPage.MapSetting.SetCurrentSkinLayout(mindDocument, layoutType, skin.ListIndex, false);
+			RightContentView.SkinPickPage.SetCurrentSkinLayout(mindDocument, layoutType, skin.ListIndex, false);
 			RightContentView.SettingTabPage.onMapSkinChange(mindDocument);
 		}
 
@@ -1530,6 +1533,23 @@ namespace RensaTro.View
 				}
 			}
 
+		}
+
+		/// <summary>
+		/// The skin page's choice takes the map settings page's path: that page is given the
+		/// family and skin, then the map applies them through ConfigSkinInfo as a skin choice.
+		/// Preview comes only from a selection the page set in code to show the map's own skin,
+		/// so it changes nothing.
+		/// </summary>
+		private void SkinPickPage_SkinChanged(SkinPickPage skinPage, SkinChangeMode skinChange)
+		{
+			if (skinChange == SkinChangeMode.Preview)
+			{
+				return;
+			}
+			var mapSetting = RightContentView.SettingTabPage.MapSetting;
+			mapSetting.SetCurrentSkinLayout(this.centerPanel.mindMap, (MapLayoutType)skinPage.CurrentMapLayoutIndex, skinPage.CurrentMapSkinIndex, false);
+			SkinPickPage_SkinChanged(mapSetting, skinChange, 1);
 		}
 
 		private void StyleChanged_SkinChanged(MapSettingPage skinPage)

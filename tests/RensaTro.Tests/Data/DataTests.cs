@@ -117,5 +117,37 @@ namespace RensaTro.Tests.Data
                 }
             }
         }
+
+        [Fact]
+        public void SkinListsHoldSkinTwentyTheFirstStartStoresWithAPreviewForEverySkin()
+        {
+            var asm = typeof(FormulaDataProcessor).Assembly;
+            var keys = new System.Collections.Generic.HashSet<string>();
+            using (var reader = new System.Resources.ResourceReader(asm.GetManifestResourceStream("RensaTro.g.resources")))
+            {
+                foreach (System.Collections.DictionaryEntry entry in reader)
+                {
+                    keys.Add((string)entry.Key);
+                }
+            }
+            foreach (var file in new[] { "VerticalSkin_1_0.xml", "FishBoneSkin_1_0.xml", "ClassicalSkin_1_0.xml" })
+            {
+                // MapRepository.CreateRootMapWithDefaultChild(20, ...) on the first start; a shorter list draws skin 0
+                var skins = (PListArray)PListRoot.Load(asm.GetManifestResourceStream("RensaTro.Resource.Skin." + file)).Root;
+                Assert.Equal(21, skins.Count);
+            }
+            // the preview paths SkinManager.ConfigLayoutType (Layout1-5) and ConfigProjectLayoutType (SkinTab1-4) give skin n
+            for (int n = 1; n <= 21; n++)
+            {
+                for (int tab = 1; tab <= 5; tab++)
+                {
+                    Assert.Contains($"resource/img/skin/layout{tab}/skin_tab{tab}_preview_{n}.png", keys);
+                }
+                for (int tab = 1; tab <= 4; tab++)
+                {
+                    Assert.Contains($"resource/img/skin/skintab{tab}/new_tab{tab}_skin_{n}.png", keys);
+                }
+            }
+        }
     }
 }

@@ -29,12 +29,13 @@ namespace RensaTro.View.RightView
         }
 
         /// <summary>
-        /// Only fontBtn and searchBtn exist in this bar. The skin and cloud flags drive their
-        /// handlers' toggles but are never displayed.
+        /// Only fontBtn, skinBtn and searchBtn exist in this bar. The cloud flag drives its
+        /// handler's toggle but is never displayed.
         /// </summary>
         public void configBtnState()
         {
             fontBtn.IsChecked = fontBtnChecked;
+            skinBtn.IsChecked = skinBtnChecked;
             searchBtn.IsChecked = searchBtnChecked;
         }
 
