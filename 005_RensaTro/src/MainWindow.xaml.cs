@@ -587,12 +587,12 @@ namespace RensaTro
                 case TopMenuBar.HelpMenuType.ProductOfficial:
                     Process.Start("https://product.vendor.example/index.html");
                     break;
-                // The same pages as the user popup's links, English for the Global edition.
+                // The same pages as the user popup's links.
                 case TopMenuBar.HelpMenuType.UserAgreement:
-                    Process.Start(CurrentPlatform == GoogleAnalysis.Shared.DataServicesPlatform.Global ? "https://www.vendor.example/protocol/audioEditor/protocol_en.html" : "https://www.vendor.example/protocol/audioEditor/protocol_cn.html");
+                    UserInfoPopup.OpenUserAgreement();
                     break;
                 case TopMenuBar.HelpMenuType.PrivacyPolicy:
-                    Process.Start(CurrentPlatform == GoogleAnalysis.Shared.DataServicesPlatform.Global ? "https://www.vendor.example/moreapps/privacy_policy/mindmap/policy_mind_en.html" : "https://www.vendor.example/moreapps/privacy_policy/mindmap/policy_mind_cn.html");
+                    UserInfoPopup.OpenPrivacyPolicy();
                     break;
                 default:
                     break;

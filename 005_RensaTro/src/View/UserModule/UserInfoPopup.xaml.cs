@@ -277,6 +277,14 @@ namespace RensaTro.View.UserModule
         /// <param name="e"></param>
         private void TbUserAgreement_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            OpenUserAgreement();
+        }
+
+        /// <summary>
+        /// Also opened from the Help menu.
+        /// </summary>
+        public static void OpenUserAgreement()
+        {
             // The Global edition opens the English page. Every other edition opens the Chinese
             // page.
             if (MainWindow.CurrentPlatform == GoogleAnalysis.Shared.DataServicesPlatform.Global)
@@ -293,6 +301,14 @@ namespace RensaTro.View.UserModule
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void TbPrivacyPolicy_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            OpenPrivacyPolicy();
+        }
+
+        /// <summary>
+        /// Also opened from the Help menu.
+        /// </summary>
+        public static void OpenPrivacyPolicy()
         {
             // Same edition rule as the user agreement.
             if (MainWindow.CurrentPlatform == GoogleAnalysis.Shared.DataServicesPlatform.Global)
