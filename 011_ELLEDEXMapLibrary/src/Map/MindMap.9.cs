@@ -67,7 +67,7 @@ namespace ELLEDEX.MapLibrary.Map
             }
             else if (parentNode.GetNodeType() == MindNodeType.Root)
             {
-                nodeType = MMNodeType.RootNode;
+                nodeType = MMNodeType.MainNode;
             }
 
             MindNormalNode newNode = null;

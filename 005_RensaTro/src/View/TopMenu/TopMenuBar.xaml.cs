@@ -343,12 +343,12 @@ namespace RensaTro.View.TopMenu
             }
             else if (item == logMenuItem)
             {
-                TrackManager.Instance.RecordEvent("其他", "公式指南", "顶部菜单-帮助-公式指南");
+                TrackManager.Instance.RecordEvent("其他", "日志文件", "顶部菜单-帮助-日志文件");
                 HelpEvent?.Invoke(HelpMenuType.Log);
             }
             else if (item == helpLatexMenuItem)
             {
-                TrackManager.Instance.RecordEvent("其他", "日志文件", "顶部菜单-帮助-日志文件");
+                TrackManager.Instance.RecordEvent("其他", "公式指南", "顶部菜单-帮助-公式指南");
                 HelpEvent?.Invoke(HelpMenuType.HelpLatex);
             }
             else if (item == logDataItem)
