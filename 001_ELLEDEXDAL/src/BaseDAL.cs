@@ -166,8 +166,8 @@ namespace ELLEDEX.DAL
         /// </summary>
         public virtual bool Exist(string identity)
         {
-            string sql = "select * from " + typeof(T).Name + " where identity = ?";
-            return dataManager.DataBase.CreateCommand(sql, identity).ExecuteScalar<T>() != null;
+            string sql = "select count(*) from " + typeof(T).Name + " where IDENTIFIER = ?";
+            return dataManager.DataBase.CreateCommand(sql, identity).ExecuteScalar<int>() > 0;
         }
 
         /// <summary>
