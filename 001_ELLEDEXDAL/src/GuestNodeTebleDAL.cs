@@ -104,13 +104,13 @@ namespace ELLEDEX.DAL
                     {
                         // childIds is a comma-separated id list, e.g. "a,b,c" without b becomes
                         // "a,c".
-                        var childIds = parent.childIds.Split(',').ToList();
+                        var childIds = string.IsNullOrEmpty(parent.childIds) ? new List<string>() : parent.childIds.Split(',').ToList();
                         childIds.Remove(sourceId);
                         parent.childIds = string.Join(",", childIds);
 
                         source.parentId = targetN.identifier;
 
-                        var childIds_n = targetN.childIds.Split(',').ToList();
+                        var childIds_n = string.IsNullOrEmpty(targetN.childIds) ? new List<string>() : targetN.childIds.Split(',').ToList();
                         childIds_n.Add(sourceId);
                         targetN.childIds = string.Join(",", childIds_n);
 
@@ -159,7 +159,7 @@ namespace ELLEDEX.DAL
         {
             // Returns only the ids of nodes whose NODETYPE is 4.
             string sqlCommand = string.Format("SELECT IDENTIFIER FROM NODETABLE WHERE NODETYPE = 4");
-            return dataManager.DataBase.CreateCommand(sqlCommand).ExecuteQuery<string>();
+            return dataManager.DataBase.CreateCommand(sqlCommand).ExecuteQuery<NodeTable>().Select(m => m.identifier).ToList();
         }
 
         /// <summary>
