@@ -102,6 +102,16 @@ namespace ELLEDEX.DAL
                 // Finds parents by a substring match on childIds, so an id contained inside a
                 // longer id also matches.
                 List<NodeTable> duplicateNodes = this.GetDuplicateParent(targetNode.identifier);
+                if (duplicateNodes != null)
+                {
+                    // Collected copies replace database rows, and parents that no longer list the
+                    // node are dropped.
+                    List<NodeTable> collected = lostNodeTables;
+                    duplicateNodes = duplicateNodes
+                        .Select(p => collected.Find(s => s.identifier.Equals(p.identifier)) ?? p)
+                        .Where(p => p.childIds != null && p.childIds.Contains(targetNode.identifier))
+                        .ToList();
+                }
 
                 NodeTable correctNode = null;
                 // A fix runs only when more than one node lists this id.
@@ -217,14 +227,14 @@ namespace ELLEDEX.DAL
                             if (!childIds.Contains(id))
                             {
                                 var n = this.GetModel(id);
-                                // Assumes every listed id exists and has childIds set; a null from
-                                // either throws.
-                                if (!n.childIds.Equals(curNode.identifier))
+                                // A listed id with no stored node is skipped.
+                                if (n != null && !curNode.identifier.Equals(n.parentId))
                                 {
-                                    // The listed child's childIds is set here, but that node is
-                                    // never added to lostNodeTables.
-                                    n.childIds = curNode.identifier;
+                                    // The listed child's parentId is set here and the node is
+                                    // added to lostNodeTables.
+                                    n.parentId = curNode.identifier;
                                     childIds.Add(n.identifier);
+                                    lostNodeTables.Add(n);
                                 }
                             }
                         }
