@@ -162,8 +162,8 @@ namespace ELLEDEX.DAL
         /// <returns>存在与否，true 为存在</returns>
         public virtual bool Exist(string identity)
         {
-            var sql = "select * from " + typeof(T) + " where identity = ?";
-            return dataManager.DataBase.CreateCommand(sql, identity).ExecuteScalar<T>() != null;
+            var sql = "select count(*) from " + typeof(T).Name + " where IDENTIFIER = ?";
+            return dataManager.DataBase.CreateCommand(sql, identity).ExecuteScalar<int>() > 0;
         }
         /// <summary>
         /// 获取指定 ID 的记录
