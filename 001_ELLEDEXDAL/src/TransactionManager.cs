@@ -1,6 +1,7 @@
 using ELLEDEX.Constant.Enums;
 using SQLite;
 using System;
+using System.Collections.Generic;
 
 namespace ELLEDEX.DAL
 {
@@ -11,30 +12,50 @@ namespace ELLEDEX.DAL
     {
         private IDataManager dataManager;
 
+        /// <summary>
+        /// Connections whose transaction an ExecuteTransaction call on this thread opened and is
+        /// still running.
+        /// </summary>
+        [ThreadStatic]
+        private static HashSet<SQLiteConnection> opened;
+
         public bool ExecuteTransaction(Action action)
         {
             var db = this.dataManager.DataBase;
+            var joined = db.IsInTransaction && opened != null && opened.Contains(db);
             try
             {
-                // Nested calls join the outer transaction and leave commit and rollback to whoever
-                // opened it.
+                // Nested calls join the outer transaction. Inside an outer ExecuteTransaction a
+                // failure is rethrown, so that call rolls back and returns false.
                 if (db.IsInTransaction)
                 {
                     action.Invoke();
                     return true;
                 }
                 db.BeginTransaction();
-                action.Invoke();
+                (opened ??= new HashSet<SQLiteConnection>()).Add(db);
+                try
+                {
+                    action.Invoke();
+                }
+                finally
+                {
+                    opened.Remove(db);
+                }
                 db.Commit();
                 return true;
             }
             catch (Exception ex)
             {
+                if (joined)
+                {
+                    throw;
+                }
                 Infrastructure.Log.Logger.LogException("事务性保存出错 ！", ex);
                 try
                 {
-                    // This also rolls back an outer transaction when the failure happened in a
-                    // nested call.
+                    // Also rolls back a transaction opened by BeginTransaction that this call
+                    // joined.
                     db.Rollback();
                 }
                 catch (Exception exception)
