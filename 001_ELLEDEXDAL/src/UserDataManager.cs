@@ -56,7 +56,7 @@ namespace ELLEDEX.DAL
                     try
                     {
                         // If this fails, DataBase stays null, the next lines throw, and the outer
-                        // catch leaves any earlier instance in place.
+                        // catch clears any earlier instance.
                         dataManager.DataBase = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
                     }
                     catch (Exception ex)
@@ -73,6 +73,7 @@ namespace ELLEDEX.DAL
             catch (Exception ex)
             {
                 Logger.LogException("create user database error ！", ex);
+                _mg = null;
             }
 
             return _mg as UserDataManager;
