@@ -273,8 +273,8 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
                         isFirstColumn = false;
 
                         result.AddDataWithCellInfo(cellInfo, offset);
-                        // Assumes txt is not null; an empty cell adds nothing to the offset.
-                        offset += cellInfo.txt.Length;
+                        // A null or empty cell text adds nothing to the offset.
+                        offset += cellInfo.txt?.Length ?? 0;
                     }
                 }
             }
