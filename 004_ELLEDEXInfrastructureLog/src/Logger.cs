@@ -30,8 +30,7 @@ namespace ELLEDEX.Infrastructure.Log {
         /// <param name="message">信息</param>
         /// <param name="exception">异常</param>
         public static void LogFatal(string message, Exception exception = null) {
-            // Routes through Log, whose Fatal case passes only the message, so an exception given
-            // here is not recorded.
+            // Routes through Log, whose Fatal case appends the exception's text to the message.
             Log(message, MessageType.Fatal, exception);
         }
 
@@ -130,9 +129,8 @@ namespace ELLEDEX.Infrastructure.Log {
                     break;
 
                 case MessageType.Fatal:
-                    // Only the message is passed, so the exception is dropped and an empty message
-                    // writes nothing.
-                    LogUtil.Fatal(message);
+                    // The exception's full text, stack trace included, is appended to the message.
+                    LogUtil.Fatal(exception == null ? message : message + Environment.NewLine + exception.ToString());
                     break;
             }
         }
