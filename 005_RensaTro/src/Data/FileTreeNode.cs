@@ -1175,7 +1175,7 @@ namespace RensaTro.Data
                 {
                     // This branch checks the parent's siblings (the grandparent's children), not
                     // this node's siblings. Any of them at Modified or above stops it.
-                    foreach (var treenode in Parent.Parent.Children)
+                    foreach (var treenode in Parent.Parent?.Children ?? Enumerable.Empty<FileTreeNode>())
                     {
                         if (treenode.FileState >= FileMarkState.Modified)
                         {
