@@ -1201,7 +1201,7 @@ namespace RensaTro.Data
         {
             while (PreFileIDs.Count > 0)
             {
-                var id = PreFileIDs.Last();
+                var id = PreFileIDs.Peek();
                 var node = GetTreeNode(id);
 
                 if (node != null)
@@ -1219,7 +1219,7 @@ namespace RensaTro.Data
         {
             while (NextFileIDs.Count > 0)
             {
-                var id = NextFileIDs.Last();
+                var id = NextFileIDs.Peek();
                 var node = GetTreeNode(id);
                 if (node != null)
                 {
