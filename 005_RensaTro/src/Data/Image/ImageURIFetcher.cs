@@ -254,6 +254,7 @@ namespace RensaTro.Data.Image
                         item.Cancel();
                     }
                     FetchingTaskPool.Clear();
+                    this.isFetchingNonRenderingImageURIs = false;
                 }
                 // The flag is reset on both the normal and the exception path so later queue
                 // changes are handled again.
@@ -456,20 +457,25 @@ namespace RensaTro.Data.Image
                 // the newest queued task and starts it, so batches run one after another. The
                 // update below runs on the pool task's thread, after the next batch may already
                 // have started.
-                this.FetchingTaskPool.Remove(imageURIFetchTask);
+                lock (this.locker)
+                {
+                    this.FetchingTaskPool.Remove(imageURIFetchTask);
+                }
                 this.UpdateNodesImageURIInfo(imageURIInfo);
             };
-            // Starting the request before adding to the pool keeps the Add from raising the pool's
-            // change handler with a Remove; only Remove actions there start the next queued task,
-            // so this Add starts nothing else.
-            if (FetchingTaskPool.Count == 0)
+            // The task is added to the pool before its request starts; only Remove actions in the
+            // pool's change handler start the next queued task, so this Add starts nothing else.
+            lock (this.locker)
             {
-                imageURIFetchTask.FetchImageURIFromRemoteServer();
-                FetchingTaskPool.Add(imageURIFetchTask);
-            }
-            else
-            {
-                ImageURIFetchTaskQueue.Add(imageURIFetchTask);
+                if (FetchingTaskPool.Count == 0)
+                {
+                    FetchingTaskPool.Add(imageURIFetchTask);
+                    imageURIFetchTask.FetchImageURIFromRemoteServer();
+                }
+                else
+                {
+                    ImageURIFetchTaskQueue.Add(imageURIFetchTask);
+                }
             }
         }
 
