@@ -205,24 +205,29 @@ namespace RensaTro.Data.Image
                 // that has failed 3 times moves to FailedImageUploadModels.
                 imageUploadTask.ImageUploadCallback = (successImages, failedImages) =>
                 {
-                    if (failedImages != null && failedImages.Count > 0)
+                    lock (locker)
                     {
-                        UpdateErrorInfo(failedImages);
+                        if (failedImages != null && failedImages.Count > 0)
+                        {
+                            UpdateErrorInfo(failedImages);
 
-                        var notRetryimages = failedImages.FindAll(p => p.FailedTimes < ImageUploadRetryTimes);
-                        var outOfRetryImages = failedImages.FindAll(p => p.FailedTimes >= ImageUploadRetryTimes);
+                            var notRetryimages = failedImages.FindAll(p => p.FailedTimes < ImageUploadRetryTimes);
+                            var outOfRetryImages = failedImages.FindAll(p => p.FailedTimes >= ImageUploadRetryTimes);
 
-                        ImageUploadModels.AddRange(notRetryimages);
-                        FailedImageUploadModels.AddRange(outOfRetryImages);
-                    }
+                            ImageUploadModels.AddRange(notRetryimages);
+                            FailedImageUploadModels.AddRange(outOfRetryImages);
+                        }
 
-                    if (successImages != null && successImages.Count > 0)
-                    {
-                        UpdateImageUploadInfo(successImages);
+                        if (successImages != null && successImages.Count > 0)
+                        {
+                            UpdateImageUploadInfo(successImages);
+                        }
                     }
 
                     // This must be the last step. The removal triggers StartNewUploadingTask,
                     // which expects the retry lists and node updates to be complete already.
+                    // It runs outside the lock, because the status events it publishes wait for
+                    // the UI thread.
                     UploadingTaskPool.Remove(imageUploadTask);
                 };
 
@@ -237,22 +242,26 @@ namespace RensaTro.Data.Image
         /// </summary>
         private void StartNewUploadingTask()
         {
-            int waitingCount = ImageUploadModels.Count;
-            foreach (var item in UploadingTaskPool)
+            int waitingCount;
+            lock (locker)
             {
-                waitingCount += item.UploadImages.Count;
-            }
-
-            while (UploadingTaskPool.Count < MaxUploadTaskCount)
-            {
-                ImageUploadTask imageUploadtask = GetImageUploadTask();
-                if (imageUploadtask == null)
+                waitingCount = ImageUploadModels.Count;
+                foreach (var item in UploadingTaskPool)
                 {
-                    break;
+                    waitingCount += item.UploadImages.Count;
                 }
 
-                UploadingTaskPool.Add(imageUploadtask);
-                imageUploadtask.StartUpload();
+                while (UploadingTaskPool.Count < MaxUploadTaskCount)
+                {
+                    ImageUploadTask imageUploadtask = GetImageUploadTask();
+                    if (imageUploadtask == null)
+                    {
+                        break;
+                    }
+
+                    UploadingTaskPool.Add(imageUploadtask);
+                    imageUploadtask.StartUpload();
+                }
             }
 
             Dictionary<string, int> dictionary = new Dictionary<string, int>();
@@ -458,13 +467,16 @@ namespace RensaTro.Data.Image
 
             EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<ImageUploadingStatusEvent>().Publish(dictionary);
 
-            if (UploadingTaskPool.Count < MaxUploadTaskCount)
+            lock (locker)
             {
-                ImageUploadTask imageUploadtask = GetImageUploadTask();
-                if (imageUploadtask != null)
+                if (UploadingTaskPool.Count < MaxUploadTaskCount)
                 {
-                    UploadingTaskPool.Add(imageUploadtask);
-                    imageUploadtask.StartUpload();
+                    ImageUploadTask imageUploadtask = GetImageUploadTask();
+                    if (imageUploadtask != null)
+                    {
+                        UploadingTaskPool.Add(imageUploadtask);
+                        imageUploadtask.StartUpload();
+                    }
                 }
             }
 
