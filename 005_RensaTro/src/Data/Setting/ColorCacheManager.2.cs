@@ -89,7 +89,7 @@ namespace RensaTro.Data.Setting
             var bgCache = ConfigHelper.GetNodeBackColorCache();
             var bdCache = ConfigHelper.GetNodeBorderColorCache();
             var lineCache = ConfigHelper.GetLineColorCache();
-            var mapBackCache = ConfigHelper.GetNodeBackColorCache();
+            var mapBackCache = ConfigHelper.GetMapBackColorCache();
             _bgItems = GetItemFromString(bgCache, false);
             if (_bgItems.Count < CacheCount)
             {
@@ -109,7 +109,7 @@ namespace RensaTro.Data.Setting
             }
 
 
-            _mapItems = GetItemFromString(lineCache, false);
+            _mapItems = GetItemFromString(mapBackCache, false);
             if (_mapItems.Count < CacheCount)
             {
                 _mapItems = LoadDefaultBGItem();
