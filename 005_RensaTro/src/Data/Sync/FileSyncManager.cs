@@ -67,6 +67,7 @@ namespace RensaTro.Data.Sync
         private bool _syncRunning;
         private bool _isConflictExist;
         private bool _syncByHand = false;
+        private MapModel _syncedRootMap;
         private string FileSyncStartTime = string.Empty;
         private string FileCompareFinishedTime = string.Empty;
         private string DataUploadStartTime = string.Empty;
@@ -317,6 +318,10 @@ namespace RensaTro.Data.Sync
                                 if (code == TaskStatusCode.Success)
                                 {
                                     BuildNewFileTree(localRootMap, cloudRootMap, compareResultModel, syncFailed);
+                                    if (!_syncRunning)
+                                    {
+                                        return;
+                                    }
                                     // Whenever anything is saved or uploaded, the root map must
                                     // also be in one of the lists, so its child list and upload
                                     // time are persisted with the children. NeedSaveMaps is
@@ -381,6 +386,7 @@ namespace RensaTro.Data.Sync
                             string message = LanguageHelper.GetValue("AutomaticSyncFailed");
                             SyncFailed(message, TaskStatusCode.UnknowError, syncFailed);
                             Logger.LogException("自动同步失败！", exce);
+                            _syncRunning = false;
                         }
                     }
                     else
@@ -390,7 +396,12 @@ namespace RensaTro.Data.Sync
                     }
                     return true;
                 });
-            });
+            }).ContinueWith(t =>
+            {
+                Logger.LogException("自动同步中出错！", t.Exception);
+                SyncFailed(LanguageHelper.GetValue("AutoSyncError"), TaskStatusCode.UnknowError, syncFailed);
+                _syncRunning = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -588,6 +599,7 @@ namespace RensaTro.Data.Sync
 
             CheckRelationship(localRootMap, compareResultModel);
 
+            _syncedRootMap = localRootMap;
             CompareRenderingFilesWithSyncedFiles(RenderingRootMap, localRootMap, compareResultModel);
 
             if (!ConfilctFileMark(localRootMap, cloudRootMap, compareResultModel, syncFailed))
@@ -679,10 +691,10 @@ namespace RensaTro.Data.Sync
 
                 if (syncedMapModel == null)
                 {
-                    MapModel parentMapModel = syncedMapModel.RootFileModel.GetAllMapModel().FirstOrDefault(p => p.Identifier.Equals(renderingMapModel.ParentId));
+                    MapModel parentMapModel = _syncedRootMap.GetAllMapModel().FirstOrDefault(p => p.Identifier.Equals(renderingMapModel.ParentId));
                     if (parentMapModel == null)
                     {
-                        parentMapModel = syncedMapModel.RootFileModel;
+                        parentMapModel = _syncedRootMap;
                     }
                     int renderingMapIndex = renderingMapModel.ParentFileModel.ChildFileModels.IndexOf(renderingMapModel);
                     if (renderingMapIndex >= 0 && renderingMapIndex <= parentMapModel.ChildFileModels.Count)
@@ -975,6 +987,7 @@ namespace RensaTro.Data.Sync
                         if (!DeleteCloudTopMapIfNeed(localRootMap.GetAllMapModel(), compareResultModel))
                         {
                             callback?.Invoke(TaskStatusCode.FailedDeleteFile, false, LanguageHelper.GetValue("FailedDeleteFileCloud"));
+                            return;
                         }
                         UploadLocalData2Cloud(compareResultModel.NeedUploadMaps, out DataUploadResult dataUploadResult);
                         string userEmail = dataUploadResult.UserEmail;
