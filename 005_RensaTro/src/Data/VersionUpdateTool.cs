@@ -72,8 +72,7 @@ namespace RensaTro.Data {
 
         private static void DelayCheckVersion() {
             if (!ShowUpdateInformationFromIni()) {
-                Thread.Sleep(CheckVersionTime);
-                CheckVersion();
+                Task.Delay(CheckVersionTime).ContinueWith(_ => CheckVersion());
             }
         }
 
@@ -218,6 +217,14 @@ namespace RensaTro.Data {
         }
 
         private static void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
+            if (e.Cancelled || e.Error != null) {
+                try {
+                    File.Delete(savefile);
+                } catch {
+                    // ignored
+                }
+                return;
+            }
             if (File.Exists(savefile)) {
                 try {
                     FileStream fs = File.Open(savefile, FileMode.Open);
