@@ -268,7 +268,8 @@ namespace RensaTro.UserAccount
             //获取token
             var loginContentInfo = JsonConvert.DeserializeObject<LoginContentJsonModel>(stringBuilder.ToString());
 
-            User.Instance.LenovoToken = loginContentInfo.LoginInfo.Token;
+            if (loginContentInfo?.LoginInfo != null)
+                User.Instance.LenovoToken = loginContentInfo.LoginInfo.Token;
         }
 
         /// <summary>
