@@ -222,6 +222,7 @@ public partial class CenterPanel : Grid, INotifyPropertyChanged
         // Ctrl the wheel is left to the ScrollViewer.
         if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
         {
+            e.Handled = true;
             if (e.Delta > 0)
             {
                 ZoomIn();
