@@ -248,6 +248,7 @@ namespace RensaTro.View.Cloud
 
                     CloudDataInfo cloudDataInfo = ServerSessionUtil.RequestDataInfoList(User.Instance,out var requestResult1);
 
+                    ServerState = requestResult1.State;
                     string SubState = requestResult1.State;
 
                     if (!string.IsNullOrEmpty(ServerState) && ServerState.Equals("200") &&
