@@ -434,7 +434,9 @@ namespace RensaTro.View.Cloud
             else if (errCode.Equals("204") || errCode.Equals("205") || errCode.Equals("206"))
             {
               MessageBox.Show("登录信息已过期，请重新登录后在试");
-              EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<LoginNotify>().Publish(false);
+              Application.Current?.Dispatcher.Invoke(() => {
+                EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<LoginNotify>().Publish(false);
+              });
             }
             else
             {
