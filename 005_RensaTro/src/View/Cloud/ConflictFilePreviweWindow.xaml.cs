@@ -186,7 +186,7 @@ namespace RensaTro.View.Cloud
                             if (mapModels != null && mapModels.Count > 0)
                             {
                                 var rootMaps = mapModels.FirstOrDefault().RootFileModel?.GetAllMapModel();
-                                this.CloudConflictMap = rootMaps.FirstOrDefault(m => m.identifier.Equals(MapModel.identifier));
+                                this.CloudConflictMap = rootMaps?.FirstOrDefault(m => m.identifier.Equals(MapModel.identifier));
                                 this.LocalConflictMap = MapModel;
                             }
                         }
@@ -195,6 +195,8 @@ namespace RensaTro.View.Cloud
                         {
                             this.Dispatcher.Invoke(() =>
                             {
+                                if (conflictFilePreviweWindow == null)
+                                    return;
                                 // The folder view is used if either side has child files;
                                 // otherwise both maps are drawn directly.
                                 if ((this.CloudConflictMap.ChildFileModels != null && this.CloudConflictMap.ChildFileModels.Count > 0)
@@ -454,6 +456,8 @@ namespace RensaTro.View.Cloud
                 {
                     Application.Current?.Dispatcher.Invoke(new Action(async () =>
                     {
+                        if (conflictFilePreviweWindow == null)
+                            return;
                         if (success)
                         {
                             if (mapModel.RootNodeModel == null)
