@@ -196,8 +196,8 @@ namespace RensaTro.View.Formula
 
         /// <summary>
         /// Picks the next item, or the previous one when the removed item is last. With 4 items,
-        /// removing index 3 gives 2 and removing index 1 gives 2. A result of 0 is rejected by the
-        /// check below, so the first item is never returned.
+        /// removing index 3 gives 2 and removing index 1 gives 2. A negative result is rejected by
+        /// the check below, so null is returned only when no other item remains.
         /// </summary>
         private FormulaGroupModel GetNearestItem(FormulaGroupModel obj)
         {
@@ -211,7 +211,7 @@ namespace RensaTro.View.Formula
             {
                 emailID = indexCounter + 1;
             }
-            if (emailID > 0 && emailID <= (this.formulaGroupModels.Count - 1))
+            if (emailID >= 0 && emailID <= (this.formulaGroupModels.Count - 1))
                 return this.formulaGroupModels[emailID];
             return null;
         }
