@@ -34,8 +34,9 @@ namespace RensaTro.View.Formula.Latex
         {
             double nStart = Position.Y;
             double nEnd = nStart + GetHeight();
-            // Both ends are exclusive, so an offset exactly on a boundary matches no view.
-            if (offset > nStart && offset < nEnd)
+            // The start is inclusive and the end exclusive, so a boundary offset matches the view
+            // that starts there.
+            if (offset >= nStart && offset < nEnd)
                 return this;
             return null;
         }
@@ -110,7 +111,7 @@ namespace RensaTro.View.Formula.Latex
         {
             double nStart = Position.Y;
             double nEnd = nStart + Title.ActualHeight;
-            if (offset > nStart && offset < nEnd)
+            if (offset >= nStart && offset < nEnd)
                 return this;
             foreach (LatexHelpSubItemView item in this.Children)
             {
