@@ -149,7 +149,8 @@ namespace RensaTro.View.Formula
         {
             TreeViewItem item = LatexHelpGroup.ShareInstance().getTreeViewItem(nID);
             if (item == null) return;
-            TreeView_Selected_From = strFrom;
+            if (!item.IsSelected)
+                TreeView_Selected_From = strFrom;
             item.IsSelected = true;
             item.BringIntoView();
         }
