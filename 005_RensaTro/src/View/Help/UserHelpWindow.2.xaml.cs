@@ -33,7 +33,10 @@ namespace RensaTro.View.Help
             versionBlock.Text = string.Format("版本 {0}",version);
             helpStack.MouseDown += (s,e) => 
             {
-                this.DragMove();
+                if (e.ChangedButton == MouseButton.Left)
+                {
+                    this.DragMove();
+                }
             };
 
             // One-second window for the version easter egg: each tick either records new clicks or
