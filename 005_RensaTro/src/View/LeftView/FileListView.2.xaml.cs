@@ -2098,6 +2098,7 @@ namespace RensaTro.View.LeftView
 					}
 					var filepaths = ZipHelper.GetInstance().UnZip(path, tempPath);
 					var name = Path.GetFileNameWithoutExtension(path);
+					var callbackInvoked = false;
 					foreach (var filePath in filepaths)
 					{
 						// Every unzipped path that contains "json" is parsed, so the callback can
@@ -2123,12 +2124,14 @@ namespace RensaTro.View.LeftView
 
 										reader.Dispose();
 										reader.Close();
+										callbackInvoked = true;
 										callback?.Invoke(true, model);
 									}
 								}
 								catch (Exception ex)
 								{
 									Logger.LogException("GetExportModelFromFile", ex);
+									callbackInvoked = true;
 									callback?.Invoke(false, null);
 								}
 								finally
@@ -2138,6 +2141,10 @@ namespace RensaTro.View.LeftView
 								}
 							}
 						}
+					}
+					if (!callbackInvoked)
+					{
+						callback?.Invoke(false, null);
 					}
 				}
 				catch (Exception ex)
@@ -2393,11 +2400,11 @@ namespace RensaTro.View.LeftView
 							// among the top-level nodes or the parent's children.
 							if (treeNode.Parent == null)
 							{
-								FileMG.Nodes.Find(p => p.MapModel.Identifier == originalFile.Identifier).SetFileTip();
+								FileMG.Nodes.Find(p => p.MapModel.Identifier == originalFile.Identifier)?.SetFileTip();
 							}
 							else
 							{
-								treeNode.Parent.Children.FirstOrDefault(p => p.MapModel.Identifier == originalFile.Identifier).SetFileTip();
+								treeNode.Parent.Children.FirstOrDefault(p => p.MapModel.Identifier == originalFile.Identifier)?.SetFileTip();
 							}
 						}
 						else if (mapModel.ConflictFile != null)
