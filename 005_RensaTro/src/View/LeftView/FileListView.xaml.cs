@@ -2226,6 +2226,7 @@ namespace RensaTro.View.LeftView
                     #endregion
                     else
                     {
+                        bool callbackInvoked = false;
                         foreach (string tempFile in unzipFilePaths)
                         {
                             if (tempFile.Contains("json"))
@@ -2245,12 +2246,14 @@ namespace RensaTro.View.LeftView
                                             }
                                             streamReader.Dispose();
                                             streamReader.Close();
+                                            callbackInvoked = true;
                                             callback?.Invoke(true, model);
                                         }
                                     }
                                     catch (Exception e)
                                     {
                                         Logger.LogException("GetExportModelFromFile", e);
+                                        callbackInvoked = true;
                                         callback?.Invoke(false, null);
                                     }
                                     finally
@@ -2261,6 +2264,10 @@ namespace RensaTro.View.LeftView
                                     }
                                 }
                             }
+                        }
+                        if (!callbackInvoked)
+                        {
+                            callback?.Invoke(false, null);
                         }
                     }
 
@@ -2279,7 +2286,8 @@ namespace RensaTro.View.LeftView
 
         /// <summary>
         /// Reads the last extracted path containing "content.json". Only the first sheet is
-        /// converted, and it is titled with the file name.
+        /// converted, and it is titled with the file name. When nothing is converted the callback
+        /// gets false.
         /// </summary>
         private void AnalysisXMind(List<string> unzipFilePaths, string fileName, UnzipRensaTroFileCallback callback)
         {
@@ -2303,6 +2311,7 @@ namespace RensaTro.View.LeftView
                             {
                                 callback(true, model);
                             }
+                            return;
                         }
                     }
                     catch (Exception ex)
@@ -2312,6 +2321,7 @@ namespace RensaTro.View.LeftView
                         {
                             callback(false, null);
                         }
+                        return;
                     }
                     finally
                     {
@@ -2321,6 +2331,7 @@ namespace RensaTro.View.LeftView
 
                 }
             }
+            callback?.Invoke(false, null);
         }
         #endregion
         /// <summary>
