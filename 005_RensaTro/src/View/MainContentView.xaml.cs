@@ -917,7 +917,7 @@ namespace RensaTro.View
 			var childMapList = map.ChildFileModels;
 			if (childMapList != null && childMapList.Any())
 			{
-				foreach (var mapModel in childMapList)
+				foreach (var mapModel in childMapList.ToList())
 				{
 					RestoreModelCheckAll(mapModel);
 				}
