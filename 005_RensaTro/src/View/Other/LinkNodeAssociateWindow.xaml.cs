@@ -191,6 +191,7 @@ namespace RensaTro.View.Other
                     searchStr = searchStr.Insert(searchStr.Length, ".");
                     linkInputBox.Text = searchStr;
                     linkInputBox.SelectionStart = linkInputBox.Text.Length;
+                    return;
                 }
                 if (LinkNodeManager.GetInstance().CheckTargetStringIsUri(searchStr))
                 {
