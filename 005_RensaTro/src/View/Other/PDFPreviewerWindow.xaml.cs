@@ -122,10 +122,10 @@ namespace RensaTro.View.Other
 
             drawingCanvas.AddVisual(drawingVisual);
 
-            // The layout transform applies the same ratio to the drawing, so it fills the resized
-            // page.
-            scaleTransform.ScaleX = ratio;
-            scaleTransform.ScaleY = ratio;
+            // The layout transform applies the same ratio and DPI factors to the drawing, so it fills
+            // the resized page.
+            scaleTransform.ScaleX = ratio / m_scaleX;
+            scaleTransform.ScaleY = ratio / m_scaleY;
         }
 
         private void NoWaterMark_Checked(object sender, RoutedEventArgs e)
