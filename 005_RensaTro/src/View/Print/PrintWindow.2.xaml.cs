@@ -400,7 +400,7 @@ namespace RensaTro.View.Print
         {
             try
             {
-                if (currPrintNode == PrintNode.SingleNode)
+                if (currPrintNode == PrintNode.SingleNode && _printNode != null)
                 {
                     coverBorder.Visibility = Visibility.Collapsed;
                     if (_map == null || _printNode == null)
@@ -428,9 +428,9 @@ namespace RensaTro.View.Print
                     }
 
                     textPageCount = 1;
-                    // The copy count on the shared print ticket is set to 1 here whenever a branch
-                    // image is ready.
-                    printDialog.PrintTicket.CopyCount = textPageCount;
+                    // The copy count on the shared print ticket follows the copies box whenever a
+                    // branch image is ready.
+                    printDialog.PrintTicket.CopyCount = (int)printCopies.Value;
                     pageCounter.Text = "共打印" + textPageCount + "页";
 
                     return;
@@ -961,6 +961,8 @@ namespace RensaTro.View.Print
             SetNumControl(this.pageFrom, from_temp);
             SetNumControl(this.pageTo, to_temp);
             SetNumControl(this.printCopies, 1);
+            this.printCopies.Value = 1;
+            printDialog.PrintTicket.CopyCount = 1;
             cbRange.SelectedIndex = 0;
             printDialog.PageRange = new PageRange(from_temp, to_temp);
         }
