@@ -474,6 +474,12 @@ namespace RensaTro.View.Print
                 else
                 {
 
+                    if (currPrintModel == PrintModel.Text)
+                    {
+                        textPageCount = 0;
+                        TextModeBtn_Click(this, null);
+                        return;
+                    }
                     // Image mode prints a single page, so the size, orientation and range controls
                     // are hidden.
                     this.gridPageSize.Visibility = Visibility.Collapsed;
@@ -794,6 +800,7 @@ namespace RensaTro.View.Print
         {
             // Only sizes that the queue supports and pageSizeDictionary names are offered. The
             // current ticket size is preselected only when it is among them.
+            if (printDialog.PrintQueue == null) return;
             allPageSizeList = printDialog.PrintQueue.GetPrintCapabilities().PageMediaSizeCapability.ToList();
             var curMediaSize = printDialog.PrintTicket.PageMediaSize;
 
