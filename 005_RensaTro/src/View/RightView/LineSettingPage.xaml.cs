@@ -249,7 +249,7 @@ namespace RensaTro.View.RightView
             {
                 pickType = ColorPickType.Line;
                 //如果是节点线的颜色快速设置列表传递了点击的事件，则保存当前选择的item的实例
-                selectedBrush = Utils.BrushFromArgbStr(LineColor);
+                selectedBrush = Utils.BrushFromRgbaStr(LineColor);
 
                 item = lineColorPickerList.SelectedItem as ColorPickerItem;
             }
