@@ -608,6 +608,7 @@ namespace RensaTro.View.RightView
             }
             int index = this.themeTypeBox.SelectedIndex;
             MapLayoutType layoutType = this.GetCurrLayoutType(index);
+            this.CurrentMapLayoutIndex = index;
             this.SetCurrentLayout(layoutType, false, 0);
         }
 
