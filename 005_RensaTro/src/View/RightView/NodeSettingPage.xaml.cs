@@ -497,7 +497,7 @@ namespace RensaTro.View.RightView
         {
             // Nothing is sent until a background colour has been picked once through the palette,
             // which is what sets SelectedBackground.
-            if (string.IsNullOrEmpty(CustomAttribute.SelectedBackground))
+            if (CustomAttribute == null || string.IsNullOrEmpty(CustomAttribute.SelectedBackground))
             {
                 return;
             }
@@ -509,7 +509,7 @@ namespace RensaTro.View.RightView
         {
             // Nothing is sent until a foreground colour has been picked once through the palette,
             // which is what sets SelectedForeground.
-            if (string.IsNullOrEmpty(CustomAttribute.SelectedForeground))
+            if (CustomAttribute == null || string.IsNullOrEmpty(CustomAttribute.SelectedForeground))
             {
                 return;
             }
