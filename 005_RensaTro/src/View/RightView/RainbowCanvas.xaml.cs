@@ -83,6 +83,8 @@ namespace RensaTro.View.RightView
             // gives 16.67 each, so the strip ends at 100.02 rather than exactly 100.
             var left = 0.0;
 
+            mCanvas.Children.Clear();
+
             foreach (var item in brushes)
             {
                 Rectangle rectangle = new Rectangle();
