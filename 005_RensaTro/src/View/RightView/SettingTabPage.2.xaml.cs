@@ -371,7 +371,7 @@ namespace RensaTro.View.RightView
             this.RightSettingLabel.Text = bShowCell ? ("节点样式") : mRightPageName;
 
             //根据条件设定样式，最多只有一个为真
-            ShowCellSetting(bShowNodePage, bShowCell, bShowLine);
+            ShowCellSetting(bShowNodePage, bShowCell, bShowLine || bShowSummary);
         }
 
         /// <summary>
