@@ -108,6 +108,7 @@ namespace RensaTro.View.RightView {
             picker.Confirmed += (a, b) => {
                 //如果没有做任何修改
                 if (defaultSelectedBrush != null && picker.SelectedBrush == defaultSelectedBrush) {
+                    window.Close();
                     return;
                 }
                 SolidColorBrush defaultBrush = picker.SelectedBrush;
@@ -184,10 +185,9 @@ namespace RensaTro.View.RightView {
             if (top + 600 > SystemParameters.PrimaryScreenHeight) {
                 top = SystemParameters.PrimaryScreenHeight - 600;
             }
-            // The clamped screen position is turned back into an offset from the owner window's
-            // corner before it is assigned.
-            tx = left - win.Left;
-            ty = top - win.Top;
+            // The clamped screen position is assigned as is.
+            tx = left;
+            ty = top;
             
             window.Left = tx;
             window.Top = ty;
