@@ -442,6 +442,7 @@ namespace RensaTro.View.RightView
             if (skinIndex != CurrentMapSkinIndex || layoutType != CurrentMapLayoutType)
             {
                 MapLayoutType oldLayoutType = CurrentMapLayoutType;
+                int oldSkinIndex = CurrentMapSkinIndex;
                 CurrentMapSkinIndex = skinIndex;
                 CurrentMapLayoutType = layoutType;
 
@@ -492,12 +493,14 @@ namespace RensaTro.View.RightView
                                     // still fall through to the tracking, UpdateCurrentSkinLayout
                                     // and RecordEnterChangeSkin calls below.
                                     SkinChangeCancel();
+                                    CurrentMapSkinIndex = oldSkinIndex;
                                     CurrentMapLayoutType = oldLayoutType;
                                     break;
                                 default:
                                     // An unexpected result also rolls back, but it returns at once
                                     // and skips ThemeSource refresh and all tracking.
                                     SkinChangeCancel();
+                                    CurrentMapSkinIndex = oldSkinIndex;
                                     CurrentMapLayoutType = oldLayoutType;
                                     return;
                             }
