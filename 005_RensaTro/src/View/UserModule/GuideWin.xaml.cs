@@ -95,6 +95,11 @@ namespace RensaTro.View.UserModule
         /// </summary>
         private void Hit_nextHintEvent()
         {
+            if (index >= list.Count)
+            {
+                this.Close();
+                return;
+            }
             if (list[index - 1] != null)
             {
                 this.can.Children.Clear();
