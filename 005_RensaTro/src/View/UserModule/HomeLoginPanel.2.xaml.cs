@@ -126,9 +126,10 @@ namespace RensaTro.View.UserModule
                 {
                     Logger.LogException("用户登录时出错！", ex);
                     MessageBox.Show(ex.Message);
+                    return;
                 }
 
-                // If the call threw, returnResult is still empty and state becomes null.
+                // If the call threw, the method has already returned above.
                 state = returnResult.FirstOrDefault();
                 string loginToken = returnResult.LastOrDefault();
                 // Only "200" counts as signed in; a token is also required before the user is
