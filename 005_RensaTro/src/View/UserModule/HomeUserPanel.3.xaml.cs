@@ -253,8 +253,8 @@ namespace RensaTro.View.UserModule
                 return;
             SyncEnabled = false;
 
-            // These buttons stay disabled until the full-success, download-failure or no-data path
-            // re-enables them.
+            // These buttons stay disabled until the full-success, download-failure, save-failure or
+            // no-data path re-enables them.
             UpdateControlState(false);
 
             userInfoPanel.retryBtn.Visibility = Visibility.Collapsed;
@@ -320,6 +320,7 @@ namespace RensaTro.View.UserModule
                                     userInfoPanel.UpdateDescription("下载失败，请重试！", ELLEDEX.Infrastructure.Utils.ColorFromRgbStr("#FE6756"));
                                     userInfoPanel.UpdateProgress(0, false);
                                     userInfoPanel.retryBtn.Visibility = Visibility.Visible;
+                                    UpdateControlState(true);
                                 });
                                 return;
                             }
@@ -342,6 +343,7 @@ namespace RensaTro.View.UserModule
                                         userInfoPanel.UpdateDescription("下载失败，请重试！", ELLEDEX.Infrastructure.Utils.ColorFromRgbStr("#FE6756"));
                                         userInfoPanel.UpdateProgress(0, false);
                                         userInfoPanel.retryBtn.Visibility = Visibility.Visible;
+                                        UpdateControlState(true);
                                     });
                                     return;
                                 }
