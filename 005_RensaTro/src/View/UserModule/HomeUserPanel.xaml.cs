@@ -357,6 +357,8 @@ namespace RensaTro.View.UserModule
                                          this.userInfoPanel.UpdateProgress(0, false);
 
                                          this.userInfoPanel.retryBtn.Visibility = Visibility.Visible;
+
+                                         this.UpdateControlState(true);
                                      });
                                      return;
                                  }
@@ -378,6 +380,8 @@ namespace RensaTro.View.UserModule
                                              this.userInfoPanel.UpdateProgress(0, false);
 
                                              this.userInfoPanel.retryBtn.Visibility = Visibility.Visible;
+
+                                             this.UpdateControlState(true);
                                          });
                                          return;
                                      }
