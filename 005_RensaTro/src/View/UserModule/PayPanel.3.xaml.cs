@@ -42,8 +42,11 @@ namespace RensaTro.View.UserModule
         /// </summary>
         public void UpdateGoodsInfo(List<GoodsInfo> goodsInfos, UpdateCallBackHandler UpdateCallBack)
         {
-            imgQRCode.Source = null;
-            imgLoading.Visibility = Visibility.Visible;
+            this.Dispatcher.Invoke(() =>
+            {
+                imgQRCode.Source = null;
+                imgLoading.Visibility = Visibility.Visible;
+            });
             // There are only three package buttons, so at most three packages are supported; a
             // fourth would index past this list.
             var btns = new List<PricePackageControl>() { payBtn1, payBtn2, payBtn3 };
@@ -103,8 +106,11 @@ namespace RensaTro.View.UserModule
                     RequestPayLink(goodsInfo);
 
                     this.CurrentGoodsInfo = goodsInfos[0];
-                    this.DataContext = CurrentGoodsInfo;
-                    payBtn1.IsSelected = true;
+                    this.Dispatcher.Invoke(() =>
+                    {
+                        this.DataContext = CurrentGoodsInfo;
+                        payBtn1.IsSelected = true;
+                    });
                 }
             }
             //打开成功
