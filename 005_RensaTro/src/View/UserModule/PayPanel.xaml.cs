@@ -95,9 +95,12 @@ namespace RensaTro.View.UserModule
             }
             else
             {
-                // RedistributeData changes goodsInfos[0] in place and calls First(), so the list
-                // must not be empty here.
-                RedistributeData(goodsInfos);
+                // RedistributeData changes goodsInfos[0] in place and calls First(), so it runs
+                // only when the list has entries.
+                if (goodsInfos != null && goodsInfos.Count > 0)
+                {
+                    RedistributeData(goodsInfos);
+                }
                 payBtn0.Visibility = Visibility.Visible;
                 payBtn1.Visibility = Visibility.Collapsed;
             }
@@ -107,7 +110,7 @@ namespace RensaTro.View.UserModule
             List<PricePackageControl> packageControls = new List<PricePackageControl>() { payBtn0, payBtn1, payBtn2, payBtn3 };
             int index = 0;
             bool hasSelect = false;
-            if (goodsInfos.Count > 0)
+            if (goodsInfos != null && goodsInfos.Count > 0)
             {
                 var count = goodsInfos.Count;
 
