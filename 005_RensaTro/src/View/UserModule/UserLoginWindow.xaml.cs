@@ -274,6 +274,7 @@ namespace RensaTro.View.UserModule
             Panel.SetZIndex(topControl, nextIndex);
             topControl.Visibility = Visibility.Hidden;
             var target = FindMostTopControl();
+            target.Visibility = Visibility.Visible;
             if (target is LoginPanel)
             {
                 loginPanel.UpdateUserInfo(source);
