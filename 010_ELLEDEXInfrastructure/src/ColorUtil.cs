@@ -132,10 +132,11 @@ namespace ELLEDEX.Infrastructure
             {
                 try
                 {
-                    red = (byte)((double)HexToByte(hexString.Substring(1, 1)) / 16d * 255d);
-                    green = (byte)((double)HexToByte(hexString.Substring(2, 1)) / 16d * 255d);
-                    blue = (byte)((double)HexToByte(hexString.Substring(3, 1)) / 16d * 255d);
-                    color = Color.FromRgb(red, green, blue);
+                    alpha = (byte)((double)HexToByte(hexString.Substring(1, 1)) / 16d * 255d);
+                    red = (byte)((double)HexToByte(hexString.Substring(2, 1)) / 16d * 255d);
+                    green = (byte)((double)HexToByte(hexString.Substring(3, 1)) / 16d * 255d);
+                    blue = (byte)((double)HexToByte(hexString.Substring(4, 1)) / 16d * 255d);
+                    color = Color.FromArgb(alpha, red, green, blue);
                 }
                 catch (Exception ex)
                 {
