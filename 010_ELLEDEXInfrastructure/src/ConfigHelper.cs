@@ -1065,7 +1065,8 @@ namespace ELLEDEX.Infrastructure
 
         public static bool GetIsDebug()
         {
-            return IniReadValue("UserInfo", "IsDebug", CheckUserFile()) == "Yes";
+            var temp = IniReadValue("UserInfo", "IsDebug", CheckUserFile());
+            return temp == "Yes" || temp.ToLower().Equals("true");
         }
 
         public static void UpdateIsDebug(bool value)
