@@ -94,6 +94,7 @@ namespace ELLEDEX.Infrastructure
                 encoder.Save(memoryStream);
                 memoryStream.Position = 0;
                 bitmapImage.BeginInit();
+                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                 bitmapImage.StreamSource = memoryStream;
                 bitmapImage.EndInit();
 
