@@ -69,7 +69,13 @@ namespace ELLEDEX.Infrastructure
                  }
                  if (action != null)
                  {
-                      action();
+                     try
+                     {
+                         action();
+                     }
+                     catch (Exception)
+                     {
+                     }
                  }
                  Thread.Sleep(interval);
              }
