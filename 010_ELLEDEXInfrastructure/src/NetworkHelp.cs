@@ -175,6 +175,8 @@ namespace ELLEDEX.Infrastructure
                             do
                             {
                                 byteRead = stream.Read(buffer1, 0, 4096);
+                                if (byteRead == 0 && byteDownloadTotal < fileLength)
+                                    throw new IOException("Connection closed before the full content was received.");
                                 Array.Copy(buffer1, 0, buffer, byteDownloadTotal, byteRead);
                                 byteDownloadTotal += byteRead;
                                 // Progress is a percentage from 0 to 100. For example, 12288 of
@@ -219,8 +221,7 @@ namespace ELLEDEX.Infrastructure
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 // The request is exposed before GetResponse so it can be aborted. Failures here
-                // are only logged; no "500" callback is made, so the caller receives nothing at
-                // all.
+                // are logged and reported through a "500" callback.
                 httpWebRequest = request;
                 using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
                 {
@@ -256,6 +257,8 @@ namespace ELLEDEX.Infrastructure
              catch (Exception ex)
              {
                 Logger.LogException("从阿里云下载图片时出错！", ex);
+                if (imageCallback != null)
+                    imageCallback((double)0, null, "500");
             }
 
         }
@@ -400,9 +403,8 @@ namespace ELLEDEX.Infrastructure
                             }
                         }
                     }
-                    // Only a CRLF follows the JSON part; no closing "--AaB03x--" line is written
-                    // in this method.
-                    byte[] tailData = System.Text.Encoding.UTF8.GetBytes(enterBoundary);
+                    // A CRLF follows the JSON part, then the closing "--AaB03x--" line.
+                    byte[] tailData = System.Text.Encoding.UTF8.GetBytes(enterBoundary + startBoundary + boundary + startBoundary + enterBoundary);
                     stream.Write(tailData, 0, tailData.Length);
                 }
 
@@ -1127,6 +1129,8 @@ namespace ELLEDEX.Infrastructure
                             do
                             {
                                 byteRead = stream.Read(buffer1, 0, 4096);
+                                if (byteRead == 0 && byteDownloadTotal < fileLength)
+                                    throw new IOException("Connection closed before the full content was received.");
                                 Array.Copy(buffer1, 0, buffer, byteDownloadTotal, byteRead);
                                 byteDownloadTotal += byteRead;
                                 double progress = ((double)byteDownloadTotal / (double)fileLength) * 100;
