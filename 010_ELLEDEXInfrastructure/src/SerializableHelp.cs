@@ -9,7 +9,7 @@ namespace ELLEDEX.Infrastructure
     {
         public static void Serialize(T obj,string fileSavePath)
         {
-            using (FileStream fs = new FileStream(fileSavePath, FileMode.Open))
+            using (FileStream fs = new FileStream(fileSavePath, FileMode.OpenOrCreate))
             {
                 fs.SetLength(0);
                 byte[] data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(obj));
@@ -29,7 +29,7 @@ namespace ELLEDEX.Infrastructure
 
         public static void SerializeList(List<T> obj, string fileSavePath)
         {
-            using (FileStream fs = new FileStream(fileSavePath, FileMode.Open))
+            using (FileStream fs = new FileStream(fileSavePath, FileMode.OpenOrCreate))
             {
                 fs.SetLength(0);
                 byte[] data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(obj));
