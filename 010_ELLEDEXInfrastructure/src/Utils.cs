@@ -627,11 +627,14 @@ namespace ELLEDEX.Infrastructure
             var result = OpenClipboard(IntPtr.Zero);
             if (!result)
             {
-                SetText(text);
                 return;
             }
             EmptyClipboard();
-            SetClipboardData(13, Marshal.StringToHGlobalUni(text));
+            IntPtr hMem = Marshal.StringToHGlobalUni(text);
+            if (SetClipboardData(13, hMem) == IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(hMem);
+            }
             CloseClipboard();
         }
     }
