@@ -152,7 +152,7 @@ namespace ELLEDEX.Infrastructure
                         {
                             if (zipEntry.CompressedSize == 0)
                             {
-                                break;
+                                continue;
                             }
                             string entryFullPath = Path.GetFullPath(unzippath + zipEntry.Name);
                             if (!entryFullPath.StartsWith(Path.GetFullPath(unzippath), StringComparison.OrdinalIgnoreCase))
@@ -210,7 +210,7 @@ namespace ELLEDEX.Infrastructure
         public static bool CopyFile(string fromPath, string toPath, int eachReadLength = 5 * 1024 * 1024)
         {
             FileStream fromStream = new FileStream(fromPath, FileMode.Open, FileAccess.Read);
-            FileStream toStream = new FileStream(toPath, FileMode.Append, FileAccess.Write);
+            FileStream toStream = new FileStream(toPath, FileMode.Create, FileAccess.Write);
             int readSize = 0;
             if (eachReadLength < fromStream.Length)
             {
