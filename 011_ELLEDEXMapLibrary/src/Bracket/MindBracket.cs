@@ -7,6 +7,7 @@ using ELLEDEX.MapLibrary.Node;
 using ELLEDEX.MapLibrary.Visualize;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
@@ -219,9 +220,10 @@ namespace ELLEDEX.MapLibrary.Bracket
             double q5y = y1 - 0.75 * squareLength * deltaY - (1 - q) * w * deltaX;
 
             // Each Q is followed by a smooth T segment, so the halves bend twice and meet at q4.
-            string path = "M " + x1.ToString() + " " + y1.ToString() + " Q " + q1x.ToString() + " " + q1y.ToString() + " " + q2x.ToString() + " " + q2y.ToString()
-                + " T " + q4x.ToString() + " " + q4y.ToString() + " M " + x2.ToString() + " " + y2.ToString() + " Q " + q3x.ToString() + " " + q3y.ToString() + " " + q5x.ToString() + " " + q5y.ToString()
-                + " T " + q4x.ToString() + " " + q4y.ToString();
+            CultureInfo ci = CultureInfo.InvariantCulture;
+            string path = "M " + x1.ToString(ci) + " " + y1.ToString(ci) + " Q " + q1x.ToString(ci) + " " + q1y.ToString(ci) + " " + q2x.ToString(ci) + " " + q2y.ToString(ci)
+                + " T " + q4x.ToString(ci) + " " + q4y.ToString(ci) + " M " + x2.ToString(ci) + " " + y2.ToString(ci) + " Q " + q3x.ToString(ci) + " " + q3y.ToString(ci) + " " + q5x.ToString(ci) + " " + q5y.ToString(ci)
+                + " T " + q4x.ToString(ci) + " " + q4y.ToString(ci);
             Geometry geo = null;
             try
             {
@@ -279,8 +281,9 @@ namespace ELLEDEX.MapLibrary.Bracket
             double rpx = centerX + n;
             double rpy = centerY + m;
 
-            string path = "M " + x1.ToString() + " " + y1.ToString() + " L " + rpx.ToString() + " " + rpy.ToString() +
-                            " L" + x2.ToString() + " " + y2.ToString();
+            CultureInfo ci = CultureInfo.InvariantCulture;
+            string path = "M " + x1.ToString(ci) + " " + y1.ToString(ci) + " L " + rpx.ToString(ci) + " " + rpy.ToString(ci) +
+                            " L" + x2.ToString(ci) + " " + y2.ToString(ci);
             Geometry geo = null;
             try
             {
@@ -342,12 +345,13 @@ namespace ELLEDEX.MapLibrary.Bracket
                 qy = y2 + w / 2;
             }
 
-            string path = "M " + x1.ToString() + " " + y1.ToString()
-                + " L " + px.ToString() + " " + py.ToString()
-                + " L " + qx.ToString() + " " + qy.ToString()
-                + " L" + x2.ToString() + " " + y2.ToString()
-                + " M " + centerX.ToString() + " " + centerY.ToString()
-                + " L " + centerx.ToString() + " " + centery.ToString();
+            CultureInfo ci = CultureInfo.InvariantCulture;
+            string path = "M " + x1.ToString(ci) + " " + y1.ToString(ci)
+                + " L " + px.ToString(ci) + " " + py.ToString(ci)
+                + " L " + qx.ToString(ci) + " " + qy.ToString(ci)
+                + " L" + x2.ToString(ci) + " " + y2.ToString(ci)
+                + " M " + centerX.ToString(ci) + " " + centerY.ToString(ci)
+                + " L " + centerx.ToString(ci) + " " + centery.ToString(ci);
             Geometry geo = null;
             try
             {
@@ -422,12 +426,13 @@ namespace ELLEDEX.MapLibrary.Bracket
                 qy = py;
             }
 
-            string path = "M " + x1.ToString() + " " + y1.ToString()
-                + " C " + px.ToString() + "," + py.ToString()
-                + " " + qx.ToString() + "," + qy.ToString()
-                + " " + x2.ToString() + "," + y2.ToString()
-                + " M " + d.ToString() + " " + h.ToString()
-                + " L " + f.ToString() + " " + g.ToString();
+            CultureInfo ci = CultureInfo.InvariantCulture;
+            string path = "M " + x1.ToString(ci) + " " + y1.ToString(ci)
+                + " C " + px.ToString(ci) + "," + py.ToString(ci)
+                + " " + qx.ToString(ci) + "," + qy.ToString(ci)
+                + " " + x2.ToString(ci) + "," + y2.ToString(ci)
+                + " M " + d.ToString(ci) + " " + h.ToString(ci)
+                + " L " + f.ToString(ci) + " " + g.ToString(ci);
             Geometry geo = null;
             try
             {
@@ -513,6 +518,7 @@ namespace ELLEDEX.MapLibrary.Bracket
         }
         public bool IsBracketRangeContainIndex(int index)
         {
+            // The start is excluded: UpdateBracketRange handles an index at Range.Location itself.
             if (index > Range.Location && index < Range.End)
             {
                 return true;
@@ -609,7 +615,7 @@ namespace ELLEDEX.MapLibrary.Bracket
             }
 
             // 新的Range不合法
-            if (!ValidateDragRange(range, mindBracket))
+            if (!ValidateNewRange(range) || !ValidateDragRange(range, mindBracket))
             {
                 // A rejected range re-renders the whole map so the dragged rectangle returns to
                 // its old place.
