@@ -317,7 +317,7 @@ namespace ELLEDEX.MapLibrary.Data
         private void LoadImageCaches()
         {
             // This reads the file of the account logged in now. If there is no file or it is
-            // empty, the entries already in memory stay.
+            // empty, the map is cleared.
             string userAccount = UserAccount.Account;
             string filePath = GetImageCachesFilePath(userAccount);
             if (string.IsNullOrEmpty(filePath))
@@ -330,6 +330,7 @@ namespace ELLEDEX.MapLibrary.Data
 
                 if (!File.Exists(filePath))
                 {
+                    ImageCaches.Clear();
                     return;
                 }
                 using (StreamReader reader = new StreamReader(filePath))
@@ -355,6 +356,10 @@ namespace ELLEDEX.MapLibrary.Data
                         }
 
                     }
+                }
+                else
+                {
+                    ImageCaches.Clear();
                 }
             }
             catch (IOException ex)
