@@ -289,7 +289,7 @@ namespace ELLEDEX.MapLibrary.Data
         /// </summary>
         public BitmapImage GetImageFromPath(string imagePath)
         {
-            BinaryReader br = new BinaryReader(File.Open(imagePath, FileMode.Open));
+            BinaryReader br = new BinaryReader(File.Open(imagePath, FileMode.Open, FileAccess.Read, FileShare.Read));
             FileInfo fi = new FileInfo(imagePath);
             Byte[] bytes = br.ReadBytes((int)fi.Length);
             br.Close();
