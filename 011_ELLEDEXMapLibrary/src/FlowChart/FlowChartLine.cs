@@ -561,13 +561,13 @@ namespace ELLEDEX.MapLibrary.FlowChart
         }
         /// <summary>
         /// Gives the point at the given distance along the path. Negative lengths give the first
-        /// start point, and lengths past the end give the last segment's start. Segments must be
-        /// non-null.
+        /// start point, and lengths past the end give the last segment's start. Null or empty
+        /// Segments give a default point.
         /// </summary>
         public Point FindPointbyLength(double length)
         {
             var result = new Point();
-            if (!Segments.Any())
+            if (Segments == null || !Segments.Any())
             {
                 return result;
             }
@@ -637,7 +637,7 @@ namespace ELLEDEX.MapLibrary.FlowChart
         public double GetTotalLength()
         {
             var result = 0.0;
-            if (Segments.Any())
+            if (Segments != null && Segments.Any())
             {
                 foreach (var segment in Segments)
                 {
