@@ -270,11 +270,11 @@ namespace ELLEDEX.MapLibrary.Layout
                         {
                             if (item.RelativePostion.HasValue)
                             {
-                                var parentPosi = node.RelativePostion.Value;
-                                node.RelativePostion = new Point(origin.X + parentPosi.X, origin.Y + parentPosi.Y);
+                                // Positions are absolute, so the whole branch moves with the root.
+                                MoveNodeBranchWithOffset(item, origin, 0);
                             }
                         }
-                        this.LayoutNodes(item, origin, needSettingLocation);
+                        this.LayoutNodes(item, origin);
                     }
                 }
             }
