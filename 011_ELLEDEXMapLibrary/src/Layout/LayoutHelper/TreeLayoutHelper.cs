@@ -766,7 +766,7 @@ namespace ELLEDEX.MapLibrary.Layout.LayoutHelper
                         {
                             bracket.Direction = Direction.Left;
                             bracketNode.FoldBtnPosition = FoldBtnPosition.Left;
-                            Point origin1 = new Point((int)(rect.Left - BracketXGap), (int)(rect.Top + rect.Height / 2 - bracketBaseNode.Height / 2));
+                            Point origin1 = new Point((int)(rect.Left - BracketXGap - bracketBaseNode.Width), (int)(rect.Top + rect.Height / 2 - bracketBaseNode.Height / 2));
                             origin1 = new Point(origin1.X - BracketXGap - 10, origin1.Y);
                             LayoutNodeAndSubnodes(bracketNode, origin1, animated);
                         }
