@@ -249,7 +249,7 @@ namespace ELLEDEX.MapLibrary.Layout
                     // the edge.
                     startPoint.X = (LayInfo.isCenter ? (nodeParent.ContentRect.Width / 2) : nodeParent.ContentRect.Width) + nodeParent.ContentRect.X;
                     startPoint.Y = nodeParent.ContentRect.Y + (nodeParent.ContentRect.Height / 2);
-                    endPoint.X = node.ContentRect.X;
+                    endPoint.X = node.ContentRect.X + (LayInfo.isCenter ? (node.ContentRect.Width / 2) : 0);
                     endPoint.Y = node.ContentRect.Y + node.ContentRect.Height / 2;
                 }
                 else
