@@ -664,10 +664,10 @@ namespace ELLEDEX.MapLibrary.Layout
                     break;
                 case MMLineType.DependParentNoCap:
                     {
-                        // capnode is dereferenced here before the null check inside this branch.
-                        if (!capnode.IsRootNode())
+                        // A missing capnode is drawn the same way as in the other branches.
+                        if (capnode == null || !capnode.IsRootNode())
                         {
-                            if (!isFatherCap || !capnode.IsBracketNode())
+                            if (!isFatherCap || capnode == null || !capnode.IsBracketNode())
                             {
                                 if (capnode != null)
                                 {
