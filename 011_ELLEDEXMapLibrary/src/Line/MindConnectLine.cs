@@ -171,7 +171,7 @@ namespace ELLEDEX.MapLibrary.Line
                 }
                 else if (endPoint.Y < sourcePoint.Y)
                 {
-                    atan = Math.PI * 0.5d;
+                    atan = -Math.PI * 0.5d;
                 }
                 else
                 {
