@@ -433,9 +433,7 @@ namespace ELLEDEX.MapLibrary.Line {
 			}
 			if (lineData.offSet.Count < 3) {
 				lineData.offSet = null;
-				return;
-			}
-			if (SelectedType == LineSelectType.Start) {
+			} else if (SelectedType == LineSelectType.Start) {
 				lineData.offSet[2] = 0;
 			} else if (SelectedType == LineSelectType.End) {
 				var nCount = lineData.offSet.Count;
