@@ -338,16 +338,16 @@ namespace ELLEDEX.MapLibrary.Line
         }
 
         /// <summary>
-        /// Both the end and cancel paths set IsDarging to true.
+        /// Both the end and cancel paths set IsDarging to false.
         /// </summary>
         public virtual void DragEnd(Point pt)
         {
-            IsDarging = true;
+            IsDarging = false;
         }
 
         public virtual void DragCancel()
         {
-            IsDarging = true;
+            IsDarging = false;
         }
 
         /// <summary>
