@@ -496,7 +496,7 @@ namespace ELLEDEX.MapLibrary.Line
         /// <returns></returns>
         public Vector GetDirectionVector()
         {
-            // Unrecognised types keep (1,0); every listed side returns (-1,0).
+            // Unrecognised types keep (1,0); each listed side returns the vector pointing away from its side.
             Vector p = new Vector(1, 0);
             switch (Type)
             {
@@ -504,14 +504,14 @@ namespace ELLEDEX.MapLibrary.Line
                     p = new Vector(-1, 0);
                     break;
                 case PointInNodeType.Top:
-                    p = new Vector(-1, 0);
+                    p = new Vector(0, -1);
 
                     break;
                 case PointInNodeType.Right:
-                    p = new Vector(-1, 0);
+                    p = new Vector(1, 0);
                     break;
                 case PointInNodeType.Bottom:
-                    p = new Vector(-1, 0);
+                    p = new Vector(0, 1);
                     break;
                 default:
                     break;
