@@ -978,7 +978,7 @@ namespace ELLEDEX.MapLibrary.Map
                 {
                     if (!string.IsNullOrEmpty(color))
                     {
-                        bracket.BracketModel.customColor = color;
+                        bracket.BracketModel.customColor = custColor;
                     }
                     attachNode.SetBracketColor(bracket.BracketModel, oldColor, true);
                     bracket.BracketColor = ColorUtil.RGBAHexToColor(oldColor);
