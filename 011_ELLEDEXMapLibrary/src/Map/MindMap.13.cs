@@ -583,7 +583,7 @@ namespace ELLEDEX.MapLibrary.Map
                             {
                                 if (!string.IsNullOrEmpty(file))
                                 {
-                                    System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(file);
+                                    using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(file))
                                     if (bitmap != null)
                                     {
                                         // Each file image is compressed to the size limit set by
