@@ -494,8 +494,8 @@ namespace ELLEDEX.MapLibrary.Map
             if (allNodes.Count > 0)
             {
                 MindBaseNode TopNode = allNodes.OrderBy(x => x.Location.Y).FirstOrDefault();
-                MindBaseNode BottonNode = allNodes.OrderByDescending(x => x.Location.Y).FirstOrDefault();
-                MindBaseNode RightNode = allNodes.OrderByDescending(x => x.Location.X).FirstOrDefault();
+                MindBaseNode BottonNode = allNodes.OrderByDescending(x => x.Location.Y + x.Height).FirstOrDefault();
+                MindBaseNode RightNode = allNodes.OrderByDescending(x => x.Location.X + x.Width).FirstOrDefault();
                 MindBaseNode LeftNode = allNodes.OrderBy(x => x.Location.X).FirstOrDefault();
 
                 // Width and height of the bounding box of all laid-out nodes, measured from the
