@@ -101,6 +101,7 @@ namespace ELLEDEX.MapLibrary.Map
                 if (r == null)
                 {
                     Infrastructure.Log.Logger.LogError("node节点为null：可能是节点中的Map与当前打开Map不一致产生的错误！");
+                    HideLoading?.Invoke();
                     return;
                 }
 
@@ -353,10 +354,10 @@ namespace ELLEDEX.MapLibrary.Map
                 if (rootChildNodeCount > 1)
                 {
                     NodeColorNumberRecursion(node.NodeModel);
+                    if (node.ChildNodes.Any(c => c is MindNormalNode))
+                        node = InitNodeData(nodeModel, shouldAddToMap);
                     foreach (var nodeChild in node.ChildNodes)
                     {
-                        if(nodeChild is MindNormalNode)
-                            node = InitNodeData(nodeModel, shouldAddToMap);
                         ReloadNode(nodeChild);
                     }
                 }
