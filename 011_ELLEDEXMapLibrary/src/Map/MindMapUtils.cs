@@ -197,6 +197,8 @@ namespace ELLEDEX.MapLibrary.Map
                 // catch; the catch covers only starting the task.
                 Task.Run(() =>
                 {
+                    try
+                    {
                     string rootPath = ZipPath.tempFilePath;
                     if (Directory.Exists(rootPath))
                     {
@@ -233,6 +235,15 @@ namespace ELLEDEX.MapLibrary.Map
                             Render(2, true);
                         }
                     });
+                    }
+                    catch (Exception taskEx)
+                    {
+                        Logger.LogException("文件导出时出错！", taskEx);
+                        if (Render != null)
+                        {
+                            Render(2, false);
+                        }
+                    }
                 });
             }
             catch (Exception ex)
