@@ -302,6 +302,7 @@ namespace ELLEDEX.MapLibrary.Map
                 mbn = GetCurrentNormalNode();
             }
             MindNormalNode node = mbn as MindNormalNode;
+            if (node == null) return;
             node.PopupClose();
             node.RemoveComment();
             // The map is marked modified after a comment is removed.
