@@ -2153,7 +2153,7 @@ namespace ELLEDEX.MapLibrary.Node
             RemoveFromMap();
             foreach (var childNode in nodes)
             {
-                childNode.RemoveFromMapRecusive(nodes);
+                childNode.RemoveFromMapRecusive();
             }
             if (this.Brackets != null && this.Brackets.Any())
             {
@@ -2938,7 +2938,8 @@ namespace ELLEDEX.MapLibrary.Node
                     MindBaseNode oldParentNode = this.Map.RootNode.GetNodeFromNodeTree(this.NodeModel.ParentId);
                     MindBaseNode targetParentNode = this.Map.RootNode.GetNodeFromNodeTree(Parent.Identifier);
 
-                    targetNode.NodeModel.IsFloatingTheme = false;
+                    if (targetNode != null)
+                        targetNode.NodeModel.IsFloatingTheme = false;
                     if (thisNode != null && oldParentNode != null)
                     {
                         //使用update剪切脑图数据库
@@ -3007,7 +3008,7 @@ namespace ELLEDEX.MapLibrary.Node
                 foreach (var node in normalNode.ChildNodes)
                 {
                     MindNormalNode normalChildNode = node as MindNormalNode;
-                    normalChildNode.configColorInfo(SkinChangeMode.UseSkin);
+                    normalChildNode?.configColorInfo(SkinChangeMode.UseSkin);
 
                     ReloadConfigColorInfo(normalChildNode);
                 }
