@@ -130,6 +130,8 @@ namespace ELLEDEX.MapLibrary.Node
                 if(array != null && array.Length > 0)
                 {
                     BitmapSource imageFromPath = ByteArrayToBitmapImage(array);
+                    if (imageFromPath == null)
+                        return;
                     BitmapSource rotatedImage = GetRotatedImage(imageFromPath);
                     this.ContentImage = rotatedImage;
                     if (this.ContentImage.CanFreeze)
@@ -186,7 +188,10 @@ namespace ELLEDEX.MapLibrary.Node
                     else
                     {
                         ContentImage = imageFromPath;
-                        Render();
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            Render();
+                        });
                     }
                     if (needUpdateDataBase)
                     {
@@ -1243,7 +1248,7 @@ namespace ELLEDEX.MapLibrary.Node
                 {
                     if (NodeModel.ImgRotateAngle != 0)
                     {
-                        var ang = NodeModel.ImgRotateAngle % 360 + 360;
+                        var ang = (360 - NodeModel.ImgRotateAngle % 360) % 360;
                         imageData = RotateImage(imageData, ang);
                     }
                     // The compressed bytes are written when available; if compression yields
