@@ -1002,11 +1002,13 @@ namespace ELLEDEX.MapLibrary.Node
                         NodeModel.IconData.Add(new KeyValuePair<IconVisualKindEnum, List<string>>(iconVisualKind, new List<string>() { iconName }));
                     }
 
-                    // IconData has already been changed, so the redo action only needs to reload
-                    // the visuals. Undo puts back the snapshot taken before the change.
+                    // Redo puts back a copy of the data as it is after the change and reloads the
+                    // visuals. Undo puts back the snapshot taken before the change.
+                    var redoData = DeepCopyIconData();
                     Map.MapModel.UndoMG.RunAndRegisterUndoAction(
                         () =>
                         {
+                            NodeModel.IconData = redoData.Select(d => new KeyValuePair<IconVisualKindEnum, List<string>>(d.Key, d.Value.ToList())).ToList();
                             LoadIconByIconData();
                         },
                         () =>
