@@ -14,7 +14,7 @@ namespace ELLEDEX.MapLibrary.Other
         // Using a DependencyProperty as the backing store for RadioButtonCornerRadius.
         public static readonly DependencyProperty CornerRadiusProperty =
             DependencyProperty.Register("CornerRadius", typeof(CornerRadius),
-              typeof(IconButton), new PropertyMetadata(null));
+              typeof(IconButton), new PropertyMetadata(new CornerRadius(0)));
 
         public CornerRadius CornerRadius
         {
