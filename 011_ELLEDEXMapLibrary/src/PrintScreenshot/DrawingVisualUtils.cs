@@ -168,10 +168,18 @@ namespace ELLEDEX.MapLibrary.PrintScreenshot
             RenderTargetBitmap bitmapSource = new RenderTargetBitmap((int)Math.Round(contentsize.Width * scale),
                 (int)Math.Round(contentsize.Height * scale), dpi, dpi, PixelFormats.Pbgra32);
 
-            // Leaves the Clip on the caller's visual after returning; the full content size is
+            // The caller's Clip is restored after rendering; the full content size is
             // still allocated for every tile.
+            Geometry oldClip = drawingVisual.Clip;
             drawingVisual.Clip = new RectangleGeometry(src);
-            bitmapSource.Render(drawingVisual);
+            try
+            {
+                bitmapSource.Render(drawingVisual);
+            }
+            finally
+            {
+                drawingVisual.Clip = oldClip;
+            }
 
             // Crop rectangle is the tile converted to pixels by the same dpi/96 factor used for
             // the bitmap.
