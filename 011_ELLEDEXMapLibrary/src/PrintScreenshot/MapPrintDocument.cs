@@ -469,8 +469,8 @@ namespace ELLEDEX.MapLibrary.PrintScreenshot
                         var isLink = linkRangeEndIndex > key;
                         AddFormula(paragraph, formula.formulaLatex, isLink);
                         // A formula or table takes exactly one character of the text, so
-                        // consumption resumes right after its position.
-                        lastEnd = key + 1;
+                        // consumption resumes right after its position, or after an emitted link.
+                        lastEnd = Math.Max(lastEnd, key + 1);
                     }
                     else if (obj is TableInfo table)
                     {
@@ -506,7 +506,7 @@ namespace ELLEDEX.MapLibrary.PrintScreenshot
                         AddText(paragraph, subStr2, false, new Range(location, subStr2.Length));
                         AddTable(paragraph, table);
 
-                        lastEnd = key + 1;
+                        lastEnd = Math.Max(lastEnd, key + 1);
                         if(lastEnd < text.Length)
                         {
                             var subStr3 = "\n";
