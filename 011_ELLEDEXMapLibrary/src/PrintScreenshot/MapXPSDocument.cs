@@ -379,7 +379,20 @@ namespace ELLEDEX.MapLibrary.PrintScreenshot
     /// </summary>
     public class VisualHost : UIElement
     {
-        public Visual Visual { get; set; }
+        private Visual _visual;
+
+        public Visual Visual
+        {
+            get { return _visual; }
+            set
+            {
+                if (_visual != null)
+                    RemoveVisualChild(_visual);
+                _visual = value;
+                if (_visual != null)
+                    AddVisualChild(_visual);
+            }
+        }
 
         protected override int VisualChildrenCount => (Visual != null) ? 1 : 0;
 
