@@ -194,10 +194,10 @@ namespace ELLEDEX.MapLibrary.Visualize
                 dc.PushTransform(trans2);
                 dc.DrawGeometry(_renderColor, new Pen(_renderColor, 1), geometry);
 
-                // The inverse transforms are pushed, not popped, so they cancel the offset for
-                // later drawing while still adding to the caller's transform stack.
-                dc.PushTransform(new ScaleTransform(1 / ratio, 1 / ratio));
-                dc.PushTransform(new TranslateTransform(-Location.X, -Location.Y));
+                // The transforms are popped, so they cancel the offset for later drawing and
+                // leave the caller's transform stack as it was.
+                dc.Pop();
+                dc.Pop();
             }
             else if (_imageIcon != null)
             {
