@@ -58,8 +58,9 @@ namespace ELLEDEX.Mind.FormulaLib.Controls
         {
             base.OnRender(dc);
             TextEditor.Render(new System.Windows.Size());
-            // Focus is taken again on every render.
-            SetFocus();
+            // Focus is taken on render only when no other element holds it.
+            if (Keyboard.FocusedElement == null)
+                SetFocus();
         }
 
         protected override void OnMouseDown(MouseButtonEventArgs e)
