@@ -199,11 +199,15 @@ namespace ELLEDEX.Mind.FormulaLib.Data
                     }
                     else
                     {
-                        // The colour range ends at or before startIndex, so the whole underline is
-                        // added again in the default colour; later iterations may still add
-                        // overlapping segments.
-                        var drawingInfo = new MarkLineDrawingInfo(markLineInfo.Clone() as MarkLineInfo, defaultColor);
-                        drawingInfos.Add(drawingInfo);
+                        // The colour range ends at or before startIndex, so it adds nothing new; if it
+                        // is the last one, the remainder after startIndex keeps the default colour.
+                        if (startIndex < endIndex && i == orderedFgColorInfos.Count - 1)
+                        {
+                            var decorateInfoRemain = markLineInfo.Clone() as MarkLineInfo;
+                            decorateInfoRemain.Range = Range.NewRange(startIndex, endIndex);
+                            drawingInfos.Add(new MarkLineDrawingInfo(decorateInfoRemain, defaultColor));
+                        }
+                        continue;
                     }
 
                     startIndex = end;
