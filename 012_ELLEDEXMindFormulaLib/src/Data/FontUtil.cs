@@ -80,7 +80,7 @@ namespace ELLEDEX.Mind.FormulaLib.Data
                     FontStyle fontStyle = FontStyles.Normal;
                     FontWeight fontWeight = FontWeights.Normal;
                     // Faces are compared against FontStyles.Oblique. A face whose style is Italic
-                    // is not equal to Oblique, so it will not match here.
+                    // is also accepted as a match here.
                     switch (fontStyleIndex)
                     {
                         case 1:
@@ -98,7 +98,8 @@ namespace ELLEDEX.Mind.FormulaLib.Data
                     }
                     foreach (FamilyTypeface familyTypeface in typefaceCollection)
                     {
-                        if (familyTypeface.Style == fontStyle
+                        if ((familyTypeface.Style == fontStyle
+                                || (fontStyle == FontStyles.Oblique && familyTypeface.Style == FontStyles.Italic))
                             && familyTypeface.Weight == fontWeight)
                         {
                             return new Typeface(fontFamily,
