@@ -239,7 +239,7 @@ namespace ELLEDEX.Mind.FormulaLib.Drawer
         bool isLargeArc = false;
         // Progress runs from 0 to 1, so 0.5 gives 180° and 0.75 gives 270°, which needs the
         // large-arc flag.
-        double angle = percent * 360;
+        double angle = Math.Min(percent, 0.9999) * 360;
         if (angle > 180)
         {
             isLargeArc = true;
