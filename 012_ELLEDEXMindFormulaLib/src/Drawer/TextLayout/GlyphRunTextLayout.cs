@@ -381,11 +381,11 @@ namespace ELLEDEX.Mind.FormulaLib.Drawer.TextLayout
 
                     }
                 }
-                // The final block end uses Text.Length as its location, not Text.Length plus the
+                // The final block end uses textLength as its location, not textLength plus the
                 // IME length. Only the format lookup just above includes the IME length.
-                glyphTypeface = GetCurrentGlyphTypeFaceInLocation(Text.Length + ImeTempText.Length);
-                currentFontSize = GetCurrentFontSizeInLocation(Text.Length + ImeTempText.Length);
-                m_currentLine.TextBlockEnd(glyphTypeface, ref this.m_curTextBlockLength, Text.Length, currentFontSize, false);
+                glyphTypeface = GetCurrentGlyphTypeFaceInLocation(textLength + ImeTempText.Length);
+                currentFontSize = GetCurrentFontSizeInLocation(textLength + ImeTempText.Length);
+                m_currentLine.TextBlockEnd(glyphTypeface, ref this.m_curTextBlockLength, textLength, currentFontSize, false);
                 this.Addline(m_currentLine);
                 UpdateEditPlace();
                 return new Size(m_TotalWidth, m_TotalHeight);
@@ -903,7 +903,7 @@ namespace ELLEDEX.Mind.FormulaLib.Drawer.TextLayout
         {
             Range selectedRange = new Range();
             SelectedFormulas = new List<FormulaBlock>();
-            foreach (var formulaBlock in Formulas)
+            foreach (var formulaBlock in Formulas ?? new List<FormulaBlock>())
             {
                 formulaBlock.Formula.IsSelected = false;
             }
