@@ -138,6 +138,14 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
             {
                 return CaptureArea.LeftBottom;
             }
+            if (RightTopTrackArea.Contains(pt))
+            {
+                return CaptureArea.RightTop;
+            }
+            if (RightBottomTrackArea.Contains(pt))
+            {
+                return CaptureArea.RightBottom;
+            }
             if (RightTrackArea.Contains(pt))
             {
                 return CaptureArea.Right;
