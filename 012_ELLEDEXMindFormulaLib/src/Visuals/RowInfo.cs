@@ -108,6 +108,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
             // Needs at least one cell; every cell was given the same height, so the first stands
             // for the row.
             _rect.Height = Cells[0].Height;
+            ConfigTrackArea();
         }
 
         /// <summary>
