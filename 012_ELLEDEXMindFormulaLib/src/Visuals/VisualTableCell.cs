@@ -439,7 +439,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         {
             this.Editor = new VisualTextEditor();
             _textDrawer = textDrawer;
-            this.Editor.LoadContent(text, formulaInfos, null, textDrawer);
+            this.Editor.LoadContent(text, formulaInfos, null, textDrawer, links);
             this.Editor.ShouldShowCaret = false;
             CommonInit();
         }
