@@ -318,10 +318,10 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                                 
                 var orderedInfos = MarkLineInfos.OrderBy(t => t.Range.Location).ToList();
                 var targetInfos = new List<MarkLineInfo>();
-                // Only the first span that starts before the selection and ends inside or after it
+                // Only the first span that starts before the selection and ends inside it
                 // is split here. It is cut to the part before the selection, and a flag-cleared
                 // copy covers the overlap up to the smaller of the two ends.
-                var firstInfo = orderedInfos.FirstOrDefault(t => t.Range.Location < range.Location && t.Range.End > range.Location);
+                var firstInfo = orderedInfos.FirstOrDefault(t => t.Range.Location < range.Location && t.Range.End > range.Location && t.Range.End <= range.End);
                 if (firstInfo != null)
                 {
                     Range tmpRange = firstInfo.Range;                   
@@ -348,16 +348,16 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 }
 
      
-                // The first span that starts inside the selection and ends within it. The copy
-                // made from tmpRange.Location to range.Location is turned inverted or empty by
-                // NewRange, and IsValid decides whether it is kept.
-                var secondInfo = orderedInfos.FirstOrDefault(t => t.Range.Location >= range.Location && t.Range.End > range.Location && t.Range.End <= range.End);
+                // The first span that starts inside the selection and ends after it. The copy
+                // made from tmpRange.Location to range.End has the flag cleared, and IsValid
+                // decides whether it is kept.
+                var secondInfo = orderedInfos.FirstOrDefault(t => t.Range.Location >= range.Location && t.Range.Location < range.End && t.Range.End > range.End);
                 if (secondInfo != null)
                 {
                     Range tmpRange = secondInfo.Range;
 
                     var part1Info = secondInfo.Clone() as MarkLineInfo;
-                    Range part1Range = Range.NewRange(tmpRange.Location, range.Location);
+                    Range part1Range = Range.NewRange(tmpRange.Location, range.End);
                     part1Info.Range = part1Range;
                     if (marklineType == MarklineType.UNDERLINE)
                     {
@@ -558,7 +558,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
 
             var orderedInfos = attributeInfos.OrderBy(t => t.Range.Location).ToList();
 
-            var firstInfo = orderedInfos.FirstOrDefault(t => t.Range.Location < range.Location && t.Range.End > range.Location);
+            var firstInfo = orderedInfos.FirstOrDefault(t => t.Range.Location < range.Location && t.Range.End > range.Location && t.Range.End <= range.End);
             if (firstInfo != null)
             {               
                 // A span crossing the selection start keeps only its part before the selection.
@@ -567,18 +567,18 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
             }
 
            
-            var secondInfo = orderedInfos.FirstOrDefault(t => t.Range.Location >= range.Location && t.Range.End > range.Location && t.Range.End <= range.End);
+            var secondInfo = orderedInfos.FirstOrDefault(t => t.Range.Location >= range.Location && t.Range.Location < range.End && t.Range.End > range.End);
             if (secondInfo != null)
             {               
-                // The selection start is ≤ the span start and the span end is ≤ the selection end,
-                // so this length is zero or negative.
+                // A span starting inside the selection and ending after it keeps only its part
+                // after the selection.
                 Range part2Range = new Range(range.End, (secondInfo.Range.End - range.End));
                 secondInfo.Range = part2Range;
             }
 
 
-            // Found again after firstInfo was trimmed, so a span enclosing the selection is found
-            // here only if the edit above did not already shorten it.
+            // A span enclosing the selection on both sides is left by the edits above and is
+            // split here into its parts before and after the selection.
             var thirdInfo = orderedInfos.FirstOrDefault(t => t.Range.Location < range.Location && t.Range.End > range.End);
             if (thirdInfo != null)
             {
