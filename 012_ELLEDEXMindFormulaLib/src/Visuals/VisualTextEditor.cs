@@ -587,10 +587,13 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                             // list.
                             sortedAttributeInfos.Add(newAttributeInfo);
                         }
+
+                        if (leftRange.Length == 0)
+                            sortedAttributeInfos.RemoveAt(i);
                     }
 
-                    // Looks at the same index again, because the current span lost a neighbour or
-                    // became shorter.
+                    // Looks at the same index again, because the current span lost a neighbour,
+                    // became shorter or, when its left part was empty, was removed.
                     --i;
                 }
                 else
