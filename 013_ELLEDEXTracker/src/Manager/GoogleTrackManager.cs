@@ -76,10 +76,8 @@ namespace ELLEDEX.Tracker.Manager
             {
                 return;
             }
-            // The tracker and client are built before isTrack is checked, so RecordEvent sends
-            // events even when isTrack is not "true"; that setting only controls the user agent
-            // and the early return above.
-            tracker = new UATracker("UA-XXXXXXXXX-X");
+            // The client is built before isTrack is checked; the tracker is only built when
+            // isTrack is "true", so RecordEvent sends nothing otherwise.
             this.TrackModel = trackData;
             // A null model is replaced by a default one so the client always gets an identity.
             if (TrackModel == null)
@@ -96,6 +94,7 @@ namespace ELLEDEX.Tracker.Manager
             }
             if (Initialized)
             {
+                tracker = new UATracker("UA-XXXXXXXXX-X");
                 // A missing VersionName key makes this throw a NullReferenceException.
                 String appName = ConfigurationManager.AppSettings["VersionName"].ToString();
 
@@ -128,8 +127,8 @@ namespace ELLEDEX.Tracker.Manager
         public void SendUserInfo(string channelData, string label)
         {
             string Category = "新用户";
-            // The tracker is used without a null check, so this must run after InitWithTrackModel.
-            this.tracker.TrackEventAsync(Category, channelData, label, client);
+            // Nothing is sent before InitWithTrackModel or when tracking is disabled.
+            this.tracker?.TrackEventAsync(Category, channelData, label, client);
         }
 
 
@@ -360,13 +359,13 @@ namespace ELLEDEX.Tracker.Manager
         //打开公式模式
         public void RecordOpenFormula()
         {
-            this.RecordEvent("基本操作", "关闭公式模式");
+            this.RecordEvent("基本操作", "打开公式模式");
         }
 
         // 键盘输入公式
         public void RecordUseFormulaKeyboard()
         {
-            this.RecordEvent("基本操作", "关闭公式模式");
+            this.RecordEvent("基本操作", "键盘输入公式");
         }
 
         // 导出PDF
