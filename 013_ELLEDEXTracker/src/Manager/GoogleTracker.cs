@@ -40,13 +40,13 @@ namespace ELLEDEX.Tracker.Manager
         }
 
         /// <summary>
-        /// Only sets Initialized when isTrack is "true". While it stays false, each call makes a
-        /// new tracker and client and adds another Logger handler, so one log entry is reported
-        /// once per call.
+        /// Only sets Initialized when isTrack is "true". While it stays false, each call returns
+        /// without creating a tracker or adding a Logger handler.
         /// </summary>
         public override void InitWithTrackModel(GoogleTrackModel trackData, long firstInstall)
         {
             if (Initialized) return;
+            if (ConfigurationManager.AppSettings["isTrack"] != "true") return;
             tracker = new UATracker("UA-000000000-0");
             TrackModel = trackData;
 
@@ -74,8 +74,7 @@ namespace ELLEDEX.Tracker.Manager
                 client.UserAgentOverride(ua);
             }
 
-            // Subscribed even when tracking is off. Events still go through the tracker created
-            // above.
+            // Subscribed only when tracking is on. Events go through the tracker created above.
             Logger.TrackDetailEvent += Logger_TrackDetailEvent;
             
 
@@ -99,7 +98,7 @@ namespace ELLEDEX.Tracker.Manager
         {
             try
             {
-                // tracker is null only before the first InitWithTrackModel.
+                // tracker is null until InitWithTrackModel runs with tracking on.
                 if (tracker != null)
                 {
                     // Not awaited. The catch sees only exceptions thrown synchronously; failures
