@@ -155,6 +155,8 @@ namespace ELLEDEX.Tracker.Manager
             String Track_Event_Acion_NewUser = "新用户";
             // The first argument is the category here, so channelData is sent as the action and
             // label as the label.
+            if (!Initialized)
+                return;
             tracker.TrackEventAsync(Track_Event_Acion_NewUser, channelData, label, client);
         }
         public void TrackedMessage(string message)
@@ -170,6 +172,8 @@ namespace ELLEDEX.Tracker.Manager
             {
                 // Any exception thrown by the call is caught and dropped, so a failed send does
                 // not reach the caller.
+                if (!Initialized)
+                    return;
                 tracker.TrackEventAsync(catogory, action, client);
             }
             catch (Exception e)
@@ -183,6 +187,8 @@ namespace ELLEDEX.Tracker.Manager
         /// </summary>
         private void RecordEvent(string catogory, string label, string action)
         {
+            if (!Initialized)
+                return;
             tracker.TrackEventAsync(catogory, action, label, client);
         }
         public void RecordException(string message, Exception exception)
