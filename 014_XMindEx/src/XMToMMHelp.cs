@@ -138,6 +138,7 @@ namespace XMindEx
                 };
                 //浮动节点连接到根节点
                 rootNodeModel.children.Add(temp);
+                XMindChildNodeAnalysis(ref temp, item, new List<XMindNodeModel>());
             }
         }
         //连接节点的递归方法，
@@ -151,9 +152,9 @@ namespace XMindEx
             foreach (var item in xMindModel.RootTopic.Children.Attached)
             {
                 allXMNodes.Add(item);
-                // First-level nodes set identifier, while deeper nodes set testUniqueIdentifier
-                // instead. Only nodes with identifier set can be found by relationships and
-                // summaries.
+                // Nodes at every level set identifier, and deeper nodes also set
+                // testUniqueIdentifier. Only nodes with identifier set can be found by
+                // relationships and summaries.
                 MMNodeExportModel mMNodeExportModel = new MMNodeExportModel() 
                 { 
                     identifier = item.Id,
@@ -250,14 +251,14 @@ namespace XMindEx
             }
             #endregion
             #region  将概要属性添加进去
-            // bracketData is serialized here, before the child summaries below are added, so
-            // brackets added later appear only in BracketList and not in bracketData.
+            //解析概要的子节点
+            AnalysisSummaryOfChildNodes(xMindModel.RootTopic.Children?.Attached, allMMNode);
+            // bracketData is serialized after the child summaries are added, so it includes
+            // their brackets.
             foreach (var item in allMMNode)
             {
                 item.bracketData = JsonConvert.SerializeObject(item.BracketList);
             }
-            //解析概要的子节点
-            AnalysisSummaryOfChildNodes(xMindModel.RootTopic.Children.Attached, allMMNode);
             #endregion
         }
         /// <summary>
@@ -276,11 +277,10 @@ namespace XMindEx
                     {
                         foreach (var temp in item.Summaries)
                         {
-                            // The bracket node takes the owning topic's id rather than the summary
-                            // id, so it shares an identifier with its owner.
+                            // The bracket node takes the summary id.
                             MMNodeExportModel node = new MMNodeExportModel()
                             {
-                                identifier = item.Id,
+                                identifier = temp.Id,
                                 text = item.Children.Summary.Find(x => x.Id == temp.TopicId).Title,
                                 nodeType = 2,
                                 alignment=3
@@ -294,12 +294,11 @@ namespace XMindEx
                                     Location = int.Parse(strSplit[0]),
                                     Length = length
                                 },
-                                subNodeId = item.Id,
+                                subNodeId = temp.Id,
                                 attachedNodeId = temp.TopicId
                             };
-                            // The lookup by identifier succeeds only for first-level topics,
-                            // because deeper nodes set testUniqueIdentifier. For other topics the
-                            // bracket is dropped without error.
+                            // If no node has the owner's identifier, the bracket is dropped
+                            // without error.
                             allMMNode.Find(x=>x.identifier==item.Id)?.BracketList?.Add(bracket);
                             allMMNode.Find(x => x.identifier == item.Id)?.bracketNodes.Add(node);
                         }
@@ -324,6 +323,7 @@ namespace XMindEx
                     allXMNodes.Add(item);
                     MMNodeExportModel mMNodeExportModel = new MMNodeExportModel() 
                     { 
+                        identifier = item.Id,
                         testUniqueIdentifier=item.Id,
                         lineColor = item.Style?.StyleProperties?.line_tapered,
                         textColor = (item.Style?.StyleProperties?.Fo_Color).ListFromColor(),
