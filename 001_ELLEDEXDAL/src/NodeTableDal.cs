@@ -80,7 +80,7 @@ namespace ELLEDEX.DAL
         public List<string> GetAllImage()
         {
             string sqlCommand = string.Format("SELECT IDENTIFIER FROM NODETABLE WHERE NODETYPE = 4");
-            return dataManager.DataBase.CreateCommand(sqlCommand).ExecuteQuery<string>();
+            return dataManager.DataBase.CreateCommand(sqlCommand).ExecuteQuery<NodeTable>().Select(m => m.identifier).ToList();
         }
 
         /// <summary>
