@@ -62,5 +62,45 @@ namespace RensaTro.Tests.Lower
             Assert.Empty(items.GetAllOrderByIndex(g1.identifier));
             Assert.True(groups.Delete(g1.identifier) && groups.Delete(g2.identifier));
         }
+
+        [Fact]
+        public void NodeRepairReclaimsListedChildrenAndLeavesNoOrphan()
+        {
+            var nodes = new NodeTableDal();
+            string r = Guid.NewGuid().ToString(), p1 = Guid.NewGuid().ToString(), p2 = Guid.NewGuid().ToString(), x = Guid.NewGuid().ToString();
+            nodes.Save(new List<NodeTable> { new NodeTable { identifier = r, childIds = p1 + "," + p2 },
+                new NodeTable { identifier = p1, parentId = r, childIds = x }, new NodeTable { identifier = p2, parentId = "gone", childIds = x },
+                new NodeTable { identifier = x, parentId = p1 } });
+
+            var lost = new List<NodeTable>();
+            nodes.FindLostNodeTable(r, ref lost);
+            Assert.Equal(r, lost.Single(n => n.identifier == p2).parentId);
+
+            lost = new List<NodeTable>();
+            nodes.RemoveDupRelationship(r, ref lost);
+            Assert.True(nodes.Save(lost));
+            Assert.Contains(x, nodes.GetModel(nodes.GetModel(x).parentId).childIds ?? "");
+        }
+
+        [Fact]
+        public void AFailingNestedTransactionUndoesTheWholeOuterOne()
+        {
+            var files = new FileTableDal();
+            string a = Guid.NewGuid().ToString(), b = Guid.NewGuid().ToString();
+            Assert.False(TransactionManager.ExecuteTransaction(() =>
+            {
+                files.Save(new FileTable { identifier = a, name = "a" });
+                TransactionManager.ExecuteTransaction(() => throw new InvalidOperationException());
+                files.Save(new FileTable { identifier = b, name = "b" });
+            }));
+            Assert.Null(files.GetModel(a));
+            Assert.Null(files.GetModel(b));
+
+            // Under a transaction opened by BeginTransaction the failure is still reported as false.
+            var manual = new TransactionManager();
+            manual.BeginTransaction();
+            Assert.False(TransactionManager.ExecuteTransaction(() => throw new InvalidOperationException()));
+            manual.EndTransaction();
+        }
     }
 }
