@@ -56,7 +56,7 @@ namespace ELLEDEX.DAL
                     try
                     {
                         // If opening fails, DataBase stays unset, so the CreateTable calls below
-                        // throw, the outer catch logs it, and _mg keeps its previous value.
+                        // throw, the outer catch logs it, and _mg is cleared.
                         dataManager.DataBase = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
                     }
                     catch (Exception ex)
@@ -73,6 +73,7 @@ namespace ELLEDEX.DAL
             catch (Exception ex)
             {
                 Logger.LogException("create temp database fail！", ex);
+                _mg = null;
             }
 
             return _mg as TempDataManager;
