@@ -52,7 +52,7 @@ namespace ELLEDEX.DAL
                     }
 
                     // If opening fails, DataBase stays null and CreateTable throws; the outer
-                    // catch logs it and returns the old cached manager.
+                    // catch logs it and clears the cached manager.
                     try
                     {
                         var _Conn = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
@@ -76,6 +76,7 @@ namespace ELLEDEX.DAL
             catch (Exception e)
             {
                 Logger.LogException("create recycle database fail！", e);
+                _mg = null;
             }
             return _mg as RecycleDataManager;
         }
