@@ -59,7 +59,7 @@ namespace ELLEDEX.DAL
                     Logger.LogDebug("initail or load database form！");
 
                     // If opening fails, DataBase stays null and the CreateTable call below throws;
-                    // the outer catch logs it and the cached manager is returned.
+                    // the outer catch logs it and clears the cached manager.
                     try
                     {
                         SQLiteConnection con = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
@@ -81,6 +81,7 @@ namespace ELLEDEX.DAL
             catch (Exception e)
             {
                 Logger.LogException("create formula database error！", e);
+                _mg = null;
             }
             return _mg as FormulaDataManager;
         }
