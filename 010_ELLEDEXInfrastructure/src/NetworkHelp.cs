@@ -237,6 +237,8 @@ namespace ELLEDEX.Infrastructure
                             do
                             {
                                 byteRead = stream.Read(buffer1, 0, 4096);
+                                if (byteRead == 0 && byteDownloadTotal < fileLength)
+                                    throw new IOException("Connection closed before the full content was received.");
                                 Array.Copy(buffer1, 0, buffer, byteDownloadTotal, byteRead);
                                 byteDownloadTotal += byteRead;
                                 double progress = ((double)byteDownloadTotal / (double)fileLength) * 100;
@@ -782,6 +784,8 @@ namespace ELLEDEX.Infrastructure
                                 do
                                 {
                                     byteRead = stream.Read(buffer1, 0, 4096);
+                                    if (byteRead == 0 && byteDownloadTotal < fileLength)
+                                        throw new IOException("Connection closed before the full content was received.");
                                     Array.Copy(buffer1, 0, buffer, byteDownloadTotal, byteRead);
                                     byteDownloadTotal += byteRead;
                                     double progress = ((double)byteDownloadTotal / (double)fileLength) * 100;
