@@ -252,7 +252,7 @@ namespace ELLEDEX.Tracker
 
         public void RecordOpenFormula(string pageName)
         {
-            TrackModel m = new TrackModel("基本操作", "关闭公式模式", "");
+            TrackModel m = new TrackModel("基本操作", "打开公式模式", "");
             m.page = pageName;
             RecordEvent(m);
         }
@@ -260,7 +260,7 @@ namespace ELLEDEX.Tracker
         public void RecordUseFormulaKeyboard()
         {
 
-            RecordEvent(new TrackModel("基本操作", "关闭公式模式", ""));
+            RecordEvent(new TrackModel("基本操作", "键盘输入公式", ""));
         }
 
         /// <summary>
