@@ -1214,16 +1214,23 @@ namespace RensaTro
         /// </summary>
         private async void LoopAutoConnectExe()
         {
-            if (Convert.ToBoolean(ConfigHelper.GetAutoConnectMode()))
+            try
             {
-                await GetFileToAutoLogin();
-                Application.Current.Dispatcher.Invoke(() =>
+                if (Convert.ToBoolean(ConfigHelper.GetAutoConnectMode()))
                 {
-                    bool state = false;
-                    if (User.Instance != null && User.Instance.isOnline)
-                        state = true;
-                    EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<LoginNotify>().Publish(state);
-                });
+                    await GetFileToAutoLogin();
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        bool state = false;
+                        if (User.Instance != null && User.Instance.isOnline)
+                            state = true;
+                        EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<LoginNotify>().Publish(state);
+                    });
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.LogException("自动登录轮询出错！", e);
             }
 
         }
