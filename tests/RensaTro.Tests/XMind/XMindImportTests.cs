@@ -19,7 +19,8 @@ namespace RensaTro.Tests.XMind
    ""attached"":[{""id"":""a"",""title"":""A"",""style"":{""properties"":{""fo:color"":""#FF0000""}},
                  ""children"":{""attached"":[{""id"":""a1"",""title"":""A1""}]}},
                {""id"":""b"",""title"":""B""}],
-   ""detached"":[{""id"":""f"",""title"":""Free"",""position"":{""x"":120,""y"":-45}}],
+   ""detached"":[{""id"":""f"",""title"":""Free"",""position"":{""x"":120,""y"":-45},
+                 ""children"":{""attached"":[{""id"":""f1"",""title"":""F1""}]}}],
    ""summary"":[{""id"":""st"",""title"":""Both""}]},
   ""summaries"":[{""id"":""s1"",""range"":""(0,1)"",""topicId"":""st""}]},
  ""relationships"":[{""id"":""r1"",""end1Id"":""a"",""end2Id"":""b"",""title"":""depends"",
@@ -38,6 +39,7 @@ namespace RensaTro.Tests.XMind
             Assert.Equal("A1", root.children[0].children.Single().text);
             Assert.True(root.children[2].isFloatingTheme);
             Assert.Equal("120,-45", root.children[2].floatingThemePosition);
+            Assert.Equal("F1", root.children[2].children.Single().text);
             Assert.Equal("Both", root.bracketNodes.Single().text);
             var bracket = JsonConvert.DeserializeObject<List<BracketModel>>(root.bracketData).Single();
             Assert.Equal("s1", bracket.subNodeId);
@@ -55,6 +57,17 @@ namespace RensaTro.Tests.XMind
             Assert.Same(a, a.Children.Single().Parent);
             Assert.Equal("Both", map.RootNodeModel.BracketData.Single().SubNode.Text);
             Assert.Equal(map.RootNodeModel.Children[1].identifier, a.ConnectLineDatas.Single().eID);
+        }
+
+        [Fact]
+        public void XMindSheetWithOnlyARootTopicBecomesAMap()
+        {
+            var models = JsonConvert.DeserializeObject<List<XMindModel>>(
+                @"[{""id"":""s"",""title"":""S"",""rootTopic"":{""id"":""root"",""title"":""Plan"",""structureClass"":""org.xmind.ui.map""}}]");
+            MMMapExportModel export = XMToMMHelp.XMMToMM(models[0]);
+
+            Assert.Equal("Plan", export.rootNodeModel.text);
+            Assert.Empty(export.rootNodeModel.children);
         }
     }
 }
