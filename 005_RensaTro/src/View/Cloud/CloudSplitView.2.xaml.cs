@@ -478,8 +478,11 @@ namespace RensaTro.View.Cloud
                             // States 204, 205 and 206 are treated as an expired login. Publishing
                             // false makes GetUserInformation show the login panel again.
                             MessageBox.Show("登录信息已过期，请重新登录后在试");
-                            EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<LoginNotify>().
-                                  Publish(false);
+                            Application.Current.Dispatcher.Invoke(() =>
+                            {
+                                EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<LoginNotify>().
+                                      Publish(false);
+                            });
                         }
                         else
                         {
