@@ -778,6 +778,7 @@ namespace RensaTro.View.Print
             // Only sizes that appear in pageSizeDictionary are offered; any other size the printer
             // reports is dropped, and the selection stays empty when the ticket's current size is
             // not one of them.
+            if (printDialog.PrintQueue == null) return;
             allPageSizeList = printDialog.PrintQueue.GetPrintCapabilities().PageMediaSizeCapability.ToList();
             var selPageSize = printDialog.PrintTicket.PageMediaSize;
             List<String> pages = new List<string>();
