@@ -461,8 +461,8 @@ namespace RensaTro.View.Print
                     if (_bitmap != null)
                     {
                         textPageCount = 1;
-                        // The ticket's copy count is set to 1 as well.
-                        printDialog.PrintTicket.CopyCount = textPageCount;
+                        // The ticket's copy count follows the copies box.
+                        printDialog.PrintTicket.CopyCount = (int)printCopies.Value;
 
                         this.pageCounter.Text = string.Format(LanguageHelper.GetValue("PrintTotalPage"), textPageCount);
                     }
@@ -966,6 +966,7 @@ namespace RensaTro.View.Print
             SetNumControl(this.pageFrom, start);
             SetNumControl(this.pageTo, end);
             SetNumControl(this.printCopies, 1);
+            this.printCopies.Value = 1;
             this.cbRange.SelectedIndex = 0;
             printDialog.PageRange = new PageRange(start, end);
         }
