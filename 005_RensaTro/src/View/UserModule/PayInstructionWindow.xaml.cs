@@ -19,7 +19,10 @@ namespace RensaTro.View.UserModule
         /// </summary>
         private void TitleTextblock_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            if (e.ChangedButton == MouseButton.Left)
+            {
+                this.DragMove();
+            }
         }
 
         /// <summary>
