@@ -130,6 +130,7 @@ namespace RensaTro.View.RightView
             LineCapType[] lineCaps = new LineCapType[2] { LineCapType.Line_CAP_NONE, LineCapType.Line_CAP_NONE };
             MindBaseNode att = null;
             MMLineType lineType = MMLineType.Line_THICK;
+            bool mixedLineType = false;
 
             for (int i = 0; i < listLine.Count; i++)
             {
@@ -142,9 +143,13 @@ namespace RensaTro.View.RightView
                     color = mindMap.GetLineColor(att, line);
                     lineThickness = mindMap.GetLineThickness(att, line);
                     lineCaps = mindMap.GetLineCaps(att, line);
-                    // Line type is read from the first line only and is never compared across the
-                    // selection.
                     lineType = mindMap.GetLineTypeIncludeSkin(att, line);
+                }
+                // Mixed types leave the type box empty, so closing it without a pick applies
+                // nothing.
+                if (lineType != mindMap.GetLineTypeIncludeSkin(att, line))
+                {
+                    mixedLineType = true;
                 }
                 // After a mismatch sets color to null, the IsNullOrEmpty test skips later
                 // comparisons, so a mixed selection stays null and the LineColor setter shows it
@@ -172,6 +177,10 @@ namespace RensaTro.View.RightView
             LineThickness = lineThickness;
             LineCapTypes = lineCaps;
             LineType = lineType;
+            if (mixedLineType)
+            {
+                lineTypeBox.SelectedIndex = -1;
+            }
         }
         #endregion
         #region 线条颜色
