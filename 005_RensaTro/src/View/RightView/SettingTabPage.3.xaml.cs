@@ -124,7 +124,7 @@ namespace RensaTro.View.RightView
                         nodeSetting.lineSetting.backPopColorPick(picker.SelectedBrush);
                         break;
                     case ColorPickType.Line:
-                        globalSetting.LineColor = Utils.BrushToArgbStr(picker.SelectedBrush);
+                        globalSetting.LineColor = Utils.BrushToRgbaStr(picker.SelectedBrush);
                         LineColorChanged?.Invoke(selectedBrush);
                         break;
                     case ColorPickType.MapBack:
