@@ -220,7 +220,7 @@ namespace RensaTro.View.RightView
             if (sender.Equals(lineColorPickerList))
             {
                 pickType = ColorPickType.Line;
-                defaultSelectedBrush = Utils.BrushFromArgbStr(_lineColor);
+                defaultSelectedBrush = Utils.BrushFromRgbaStr(_lineColor);
                 item = lineColorPickerList.SelectedItem as ColorPickerItem;
             }
             else if (sender.Equals(MapColorPickerList))
