@@ -204,7 +204,7 @@ namespace RensaTro.View.RightView
             if (sender.Equals(this.lineColorPickerList))
             {
                 ePickType = ColorPickType.Line;
-                selectedColor = Utils.BrushFromArgbStr(LineColor);
+                selectedColor = Utils.BrushFromRgbaStr(LineColor);
                 pickerItem = this.lineColorPickerList.SelectedItem as ColorPickerItem;
             }
             else if (sender.Equals(this.MapColorPickerList))
