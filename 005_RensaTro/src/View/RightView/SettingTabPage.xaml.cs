@@ -141,7 +141,7 @@ namespace RensaTro.View.RightView {
                         }
                         break;
                     case ColorPickType.Line: {
-                            MapSetting.LineColor = Utils.BrushToArgbStr(picker.SelectedBrush);
+                            MapSetting.LineColor = Utils.BrushToRgbaStr(picker.SelectedBrush);
                             LineColorChanged?.Invoke(defaultBrush, false);
                             ColorCacheManager.GetInstance().updateLineColorItem(defaultBrush);
                         }
