@@ -123,7 +123,7 @@ namespace RensaTro.View.RightView
                         BracketColorChanged?.Invoke(backrush);
                         break;
                     case ColorPickType.Line:
-                        this.MapSetting.LineColor = Utils.BrushToArgbStr(picker.SelectedBrush);
+                        this.MapSetting.LineColor = Utils.BrushToRgbaStr(picker.SelectedBrush);
                         this.LineColorChanged?.Invoke(backrush);
                         // Line and canvas background picks are also stored in the shared colour
                         // cache.
