@@ -324,7 +324,7 @@ namespace RensaTro.View.RightView {
             // nodeSetting visibility from the cell-adjusted flags. For example, SET_MASK_LINE8
             // alone leaves nodeSetting hidden after ShowNodeSetting, and this call then shows it
             // with the right tab highlighted.
-            ShowCellSetting(bVisibleNode, bVisibleCell, bVisibleLine);
+            ShowCellSetting(bVisibleNode, bVisibleCell, bVisibleLine || bVisibleBracket);
         }
 
         private void StackPanel_MouseWheel(object sender, MouseWheelEventArgs e) {
