@@ -175,6 +175,7 @@ namespace RensaTro.View.UserModule
                         MessageBox.Show(ex.Message);
                         ELLEDEX.IncidentReporting.SelfBuiltWarehouseDataUpload.LoginOrRegistrationDataUpload(LoginOrRegistrationOperation.ActionType.Login,
                             LoginOrRegistrationOperation.State.Error, ex.Message, Source);
+                        return;
                     }
 
                     // The list is [status code, value returned by UserLogIn], and that value is
