@@ -152,6 +152,7 @@ namespace RensaTro.View.UserModule
                 {
                     Logger.LogException("用户登录时出错！", exc);
                     MessageBox.Show(exc.Message);
+                    return;
                 }
 
                 // The first item is the server state and the last item is the token.
