@@ -338,6 +338,7 @@ namespace RensaTro.View.UserModule
                                             userInfoPanel.UpdateDescription("下载失败，请重试！", Utils.ColorFromRgbStr("#FE6756"));
                                             userInfoPanel.UpdateProgress(0, false);
                                             userInfoPanel.retryBtn.Visibility = Visibility.Visible;
+                                            UpdateControlState(true);
                                         });
                                     }
                                     else
@@ -356,6 +357,7 @@ namespace RensaTro.View.UserModule
                                                         userInfoPanel.UpdateDescription("下载失败，请重试！", Utils.ColorFromRgbStr("#FE6756"));
                                                         userInfoPanel.UpdateProgress(0, false);
                                                         userInfoPanel.retryBtn.Visibility = Visibility.Visible;
+                                                        UpdateControlState(true);
                                                     });
                                                 }
                                                 else
@@ -365,8 +367,6 @@ namespace RensaTro.View.UserModule
                                                         userInfoPanel.UpdateDescription("数据同步完成！", Utils.ColorFromRgbStr("#77C179"));
                                                         userInfoPanel.UpdateProgress(100, true);
                                                         userInfoPanel.retryBtn.Visibility = Visibility.Hidden;
-                                                        // The buttons are enabled again only after both
-                                                        // saves succeed.
                                                         UpdateControlState(true);
                                                     });
 
