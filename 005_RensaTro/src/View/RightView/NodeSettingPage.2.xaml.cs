@@ -222,17 +222,16 @@ namespace RensaTro.View.RightView {
     }
 
     private void fontBackColor_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
-      // Reapplies the last text background picked in the popup. Until one has been picked, a click
-      // does nothing and records no event. This relies on CustomAttribute being set, which happens
-      // when the page becomes visible.
-      if (!string.IsNullOrEmpty(CustomAttribute.SelectedBackground)) {
+      // Reapplies the last text background picked in the popup. Until one has been picked, or while
+      // no attribute is shared, a click does nothing and records no event.
+      if (CustomAttribute != null && !string.IsNullOrEmpty(CustomAttribute.SelectedBackground)) {
         CustomAttributeManager.ShareInstance().SendBackgroundColor();
         TrackManager.Instance.RecordEvent("皮肤", "节点文本背景色快速设置");
       }
     }
 
     private void fontForeColor_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
-      if (!string.IsNullOrEmpty(CustomAttribute.SelectedForeground)) {
+      if (CustomAttribute != null && !string.IsNullOrEmpty(CustomAttribute.SelectedForeground)) {
         CustomAttributeManager.ShareInstance().SendForegroundColor();
         TrackManager.Instance.RecordEvent("皮肤", "节点文本前景色快速设置");
       }
