@@ -481,11 +481,11 @@ namespace RensaTro.View.RightView
 
         /// <summary>
         /// Re-applies the remembered text background. Nothing is sent while none has been chosen
-        /// (null or empty).
+        /// (null or empty) or no attribute is shared.
         /// </summary>
         private void fontBackColor_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (!String.IsNullOrEmpty(CustomAttribute.SelectedBackground))
+            if (CustomAttribute != null && !String.IsNullOrEmpty(CustomAttribute.SelectedBackground))
             {
                 CustomAttributeManager.ShareInstance().SendBackgroundColor();
             }
@@ -496,7 +496,7 @@ namespace RensaTro.View.RightView
         /// </summary>
         private void fontForeColor_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (!String.IsNullOrEmpty(CustomAttribute.SelectedForeground))
+            if (CustomAttribute != null && !String.IsNullOrEmpty(CustomAttribute.SelectedForeground))
             {
                 CustomAttributeManager.ShareInstance().SendForegroundColor();
             }
