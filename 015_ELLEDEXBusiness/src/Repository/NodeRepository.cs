@@ -508,7 +508,12 @@ namespace ELLEDEX.Business.Repository
                         return result;
                     }
                 }
-                result = new System.Drawing.Bitmap(result, new System.Drawing.Size(result.Width * 3 / 4, result.Height * 3 / 4));
+                var smaller = new System.Drawing.Bitmap(result, new System.Drawing.Size(result.Width * 3 / 4, result.Height * 3 / 4));
+                if (result != bitmap)
+                {
+                    result.Dispose();
+                }
+                result = smaller;
             }
         }
 
