@@ -65,9 +65,8 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 }
             }
 
-            // Assigning _rect directly does not rebuild the handle areas; only the Rect setter
-            // does.
             _rect.Width = width;
+            ConfigTrackArea();
         }
 
         /// <summary>
@@ -89,6 +88,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
             if (width >= minLayoutWidth)
             {
                 _rect.Width = width;
+                ConfigTrackArea();
             }
         }
 
