@@ -49,6 +49,18 @@ namespace RensaTro.Tests.Editor
         }
 
         [Fact]
+        public void CopiedCellWithoutTextPastesAsEmpty()
+        {
+            var board = TextClipBoard.DefaultClipBoard();
+            board.CopyCells(new List<List<CellInfo>> { new List<CellInfo> { Cell(null), Cell("ab", link: new Range(0, 2)) } });
+
+            var data = board.GetCopyDataFromCellInfos();
+
+            Assert.Equal(" ab", data.TextData);
+            Assert.Equal(new Range(1, 2), data.LinkInfos.Single().LinkRange);
+        }
+
+        [Fact]
         public void CopyingTextReplacesCopiedCellsAndEmptyTextClearsTheCopy()
         {
             var board = TextClipBoard.DefaultClipBoard();
