@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using ELLEDEX.Infrastructure;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace RensaTro.Tests.Lower
@@ -25,6 +26,25 @@ namespace RensaTro.Tests.Lower
 
             Assert.Single(files);
             Assert.Equal(text, File.ReadAllText(files[0]));
+        }
+
+        [Fact]
+        public void ZipHelperUnzipsTheEntriesAfterAnEmptyOne()
+        {
+            var dir = Path.Combine(TestData.Home, "zip-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var zip = Path.Combine(dir, "map.xmind");
+            using (var zs = new ZipOutputStream(File.Create(zip)))
+            {
+                zs.PutNextEntry(new ZipEntry("empty.txt") { CompressionMethod = CompressionMethod.Stored, Size = 0, Crc = 0 });
+                zs.PutNextEntry(new ZipEntry("content.json"));
+                var data = System.Text.Encoding.UTF8.GetBytes("{}");
+                zs.Write(data, 0, data.Length);
+            }
+
+            var files = ZipHelper.GetInstance().UnZip(zip, Path.Combine(dir, "out"));
+
+            Assert.Equal("{}", File.ReadAllText(Assert.Single(files)));
         }
 
         [Fact]
