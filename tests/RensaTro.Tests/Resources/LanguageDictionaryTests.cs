@@ -22,7 +22,7 @@ namespace RensaTro.Tests.Resources
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
             foreach (var language in new[] { "zh", "en" })
             {
-                var keys = XDocument.Load(Path.Combine(root.FullName, "005_RensaTro", "src", "Resource", "Language", language + ".xaml"))
+                var keys = XDocument.Load(Path.Combine(root.FullName, "RensaTro", "src", "Resource", "Language", language + ".xaml"))
                     .Root.Elements().Select(e => (string)e.Attribute(x + "Key")).ToHashSet();
                 Assert.Empty(asked.Where(k => !keys.Contains(k)).Select(k => language + ": " + k));
             }
