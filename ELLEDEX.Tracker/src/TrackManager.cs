@@ -104,14 +104,14 @@ namespace ELLEDEX.Tracker
             {
                 strException = exception.ToString();
             }
-            string label = "Exception";
+            string category = "Exception";
 
             // The category starts as "Exception" and is passed through GoogleTracker.AddVersion
             // before sending.
-            label = GoogleTracker.AddVersion(label);
+            category = GoogleTracker.AddVersion(category);
 
 
-            RecordEvent( label,message, strException);
+            RecordEvent( category,message, strException);
         }
 
         public void SendUserInfo(string channelData, string label)

@@ -215,14 +215,14 @@ namespace ELLEDEX.Tracker.Manager
             // The edition goes in the action slot. The label is the message followed directly by
             // the detail, with no separator, so "Save failed" and "IOException" give "Save
             // failedIOException".
-            string category = Utils.GetEdition();
+            string action = Utils.GetEdition();
             string label = message;
             if (exception != null)
             {
                 label += exception.ToString();
             }
 
-            this.RecordEvent("Exception", category, label);
+            this.RecordEvent("Exception", action, label);
         }
 
         /// <summary>

@@ -66,12 +66,12 @@ namespace ELLEDEX.Tracker.Manager
                 Initialized = true;
                 // A missing VersionName key makes ToString throw NullReferenceException here,
                 // after Initialized is already true.
-                var UserNameAgentStr = ConfigurationManager.AppSettings["VersionName"].ToString();
+                var versionName = ConfigurationManager.AppSettings["VersionName"].ToString();
                 string version = Assembly.GetEntryAssembly().GetName().Version.ToString(3);
                 // Example: VersionName "App" and version 1.5.0 give "App/App (Windows Win32NT)
                 // Version/1.5.0".
-                string ua = UserNameAgentStr + "/" + UserNameAgentStr + " (Windows " + Environment.OSVersion.Platform.ToString() + ") Version/" + version;
-                client.UserAgentOverride(ua);
+                string userAgent = versionName + "/" + versionName + " (Windows " + Environment.OSVersion.Platform.ToString() + ") Version/" + version;
+                client.UserAgentOverride(userAgent);
             }
 
             // Subscribed only when tracking is on. Events go through the tracker created above.

@@ -138,13 +138,13 @@ namespace ELLEDEX.Tracker.Manager
 
                 // VersionName must be present when tracking is on. If the key is missing, ToString
                 // throws NullReferenceException.
-                String nperUA = ConfigurationManager.AppSettings["VersionName"].ToString();
+                String versionName = ConfigurationManager.AppSettings["VersionName"].ToString();
                 // ToString(3) keeps major, minor and build and drops the revision.
                 String version = Assembly.GetEntryAssembly().GetName().Version.ToString(3);
                 // Example: VersionName "Editor" and version 2.1.0 on Windows NT give
                 // "Editor/Editor (Windows Win32NT) Version/2.1.0".
-                String name = nperUA + "/" + nperUA + " (Windows " + Environment.OSVersion.Platform + ") Version/" + version;
-                client.UserAgentOverride(name);
+                String userAgent = versionName + "/" + versionName + " (Windows " + Environment.OSVersion.Platform + ") Version/" + version;
+                client.UserAgentOverride(userAgent);
             }
         }
         /// <summary>

@@ -56,15 +56,15 @@ namespace ELLEDEX.Tracker.Model
             deviceInfo.deviceId = TrackerHelper.GetCPU();
             // Creates and stores a new GUID on first use, so later runs report the same
             // wmDeviceId.
-            var loginId = ConfigHelper.GetWMID();
-            if (String.IsNullOrEmpty(loginId))
+            var wmDeviceId = ConfigHelper.GetWMID();
+            if (String.IsNullOrEmpty(wmDeviceId))
             {
-                loginId = Guid.NewGuid().ToString();
-                ConfigHelper.SetWMID(loginId);
+                wmDeviceId = Guid.NewGuid().ToString();
+                ConfigHelper.SetWMID(wmDeviceId);
             }
-            deviceInfo.wmDeviceId = loginId;
+            deviceInfo.wmDeviceId = wmDeviceId;
             // userId mirrors the stored ID, not the login ID from InitUserInfo.
-            userId = loginId;
+            userId = wmDeviceId;
             deviceInfo.category = "desk";
             deviceInfo.os = "Windows";
             deviceInfo.osVersion = OSHelper.GetOSName();
