@@ -1160,8 +1160,8 @@ namespace ELLEDEX.Infrastructure
             // Always writes "Yes", whatever the previous state was.
             var key = "HasLoadGuideMap";
             //硬编码设置为是，不显示引导文档了
-            bool a = true;
-            var value = a  ? "Yes" : "No";
+            bool hasLoaded = true;
+            var value = hasLoaded  ? "Yes" : "No";
             IniWriteValue("UserInfo", key, value.ToString(), CheckUserFile());
             var email = User.Instance.Email;
             if (!string.IsNullOrEmpty(email) && email != "guest")

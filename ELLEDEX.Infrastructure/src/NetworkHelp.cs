@@ -171,13 +171,13 @@ namespace ELLEDEX.Infrastructure
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
-                            byte[] buffer1 = new byte[4096];
+                            byte[] chunk = new byte[4096];
                             do
                             {
-                                byteRead = stream.Read(buffer1, 0, 4096);
+                                byteRead = stream.Read(chunk, 0, 4096);
                                 if (byteRead == 0 && byteDownloadTotal < fileLength)
                                     throw new IOException("Connection closed before the full content was received.");
-                                Array.Copy(buffer1, 0, buffer, byteDownloadTotal, byteRead);
+                                Array.Copy(chunk, 0, buffer, byteDownloadTotal, byteRead);
                                 byteDownloadTotal += byteRead;
                                 // Progress is a percentage from 0 to 100. For example, 12288 of
                                 // 20000 bytes gives 61.44.
@@ -233,13 +233,13 @@ namespace ELLEDEX.Infrastructure
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
-                            byte[] buffer1 = new byte[4096];
+                            byte[] chunk = new byte[4096];
                             do
                             {
-                                byteRead = stream.Read(buffer1, 0, 4096);
+                                byteRead = stream.Read(chunk, 0, 4096);
                                 if (byteRead == 0 && byteDownloadTotal < fileLength)
                                     throw new IOException("Connection closed before the full content was received.");
-                                Array.Copy(buffer1, 0, buffer, byteDownloadTotal, byteRead);
+                                Array.Copy(chunk, 0, buffer, byteDownloadTotal, byteRead);
                                 byteDownloadTotal += byteRead;
                                 double progress = ((double)byteDownloadTotal / (double)fileLength) * 100;
                                 progress = progress >= 100 ? 99.99 : progress;
@@ -649,12 +649,12 @@ namespace ELLEDEX.Infrastructure
         public static string DecompressWithGZip(byte[] zippedData)
         {
             byte[] byteData;
-            using (var oms = new MemoryStream())
-            using (var oms1 = new MemoryStream(zippedData))
-            using (var gs = new GZipStream(oms1, CompressionMode.Decompress))
+            using (var outputStream = new MemoryStream())
+            using (var inputStream = new MemoryStream(zippedData))
+            using (var gs = new GZipStream(inputStream, CompressionMode.Decompress))
             {
-                gs.CopyTo(oms);
-                byteData = oms.ToArray();
+                gs.CopyTo(outputStream);
+                byteData = outputStream.ToArray();
             }
             return Encoding.UTF8.GetString(byteData);
         }
@@ -693,33 +693,33 @@ namespace ELLEDEX.Infrastructure
                 WebRequest.DefaultWebProxy = null;
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string result = "";
-                HttpWebRequest httpWebRequest1 = (HttpWebRequest)HttpWebRequest.Create(url);
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
 
-                httpWebRequest1.Timeout = timeout;
+                request.Timeout = timeout;
 
                 //设置请求头部HTTP信息
-                SetHeaderValue(httpWebRequest1.Headers, "User-Agent", "RensaTro PC(" + GetUserAgent() + ")");
-                SetHeaderValue(httpWebRequest1.Headers, "device-code", GetCpuID());
-                SetHeaderValue(httpWebRequest1.Headers, "edition", GetVersion());
+                SetHeaderValue(request.Headers, "User-Agent", "RensaTro PC(" + GetUserAgent() + ")");
+                SetHeaderValue(request.Headers, "device-code", GetCpuID());
+                SetHeaderValue(request.Headers, "edition", GetVersion());
 
-                httpWebRequest1.Method = "POST";
+                request.Method = "POST";
                 // The request is handed back through ref before it is sent. The caller can then
                 // Abort it from another thread while GetRequestStream or GetResponse is blocking.
-                httpWebRequest = httpWebRequest1;
+                httpWebRequest = request;
                 // This adds "edition" to the caller's own dictionary. If the key is already there,
                 // Dictionary.Add throws ArgumentException, which surfaces as Exception("500").
                 // Passing the same dictionary twice therefore fails on the second call.
                 dic.Add("edition", GetVersion());
                 string content = JsonConvert.SerializeObject(dic, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });
                 byte[] data = System.Text.Encoding.ASCII.GetBytes(content);
-                httpWebRequest1.ContentLength = data.Length;
-                using (Stream stream = httpWebRequest1.GetRequestStream())
+                request.ContentLength = data.Length;
+                using (Stream stream = request.GetRequestStream())
                 {
                     stream.Write(data, 0, data.Length);
                     stream.Close();
                 }
 
-                using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest1.GetResponse())
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
@@ -747,28 +747,28 @@ namespace ELLEDEX.Infrastructure
                 WebRequest.DefaultWebProxy = null;
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string result = "";
-                HttpWebRequest httpWebRequest1 = (HttpWebRequest)HttpWebRequest.Create(url);
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
 
-                httpWebRequest1.Timeout = timeout;
+                request.Timeout = timeout;
 
                 //设置请求头部HTTP信息
-                SetHeaderValue(httpWebRequest1.Headers, "User-Agent", "RensaTro PC(" + GetUserAgent() + ")");
-                SetHeaderValue(httpWebRequest1.Headers, "device-code", GetCpuID());
-                SetHeaderValue(httpWebRequest1.Headers, "edition", GetVersion());
+                SetHeaderValue(request.Headers, "User-Agent", "RensaTro PC(" + GetUserAgent() + ")");
+                SetHeaderValue(request.Headers, "device-code", GetCpuID());
+                SetHeaderValue(request.Headers, "edition", GetVersion());
 
-                httpWebRequest1.Method = "POST";
-                httpWebRequest = httpWebRequest1;
+                request.Method = "POST";
+                httpWebRequest = request;
                 dic.Add("edition", GetVersion());
                 string content = JsonConvert.SerializeObject(dic, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });
                 byte[] data = System.Text.Encoding.ASCII.GetBytes(content);
-                httpWebRequest1.ContentLength = data.Length;
-                using (Stream stream = httpWebRequest1.GetRequestStream())
+                request.ContentLength = data.Length;
+                using (Stream stream = request.GetRequestStream())
                 {
                     stream.Write(data, 0, data.Length);
                     stream.Close();
                 }
 
-                using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest1.GetResponse())
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
@@ -780,13 +780,13 @@ namespace ELLEDEX.Infrastructure
                                 byte[] buffer = new byte[fileLength];
                                 int byteRead = 0;
                                 int byteDownloadTotal = 0;
-                                byte[] buffer1 = new byte[4096];
+                                byte[] chunk = new byte[4096];
                                 do
                                 {
-                                    byteRead = stream.Read(buffer1, 0, 4096);
+                                    byteRead = stream.Read(chunk, 0, 4096);
                                     if (byteRead == 0 && byteDownloadTotal < fileLength)
                                         throw new IOException("Connection closed before the full content was received.");
-                                    Array.Copy(buffer1, 0, buffer, byteDownloadTotal, byteRead);
+                                    Array.Copy(chunk, 0, buffer, byteDownloadTotal, byteRead);
                                     byteDownloadTotal += byteRead;
                                     double progress = ((double)byteDownloadTotal / (double)fileLength) * 100;
                                     // This overload caps progress at 100 and only reports values
@@ -876,31 +876,31 @@ namespace ELLEDEX.Infrastructure
             {
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string result = "";
-                HttpWebRequest httpWebRequest1 = (HttpWebRequest)HttpWebRequest.Create(url);
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
 
-                httpWebRequest1.Timeout = timeOut;
+                request.Timeout = timeOut;
 
                 //设置请求头部HTTP信息
-                SetHeaderValue(httpWebRequest1.Headers, "User-Agent", "RensaTro PC(" + GetUserAgent() + ")");
-                SetHeaderValue(httpWebRequest1.Headers, "device-code", GetCpuID());
-                SetHeaderValue(httpWebRequest1.Headers, "edition", GetVersion());
+                SetHeaderValue(request.Headers, "User-Agent", "RensaTro PC(" + GetUserAgent() + ")");
+                SetHeaderValue(request.Headers, "device-code", GetCpuID());
+                SetHeaderValue(request.Headers, "edition", GetVersion());
 
-                httpWebRequest1.Method = "POST";
-                httpWebRequest = httpWebRequest1;
-                httpWebRequest1.ContentType = "application/json";
+                request.Method = "POST";
+                httpWebRequest = request;
+                request.ContentType = "application/json";
                 dic.Add("edition", GetVersion());
                 string content = JsonConvert.SerializeObject(dic, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });
                 // EscapeNonAscii guarantees the JSON is ASCII, so this encoding drops no
                 // characters.
                 byte[] data = System.Text.Encoding.ASCII.GetBytes(content);
-                httpWebRequest1.ContentLength = data.Length;
-                using (Stream stream = httpWebRequest1.GetRequestStream())
+                request.ContentLength = data.Length;
+                using (Stream stream = request.GetRequestStream())
                 {
                     stream.Write(data, 0, data.Length);
                     stream.Close();
                 }
 
-                using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest1.GetResponse())
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
@@ -1129,13 +1129,13 @@ namespace ELLEDEX.Infrastructure
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
-                            byte[] buffer1 = new byte[4096];
+                            byte[] chunk = new byte[4096];
                             do
                             {
-                                byteRead = stream.Read(buffer1, 0, 4096);
+                                byteRead = stream.Read(chunk, 0, 4096);
                                 if (byteRead == 0 && byteDownloadTotal < fileLength)
                                     throw new IOException("Connection closed before the full content was received.");
-                                Array.Copy(buffer1, 0, buffer, byteDownloadTotal, byteRead);
+                                Array.Copy(chunk, 0, buffer, byteDownloadTotal, byteRead);
                                 byteDownloadTotal += byteRead;
                                 double progress = ((double)byteDownloadTotal / (double)fileLength) * 100;
                                 progress = progress >= 100 ? 99.99 : progress;
