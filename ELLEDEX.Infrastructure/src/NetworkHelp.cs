@@ -187,7 +187,7 @@ namespace ELLEDEX.Infrastructure
                                 // of 4096 bytes computes 100 but reports 99.99.
                                 progress = progress >= 100 ? 99.99 : progress;
                                 if (imageCallback != null)
-                                    imageCallback((double)progress, buffer, "200");
+                                    imageCallback(progress, buffer, "200");
 
                             } while (byteDownloadTotal < fileLength);
 
@@ -244,7 +244,7 @@ namespace ELLEDEX.Infrastructure
                                 double progress = ((double)byteDownloadTotal / (double)fileLength) * 100;
                                 progress = progress >= 100 ? 99.99 : progress;
                                 if (imageCallback != null)
-                                    imageCallback((double)progress, buffer, "200");
+                                    imageCallback(progress, buffer, "200");
 
                             } while (byteDownloadTotal < fileLength);
 
@@ -795,7 +795,7 @@ namespace ELLEDEX.Infrastructure
                                     // of 8192 bytes reports 25.
                                     progress = progress >= 100 ? 100 : progress;
                                     if (progress < 100 && requestCallBack!=null)
-                                        requestCallBack((double)progress, null, "200");
+                                        requestCallBack(progress, null, "200");
 
                                 } while (byteDownloadTotal < fileLength);
                                 // The raw body is decoded as UTF-8 and then mapped back to bytes
@@ -1140,7 +1140,7 @@ namespace ELLEDEX.Infrastructure
                                 double progress = ((double)byteDownloadTotal / (double)fileLength) * 100;
                                 progress = progress >= 100 ? 99.99 : progress;
                                 if (requestCallBack != null)
-                                    requestCallBack((double)progress, null, "200");
+                                    requestCallBack(progress, null, "200");
 
                             } while (byteDownloadTotal < fileLength);
                             // Only the bytes that were received are decoded as UTF-8 text for the

@@ -135,7 +135,7 @@ namespace ELLEDEX.Infrastructure
         public static long GetChinaTicks(DateTime dateTime)
         {
             DateTime chinaDateTime = TimeZoneInfo.ConvertTime(new DateTime(1970, 1, 1, 8, 0, 0, 0), TimeZoneInfo.Local);
-            return (long)((dateTime.Ticks - chinaDateTime.Ticks) / 10000);
+            return (dateTime.Ticks - chinaDateTime.Ticks) / 10000;
         }
 
 
