@@ -200,21 +200,21 @@ namespace ELLEDEX.DAL
             // An empty list returns an empty result without touching the database.
             if (idlist.Any())
             {
-                List<string> idlist2 = new List<string>();
+                List<string> nonEmptyIds = new List<string>();
                 foreach (string item in idlist)
                 {
                     // Null and empty ids are dropped so they never become parameters.
                     if (!string.IsNullOrEmpty(item))
                     {
-                        idlist2.Add(item);
+                        nonEmptyIds.Add(item);
                     }
                 }
-                if (idlist2.Any())
+                if (nonEmptyIds.Any())
                 {
                     // Builds one placeholder per id, e.g. three ids give "?,?,?".
-                    string ids = idlist2.Select(m => "?").Aggregate((m, n) => m + "," + n);
+                    string ids = nonEmptyIds.Select(m => "?").Aggregate((m, n) => m + "," + n);
                     String sqlCommand = string.Format("SELECT * FROM " + typeof(T).Name + " WHERE IDENTIFIER IN ({0})", ids);
-                    var result = dataManager.DataBase.CreateCommand(sqlCommand, idlist2.ToArray()).ExecuteDeferredQuery<T>().ToList();
+                    var result = dataManager.DataBase.CreateCommand(sqlCommand, nonEmptyIds.ToArray()).ExecuteDeferredQuery<T>().ToList();
                     return result;
                 }
                 return new List<T>();

@@ -93,9 +93,9 @@ namespace ELLEDEX.DAL
             {
                 //根据两个节点获取源和目标
                 var source = GetModel(sourceId);
-                var targetN = GetModel(targetId);
+                var target = GetModel(targetId);
 
-                if (source != null && targetN != null)
+                if (source != null && target != null)
                 {
                     //将源节点从上级中移除
                     var parent = GetModel(source.parentId);
@@ -108,17 +108,17 @@ namespace ELLEDEX.DAL
                         childIds.Remove(sourceId);
                         parent.childIds = string.Join(",", childIds);
 
-                        source.parentId = targetN.identifier;
+                        source.parentId = target.identifier;
 
-                        var childIds_n = string.IsNullOrEmpty(targetN.childIds) ? new List<string>() : targetN.childIds.Split(',').ToList();
-                        childIds_n.Add(sourceId);
-                        targetN.childIds = string.Join(",", childIds_n);
+                        var targetChildIds = string.IsNullOrEmpty(target.childIds) ? new List<string>() : target.childIds.Split(',').ToList();
+                        targetChildIds.Add(sourceId);
+                        target.childIds = string.Join(",", targetChildIds);
 
                         // The order of saves does not matter within the transaction, but all three
                         // rows must be written.
                         Save(parent);
                         Save(source);
-                        Save(targetN);
+                        Save(target);
                     }
                 }
             });

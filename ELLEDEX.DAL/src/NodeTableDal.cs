@@ -197,16 +197,16 @@ namespace ELLEDEX.DAL
             if (curNode != null)
             {
                 List<NodeTable> children = this.GetNodeTablesByParentId(curNode.identifier);
-                List<NodeTable> reference = new List<NodeTable>();
+                List<NodeTable> unlistedChildren = new List<NodeTable>();
                 List<string> childIds = new List<string>();
-                List<string> strIds = new List<string>();
+                List<string> listedIds = new List<string>();
                 foreach (NodeTable child in children)
                 {
                     // A child not listed in childIds is collected for re-adding. The check is a
                     // substring match, so "1" is counted as listed in "10".
                     if (string.IsNullOrEmpty(curNode.childIds) || (curNode.childIds != null && !curNode.childIds.Contains(child.identifier)))
                     {
-                        reference.Add(child);
+                        unlistedChildren.Add(child);
                     }
                     else
                     {
@@ -218,11 +218,11 @@ namespace ELLEDEX.DAL
                     string ids = curNode.childIds;
                     if (!string.IsNullOrEmpty(ids))
                     {
-                        strIds = ids == null ? new List<string>() : new List<string>(ids.Split(',').ToList());
+                        listedIds = ids == null ? new List<string>() : new List<string>(ids.Split(',').ToList());
                     }
-                    if (strIds != null && strIds.Count != 0)
+                    if (listedIds != null && listedIds.Count != 0)
                     {
-                        foreach (string id in strIds)
+                        foreach (string id in listedIds)
                         {
                             if (!childIds.Contains(id))
                             {
@@ -241,9 +241,9 @@ namespace ELLEDEX.DAL
                     } 
                 }
 
-                if (reference.Count != 0)
+                if (unlistedChildren.Count != 0)
                 {
-                    foreach (NodeTable child in reference)
+                    foreach (NodeTable child in unlistedChildren)
                     {
                         if (!childIds.Contains(child.identifier))
                         {
@@ -261,8 +261,8 @@ namespace ELLEDEX.DAL
                     lostNodeTables.Add(curNode);
                 }
                 // Recurses into every listed child, including ones just added.
-                strIds = curNode.childIds == null ? new List<string>() : new List<string>(curNode.childIds.Split(',').ToList());
-                foreach (string id in strIds)
+                listedIds = curNode.childIds == null ? new List<string>() : new List<string>(curNode.childIds.Split(',').ToList());
+                foreach (string id in listedIds)
                 {
                     this.FindLostNodeTable(id, ref lostNodeTables);
                     if (lostNodeTables.Count != 0)
