@@ -145,8 +145,7 @@ namespace ELLEDEX.DAL
             // The table name comes from the entity type name, so a table must be named exactly as
             // its class. Returns null when no row matches.
             String sqlCommand = "SELECT * FROM " + typeof(T).Name + " WHERE IDENTIFIER = ?";
-            T model = dataManager.DataBase.CreateCommand(sqlCommand, identity).ExecuteQuery<T>().FirstOrDefault();
-            return model;
+            return dataManager.DataBase.CreateCommand(sqlCommand, identity).ExecuteQuery<T>().FirstOrDefault();
         }
 
         /// <summary>
@@ -214,8 +213,7 @@ namespace ELLEDEX.DAL
                     // Builds one placeholder per id, e.g. three ids give "?,?,?".
                     string ids = nonEmptyIds.Select(m => "?").Aggregate((m, n) => m + "," + n);
                     String sqlCommand = string.Format("SELECT * FROM " + typeof(T).Name + " WHERE IDENTIFIER IN ({0})", ids);
-                    var result = dataManager.DataBase.CreateCommand(sqlCommand, nonEmptyIds.ToArray()).ExecuteDeferredQuery<T>().ToList();
-                    return result;
+                    return dataManager.DataBase.CreateCommand(sqlCommand, nonEmptyIds.ToArray()).ExecuteDeferredQuery<T>().ToList();
                 }
                 return new List<T>();
             }
@@ -229,8 +227,7 @@ namespace ELLEDEX.DAL
         {
             // Returns an empty list when no row has this parent.
             String sqlCommand = "SELECT * FROM " + typeof(T).Name + " WHERE parentId = ?";
-            var list = dataManager.DataBase.CreateCommand(sqlCommand, parentId).ExecuteDeferredQuery<T>().ToList();
-            return list;
+            return dataManager.DataBase.CreateCommand(sqlCommand, parentId).ExecuteDeferredQuery<T>().ToList();
         }
     }
 }

@@ -62,9 +62,7 @@ namespace ELLEDEX.DAL
                     // the outer catch logs it and clears the cached manager.
                     try
                     {
-                        SQLiteConnection con = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
-
-                        mg.DataBase = con;
+                        mg.DataBase = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
                     }
                     catch (Exception e)
                     {

@@ -47,8 +47,7 @@ namespace ELLEDEX.DAL
                 sqlCommand = "SELECT * FROM " + typeof(FormulaItemTable).Name + " WHERE groupIdentifier = ? ORDER BY ITEMINDEX DESC";
             }
 
-            var list = dataManager.DataBase.CreateCommand(sqlCommand, groupId).ExecuteQuery<FormulaItemTable>();
-            return list;
+            return dataManager.DataBase.CreateCommand(sqlCommand, groupId).ExecuteQuery<FormulaItemTable>();
         }
 
         /// <summary>

@@ -39,9 +39,7 @@ namespace ELLEDEX.DAL
 
                     try
                     {
-                        SQLiteConnection con = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
-
-                        mg.DataBase = con;
+                        mg.DataBase = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
                     }
                     catch (Exception e)
                     {

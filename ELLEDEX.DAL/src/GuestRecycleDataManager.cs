@@ -32,8 +32,7 @@ namespace ELLEDEX.DAL
                     _path = _basePath + "recycleData.sqlite";
                     try
                     {
-                        var _Conn = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
-                        mg.DataBase = _Conn;
+                        mg.DataBase = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
                     }
                     catch(Exception e)
                     {

@@ -55,8 +55,7 @@ namespace ELLEDEX.DAL
                     // catch logs it and clears the cached manager.
                     try
                     {
-                        var _Conn = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
-                        mg.DataBase = _Conn;
+                        mg.DataBase = new SQLiteConnection(_path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
                     }
                     catch (Exception e)
                     {
