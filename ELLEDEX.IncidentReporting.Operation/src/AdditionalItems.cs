@@ -29,7 +29,7 @@ namespace ELLEDEX.IncidentReporting.Operation
             /// <summary>
             /// 开启
             /// </summary>
-            public const string No = "开启";
+            public const string On = "开启";
             /// <summary>
             /// 关闭
             /// </summary>
@@ -103,7 +103,7 @@ namespace ELLEDEX.IncidentReporting.Operation
             /// <summary>
             /// 剪贴画类型
             /// </summary>
-            public const string Paste = "剪贴画";
+            public const string ClipArt = "剪贴画";
             /// <summary>
             /// 图标类型
             /// </summary>

@@ -6,8 +6,7 @@ namespace ELLEDEX.IncidentReporting.Operation
     /// calling assembly, and changing a value here needs those callers rebuilt before the new label
     /// is sent. The Source summary lists toolbar, shortcut key and login window, while the help
     /// upload method's own Source comment gives no range, so these three are the only fixed values
-    /// offered. StringShortcutKeyGuide is the shortcut-guide option despite the extra "String" in
-    /// its name.
+    /// offered.
     /// </summary>
     public static class HelpOperation
     {
@@ -20,7 +19,7 @@ namespace ELLEDEX.IncidentReporting.Operation
             /// <summary>
             /// 快捷键指南
             /// </summary>
-            public const string StringShortcutKeyGuide = "快捷键指南";
+            public const string ShortcutKeyGuide = "快捷键指南";
 
             /// <summary>
             /// 公式指南

@@ -30,7 +30,7 @@ namespace ELLEDEX.IncidentReporting.Operation
             /// <summary>
             /// 空格键
             /// </summary>
-            public const string StartEditing = "空格键";
+            public const string SpaceKey = "空格键";
             /// <summary>
             /// 双击节点
             /// </summary>

@@ -80,18 +80,18 @@ namespace ELLEDEX.IncidentReporting
         /// <summary>
         /// 导出
         /// </summary>
-        /// <param name="EditState">导出类型。取值：图片、PDF</param>
+        /// <param name="ExportType">导出类型。取值：图片、PDF</param>
 
-        public static void ExportDataUpload(string EditState)
+        public static void ExportDataUpload(string ExportType)
         {
-            // The key is written out as "ExportType" while the parameter is EditState, so the
-            // label sent stays "ExportType" whatever the parameter is named.
+            // The key is written out as "ExportType" rather than through nameof, so the label sent
+            // stays "ExportType" whatever the parameter is named.
             // ExportOperation.ExportType also holds a third value, "mkr", beyond the two listed
             // above.
             string mainEventName = "导出";
             List<KeyValuePair<string, object>> keyValuePairs = new List<KeyValuePair<string, object>>()
             {
-                new KeyValuePair<string, object>("ExportType", EditState),
+                new KeyValuePair<string, object>("ExportType", ExportType),
             };
             NetPowAnalysisManager.ReportCustomEvent(mainEventName, keyValuePairs);
             return;
