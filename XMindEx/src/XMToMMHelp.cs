@@ -125,7 +125,7 @@ namespace XMindEx
             foreach (var item in xMindModel.RootTopic.Children.Detached)
             {
                 // floatingThemePosition is the raw text X + "," + Y, for example "120,-45".
-                MMNodeExportModel temp = new MMNodeExportModel() 
+                MMNodeExportModel floatingNode = new MMNodeExportModel() 
                 { 
                     isFloatingTheme = true, 
                     floatingThemePosition = item.Position.X+","+ item.Position.Y, 
@@ -137,8 +137,8 @@ namespace XMindEx
                     text=item.Title
                 };
                 //浮动节点连接到根节点
-                rootNodeModel.children.Add(temp);
-                XMindChildNodeAnalysis(ref temp, item, new List<XMindNodeModel>());
+                rootNodeModel.children.Add(floatingNode);
+                XMindChildNodeAnalysis(ref floatingNode, item, new List<XMindNodeModel>());
             }
         }
         //连接节点的递归方法，
@@ -275,17 +275,17 @@ namespace XMindEx
                     #region 概要属性
                     if (item.Summaries != null)
                     {
-                        foreach (var temp in item.Summaries)
+                        foreach (var summary in item.Summaries)
                         {
                             // The bracket node takes the summary id.
                             MMNodeExportModel node = new MMNodeExportModel()
                             {
-                                identifier = temp.Id,
-                                text = item.Children.Summary.Find(x => x.Id == temp.TopicId).Title,
+                                identifier = summary.Id,
+                                text = item.Children.Summary.Find(x => x.Id == summary.TopicId).Title,
                                 nodeType = 2,
                                 alignment=3
                             };                            
-                            string[] strSplit = temp.Range.Substring(1, temp.Range.Length - 2).Split(',');
+                            string[] strSplit = summary.Range.Substring(1, summary.Range.Length - 2).Split(',');
                             int length = int.Parse(strSplit[1]) - int.Parse(strSplit[0]) + 1;
                             BracketModel bracket = new BracketModel()
                             {
@@ -294,8 +294,8 @@ namespace XMindEx
                                     Location = int.Parse(strSplit[0]),
                                     Length = length
                                 },
-                                subNodeId = temp.Id,
-                                attachedNodeId = temp.TopicId
+                                subNodeId = summary.Id,
+                                attachedNodeId = summary.TopicId
                             };
                             // If no node has the owner's identifier, the bracket is dropped
                             // without error.

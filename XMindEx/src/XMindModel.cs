@@ -58,7 +58,7 @@ namespace XMindEx
         ///没发现作用
         /// </summary>
         [JsonProperty("thtopicOverlappingeme")]
-        public string ThtopicOverlappingeme { get; set; }
+        public string TopicOverlapping { get; set; }
 
         /// <summary>
         /// 地图版本
