@@ -33,7 +33,7 @@ namespace XMindEx
                 identifier = xMindModel.RootTopic.Id,
                 lineColor = xMindModel.RootTopic.Style?.StyleProperties?.line_tapered,
                 textColor = (xMindModel.RootTopic.Style?.StyleProperties?.Fo_Color).ListFromColor(),
-                nodeType = 0,
+                nodeType = (int)MMNodeType.Root,
                 alignment = 3,
                 text = xMindModel.RootTopic.Title
             };
@@ -61,7 +61,7 @@ namespace XMindEx
 
             // The defaults, layout 2 with X spacing 30 and Y spacing 10, apply to any structure
             // not matched below. An org chart swaps the spacing to 10 and 30.
-            int layoutType = 2;
+            int layoutType = (int)PageLayoutType.Classical;
             double theXAxisSpacingValue = 30;
             double theYAxisSpacingValue = 10;
             #region 转换格式
@@ -69,24 +69,24 @@ namespace XMindEx
             // first substring that matches wins.
             if (xMindModel.RootTopic.StructureClass.Contains("org-chart"))
             {
-                layoutType = 0;
+                layoutType = (int)PageLayoutType.Vertical;
                 theXAxisSpacingValue = 10;
                 theYAxisSpacingValue = 30;
             }
             else if (xMindModel.RootTopic.StructureClass.Contains("logic"))
             {
-                layoutType = 1;
+                layoutType = (int)PageLayoutType.Logic;
             }
             else if (xMindModel.RootTopic.StructureClass.Contains("fishbone"))
             {
                 // Every fishbone that is not right-headed maps to 5.
                 if (xMindModel.RootTopic.StructureClass.Contains("rightHeaded"))
                 {
-                    layoutType = 4;
+                    layoutType = (int)PageLayoutType.FishHeadRight;
                 }
                 else
                 {
-                    layoutType = 5;
+                    layoutType = (int)PageLayoutType.FishHeadLeft;
                 }
             }
             #endregion
@@ -132,7 +132,7 @@ namespace XMindEx
                     identifier =item.Id, 
                     lineColor =item.Style?.StyleProperties?.line_tapered ,  
                     textColor = (item.Style?.StyleProperties?.Fo_Color).ListFromColor(),
-                    nodeType=1,
+                    nodeType=(int)MMNodeType.Main,
                     alignment=3,
                     text=item.Title
                 };
@@ -160,7 +160,7 @@ namespace XMindEx
                     identifier = item.Id,
                     lineColor=item.Style?.StyleProperties?.line_tapered,
                     textColor=(item.Style?.StyleProperties?.Fo_Color).ListFromColor(),
-                    nodeType=1,
+                    nodeType=(int)MMNodeType.Main,
                     alignment=3,
                     text=item.Title,
                 };
@@ -227,7 +227,7 @@ namespace XMindEx
                     {
                         identifier = item.Id,
                         text = xMindNodeModel.Title,
-                        nodeType = 2,
+                        nodeType = (int)MMNodeType.Sub,
                         alignment=3
                     };
                     // The summary's own children are added under the bracket node, and also to
@@ -282,7 +282,7 @@ namespace XMindEx
                             {
                                 identifier = summary.Id,
                                 text = item.Children.Summary.Find(x => x.Id == summary.TopicId).Title,
-                                nodeType = 2,
+                                nodeType = (int)MMNodeType.Sub,
                                 alignment=3
                             };                            
                             string[] strSplit = summary.Range.Substring(1, summary.Range.Length - 2).Split(',');
@@ -327,7 +327,7 @@ namespace XMindEx
                         testUniqueIdentifier=item.Id,
                         lineColor = item.Style?.StyleProperties?.line_tapered,
                         textColor = (item.Style?.StyleProperties?.Fo_Color).ListFromColor(),
-                        nodeType = 2,
+                        nodeType = (int)MMNodeType.Sub,
                         alignment = 3,
                         text = item.Title 
                     };
