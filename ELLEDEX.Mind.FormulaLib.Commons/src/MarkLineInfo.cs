@@ -132,7 +132,7 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
         {
             // Adds up the selected characters covered by the records; records are taken not to
             // overlap, or covered text would be counted twice.
-            var low = 0;
+            var coveredLength = 0;
             var underLineList = new List<bool>();
             var strickThroughList = new List<bool>();
             var underLineExist = false;
@@ -144,7 +144,7 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
                     var markLineRange = markLineInfo.Range;
                     var intersectionRange = selectRange.IntersectRangeWithRange(markLineRange);
 
-                    low += intersectionRange.Length;
+                    coveredLength += intersectionRange.Length;
                     // Each list collects the distinct flag values seen, so a count of one means
                     // every record agrees.
                     if (!underLineList.Contains(markLineInfo.UnderLineExist))
@@ -162,7 +162,7 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
             // A flag is reported only when the records cover the whole selection and agree, e.g. a
             // 10-character selection with 10 covered characters, all underlined; partial cover or
             // mixed values leave it off.
-            if (low != 0 && low == selectRange.Length) //没有混合文字并且没有空文字
+            if (coveredLength != 0 && coveredLength == selectRange.Length) //没有混合文字并且没有空文字
             {
                 if (underLineList.Count == 1)
                 {
@@ -174,7 +174,7 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
                     strickThroughExist = strickThroughList.FirstOrDefault();
                 }
             }
-            else if (low == 0)
+            else if (coveredLength == 0)
             {
                 underLineExist = false;
                 strickThroughExist = false;

@@ -13,11 +13,11 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
             {
                 // Gets the device context of the whole screen; it must be released on every read
                 // or the handle leaks.
-                var tdc = APINative.GetDC(IntPtr.Zero);
+                var screenDc = APINative.GetDC(IntPtr.Zero);
                 // Index 88 is LOGPIXELSX in GetDeviceCaps, the horizontal pixels per logical inch.
-                var dpiX = APINative.GetDeviceCaps(tdc, 88);
+                var dpiX = APINative.GetDeviceCaps(screenDc, 88);
 
-                APINative.ReleaseDC(IntPtr.Zero, tdc);
+                APINative.ReleaseDC(IntPtr.Zero, screenDc);
                 return dpiX;
             }
         }
@@ -26,11 +26,11 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
         {
             get
             {
-                var tdc = APINative.GetDC(IntPtr.Zero);
+                var screenDc = APINative.GetDC(IntPtr.Zero);
                 // Index 90 is LOGPIXELSY, the vertical pixels per logical inch.
-                var dpiY = APINative.GetDeviceCaps(tdc, 90);
+                var dpiY = APINative.GetDeviceCaps(screenDc, 90);
 
-                APINative.ReleaseDC(IntPtr.Zero, tdc);
+                APINative.ReleaseDC(IntPtr.Zero, screenDc);
                 return dpiY;
             }
         }

@@ -50,8 +50,8 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
             try
             {
                 // Reads the system clipboard; a failure to read is caught below and gives null.
-                var str = Clipboard.GetText();
-                if (string.IsNullOrEmpty(str))
+                var clipboardText = Clipboard.GetText();
+                if (string.IsNullOrEmpty(clipboardText))
                 {
                     return null;
                 }
@@ -59,26 +59,26 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
                 var seperator = "\n";
                 // Splits on line feed only; carriage returns left at line ends are stripped per
                 // row below.
-                var tableRow = str.Split(seperator[0]);
+                var lines = clipboardText.Split(seperator[0]);
 
-                var count = tableRow.Length;
+                var count = lines.Length;
                 var result = new List<List<object>>();
                 var columnCount = 0;
                 for (int i = 0; i < count; i++)
                 {
-                    var temResult = new List<object>();
-                    var item = tableRow[i];
+                    var cells = new List<object>();
+                    var line = lines[i];
 
-                    if (!string.IsNullOrEmpty(item))
+                    if (!string.IsNullOrEmpty(line))
                     {
                         // With "\r" removed, "a\tb\r" gives the cells "a" and "b".
-                        temResult.AddRange(mergesame_t(item).Split('\t'));
+                        cells.AddRange(RemoveCarriageReturns(line).Split('\t'));
                     }
                     else
                     {
                         // An empty line, such as after a final line break, becomes one row with
                         // one empty cell.
-                        temResult.Add("");
+                        cells.Add("");
                     }
 
                     // The first row fixes the column count and later rows of another width are
@@ -86,17 +86,17 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
                     // last row.
                     if (i == 0)
                     {
-                        columnCount = temResult.Count;
+                        columnCount = cells.Count;
                     }
                     else
                     {
-                        if (columnCount != temResult.Count)
+                        if (columnCount != cells.Count)
                         {
                             continue;
                         }
                     }
 
-                    result.Add(temResult);
+                    result.Add(cells);
                 }
 
                 return result;
@@ -111,12 +111,12 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
         /// <summary>
         /// Removes every carriage return from the line, not only the one at the end.
         /// </summary>
-        private static string mergesame_t(string str)
+        private static string RemoveCarriageReturns(string line)
         {
             var result = "";
-            for (int i = 0; i < str.Length; i++)
+            for (int i = 0; i < line.Length; i++)
             {
-                var ch = str[i];
+                var ch = line[i];
                 if (ch != '\r')
                 {
                     result += ch.ToString();
