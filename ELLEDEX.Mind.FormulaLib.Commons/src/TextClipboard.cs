@@ -56,10 +56,9 @@ namespace ELLEDEX.Mind.FormulaLib.Commons
                     return null;
                 }
 
-                var seperator = "\n";
                 // Splits on line feed only; carriage returns left at line ends are stripped per
                 // row below.
-                var lines = clipboardText.Split(seperator[0]);
+                var lines = clipboardText.Split('\n');
 
                 var count = lines.Length;
                 var result = new List<List<object>>();
