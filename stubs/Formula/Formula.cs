@@ -1,7 +1,7 @@
 // Stands in for the maker's math formula visual (LaTeX typeset into boxes, with caret, selection
 // and editing), which no package serves. This plain version draws the LaTeX source as one line of
 // text and edits it as text: caret, selection, typing, IME, delete and paste work on that text.
-// Compiled into ELLEDEX.Mind.FormulaLib (012) through its csproj.
+// Compiled into ELLEDEX.Mind.FormulaLib through its csproj.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
