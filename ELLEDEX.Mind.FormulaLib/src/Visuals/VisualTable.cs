@@ -1290,11 +1290,11 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
             {
                 using (DrawingContext dc = InsertBtn.RenderOpen())
                 {
-                    var colorConverter = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#3e6db5"));
-                    var borderConverter = new Pen(new SolidColorBrush((Color)ColorConverter.ConvertFromString("#0563c1")), 1);
+                    var crossBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#3e6db5"));
+                    var borderPen = new Pen(new SolidColorBrush((Color)ColorConverter.ConvertFromString("#0563c1")), 1);
                     Rect position = new Rect(InsertBtn.Location, InsertBtn.Size);
-                    dc.DrawRoundedRectangle(Brushes.Transparent, borderConverter, position, position.Width / 2, position.Height / 2);
-                    Pen p = new Pen(colorConverter, 2);
+                    dc.DrawRoundedRectangle(Brushes.Transparent, borderPen, position, position.Width / 2, position.Height / 2);
+                    Pen p = new Pen(crossBrush, 2);
                     var CrossGap = InsertBtn.CrossGap;
 
                     dc.DrawLine(p, new Point(position.X + CrossGap, position.Y + (position.Height) / 2), new Point(position.X + (position.Width) - CrossGap, position.Y + (position.Height) / 2));
@@ -1927,12 +1927,12 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 // targetCells is empty and the earlier selection is kept.
                 foreach (var selectedCell in selectedCells)
                 {
-                    var flag = false;
+                    var isTarget = false;
                     foreach (var cellItem in targetCells)
                     {
                         if (selectedCell.Equals(cellItem))
                         {
-                            flag = true;
+                            isTarget = true;
                         }
                         if (!cellItem.Selected)
                         {
@@ -1940,7 +1940,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                             CurrentSelectedCells.Add(cellItem);
                         }
                     }
-                    if (!flag)
+                    if (!isTarget)
                     {
                         selectedCell.UnSelect();
                         CurrentSelectedCells.Remove(selectedCell);
