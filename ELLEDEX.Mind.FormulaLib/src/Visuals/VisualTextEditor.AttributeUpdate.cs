@@ -153,28 +153,28 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
 						{
 							fSizes.Add(attributeInfo.FSize);
 						}
-						bool b = false;
+						bool isItalic = false;
 						// Italic and bold are kept as separate flags, so BoldItalic counts toward
 						// both; a run whose FStyle is Italic adds true to fItalics and false to
 						// fBolds.
 						if (attributeInfo.FStyle == CustomFontStyle.Italic || attributeInfo.FStyle == CustomFontStyle.BoldItalic)
 						{
-							b = true;
+							isItalic = true;
 						}
-						if (fItalics.Contains(b) == false)
+						if (fItalics.Contains(isItalic) == false)
 						{
-							fItalics.Add(b);
+							fItalics.Add(isItalic);
 						}
 
 
-						bool bb = false;
+						bool isBold = false;
 						if (attributeInfo.FStyle == CustomFontStyle.Bold || attributeInfo.FStyle == CustomFontStyle.BoldItalic)
 						{
-							bb = true;
+							isBold = true;
 						}
-						if (fBolds.Contains(bb) == false)
+						if (fBolds.Contains(isBold) == false)
 						{
-							fBolds.Add(bb);
+							fBolds.Add(isBold);
 						}
 
 					}

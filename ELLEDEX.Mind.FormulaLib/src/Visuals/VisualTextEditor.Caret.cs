@@ -1005,7 +1005,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
             // Y is the summed height of the lines above the block's line, which is the line's top
             // edge. For a leftward direction the caret goes to the block's right edge, as if
             // entered from its right side.
-            double num = 0;
+            double lineTop = 0;
             double x = formulaBlock.X;
             for (int i = 0; i < _EditPlace.Lines.Count; i++)
             {
@@ -1014,13 +1014,13 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 {
                     break;
                 }
-                num += line.Height;
+                lineTop += line.Height;
             }
             if (direction == Direction.Left)
             {
                 x += formulaBlock.Width;
             }
-            result = new Point(x, num);
+            result = new Point(x, lineTop);
             result = GetAbsolutePoint(result);
             return result;
         }

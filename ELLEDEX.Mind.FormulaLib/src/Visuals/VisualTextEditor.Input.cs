@@ -98,9 +98,9 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                     // Hit testing on a formula uses coordinates without the content offset. For
                     // example, with contentOffset.X = 10 and pt.X = 60, the formula is hit when
                     // its X < 50 < X + Width.
-                    double hitVS = pt.X - contentOffset.X;
+                    double hitX = pt.X - contentOffset.X;
                     //公式的命中,x坐标会有根据原始坐标系统有固定偏移量
-                    if (hitVS < (tempBase as FormulaBlock).X + (tempBase as FormulaBlock).Width && hitVS > (tempBase as FormulaBlock).X)
+                    if (hitX < (tempBase as FormulaBlock).X + (tempBase as FormulaBlock).Width && hitX > (tempBase as FormulaBlock).X)
                     {
                         //设置为非编辑状态,获得一个无光标选中状态,方便后续进行处理
                         (tempBase as FormulaBlock).Formula.Active(isEdting: false, isCursorLocationZero : false);

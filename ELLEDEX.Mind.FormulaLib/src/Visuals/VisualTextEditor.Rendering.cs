@@ -292,10 +292,10 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 }
                 else
                 {
-                    var tb = oldActiveVisual as VisualTable;
-                    if (tb != null)
+                    var oldTable = oldActiveVisual as VisualTable;
+                    if (oldTable != null)
                     {
-                        var tableBlock = GetTableBlock(tb);
+                        var tableBlock = GetTableBlock(oldTable);
                         // Gets the table block with no null check, so an inactive table that is
                         // not in the block list would throw here.
                         tableBlock.Table.IsActived = false;
@@ -320,9 +320,9 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 if (AllowInsertTableData)
                 {
                     Container.ShowTabelSetting(false);
-                    var cp = GetCaretPosition();
-                    var cs = new Size(0, GetCaretHeight());
-                    OnCellContentSelectChanged?.Invoke(this, cp, cs, _SelectedRange);
+                    var caretLocation = GetCaretPosition();
+                    var caretSize = new Size(0, GetCaretHeight());
+                    OnCellContentSelectChanged?.Invoke(this, caretLocation, caretSize, _SelectedRange);
                 }
 
             }
@@ -330,9 +330,9 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
             {
                 (block as VisualTable).IsActived = true;
                 Container.ShowTabelSetting(true);
-                var cp = GetCaretPosition();
-                var cs = new Size(0, GetCaretHeight());
-                OnCellContentSelectChanged?.Invoke(this, cp, cs, _SelectedRange);
+                var caretLocation = GetCaretPosition();
+                var caretSize = new Size(0, GetCaretHeight());
+                OnCellContentSelectChanged?.Invoke(this, caretLocation, caretSize, _SelectedRange);
 
             }
 

@@ -1011,24 +1011,24 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
 					if (m_lastAssociateFormula != null)
 					{
 						//光标的位置-替换的位置
-						int temp = insertLocation - replaceRange.Length;
+						int replaceStart = insertLocation - replaceRange.Length;
 						//该公式在文本中的结尾处-最小替换位置
-						int temp1 = m_lastAssociateFormula.Location + 1 - temp;
+						int overlapLength = m_lastAssociateFormula.Location + 1 - replaceStart;
 
 						//xxxx  联想的时候 不能重复插入单词的字符
-						if (temp1 > 0)
+						if (overlapLength > 0)
 						{
-							if (temp1 > replaceRange.Length)
+							if (overlapLength > replaceRange.Length)
 							{
-								temp1 = replaceRange.Length;
+								overlapLength = replaceRange.Length;
 							}
 
 							//2019/8/15插入之后，原来的替换长度 最大限制 是联想单词的字符长度
-							lastAssociateWordRange = new Range(0, temp1);
+							lastAssociateWordRange = new Range(0, overlapLength);
 							// The overlap is capped at the replace length and removed from the
 							// front of the range, so that the previous formula itself is not
 							// deleted.
-							replaceRange = new Range(replaceRange.Location + temp1, replaceRange.Length - temp1);
+							replaceRange = new Range(replaceRange.Location + overlapLength, replaceRange.Length - overlapLength);
 						}
 					}
 					//替换文本之前先移除指定长度的文本
