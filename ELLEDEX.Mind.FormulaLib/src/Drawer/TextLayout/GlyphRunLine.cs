@@ -106,8 +106,8 @@ namespace ELLEDEX.Mind.FormulaLib.Drawer.TextLayout
             // full width.
             for (int j = 0; j < Blocks.Count; j++)
             {
-                var b = Blocks[j];
-                if (b is TextBlock textBlock)
+                var block = Blocks[j];
+                if (block is TextBlock textBlock)
                 {
                     int location = textBlock.Range.Location;
                     int textlength = textBlock.Range.Length;
@@ -135,15 +135,15 @@ namespace ELLEDEX.Mind.FormulaLib.Drawer.TextLayout
                         }
                     }
                 }
-                else if (b is FormulaBlock || b is TableBlock)
+                else if (block is FormulaBlock || block is TableBlock)
                 {
                     if (i >= start + length)
                         break;
                     // A formula or table fills exactly one position, so it adds its whole width
                     // only when the cursor sits on its Location.
-                    if (i == b.Location)
+                    if (i == block.Location)
                     {
-                        width += b.Width;
+                        width += block.Width;
                         i++;
                     }
 

@@ -715,19 +715,19 @@ namespace ELLEDEX.Mind.FormulaLib.Drawer.TextLayout
                     current.EndofLineMark = endofline;
                     if (endofline == null && !current.isTableLine)
                     {
-                        string tstr = current.Text;
+                        string lineText = current.Text;
                         int i = -1;
                         int start = current.Location;
                         if (current.Length > 0)
                         {
-                            i = tstr.Length - 1;
+                            i = lineText.Length - 1;
                             // This scans back over the current line, stopping at index 1 at the
                             // lowest, for the last non-letter. If every character from index 1 on
                             // is a letter, i stays at the last index, the condition below fails,
                             // and the line breaks at the new glyph as usual.
-                            for (int v = tstr.Length - 1; v > 0; v--)
+                            for (int v = lineText.Length - 1; v > 0; v--)
                             {
-                                if (!IsLetter(tstr[v]))
+                                if (!IsLetter(lineText[v]))
                                 {
                                     i = v;
                                     break;
@@ -774,18 +774,18 @@ namespace ELLEDEX.Mind.FormulaLib.Drawer.TextLayout
                                     this.AddCharToLayout(c1, current.Text, drawer, start, ref t, range, cLinkLost);
                                 }
                             }
-                            // tl is the absolute location just after the kept prefix. For example,
+                            // tailStart is the absolute location just after the kept prefix. For example,
                             // with start 20 and i 5, the prefix ends and the tail line starts at
                             // 26.
-                            int tl = start + i + 1;
-                            currFontSize = GetFontSizeAtIndex(tl);
+                            int tailStart = start + i + 1;
+                            currFontSize = GetFontSizeAtIndex(tailStart);
                             if (info.Typeface != null)
                             {
-                                m_currentLine.TextBlockEnd(info.Typeface, ref this.m_curTextBlockLength, tl, currFontSize, charInIME);
+                                m_currentLine.TextBlockEnd(info.Typeface, ref this.m_curTextBlockLength, tailStart, currFontSize, charInIME);
                             }
                             else
                             {
-                                m_currentLine.TextBlockEnd(current.Typeface, ref this.m_curTextBlockLength, tl, currFontSize, charInIME);
+                                m_currentLine.TextBlockEnd(current.Typeface, ref this.m_curTextBlockLength, tailStart, currFontSize, charInIME);
                             }
                             Addline(m_currentLine);
                             start = start + i + 1;
