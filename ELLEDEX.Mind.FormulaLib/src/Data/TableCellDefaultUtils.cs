@@ -52,9 +52,9 @@ namespace ELLEDEX.Mind.FormulaLib.Data
         {
             // An out-of-range int cast to the enum would still compile, so only the named members
             // are accepted; anything else maps to the enum's zero value.
-            var tmp = (CellHorizontalAlignment)i;
-            if (tmp == CellHorizontalAlignment.Left || tmp == CellHorizontalAlignment.Center ||
-                tmp == CellHorizontalAlignment.Right || tmp == CellHorizontalAlignment.Stretch)
+            var alignment = (CellHorizontalAlignment)i;
+            if (alignment == CellHorizontalAlignment.Left || alignment == CellHorizontalAlignment.Center ||
+                alignment == CellHorizontalAlignment.Right || alignment == CellHorizontalAlignment.Stretch)
             {
                 return (CellHorizontalAlignment)i;
             }
@@ -64,9 +64,9 @@ namespace ELLEDEX.Mind.FormulaLib.Data
 
         public static CellVerticalAlignment IntToVerticalAlignment(int i)
         {
-            var tmp = (CellVerticalAlignment)i;
-            if (tmp == CellVerticalAlignment.Center || tmp == CellVerticalAlignment.Stretch ||
-                tmp == CellVerticalAlignment.Top || tmp == CellVerticalAlignment.Bottom)
+            var alignment = (CellVerticalAlignment)i;
+            if (alignment == CellVerticalAlignment.Center || alignment == CellVerticalAlignment.Stretch ||
+                alignment == CellVerticalAlignment.Top || alignment == CellVerticalAlignment.Bottom)
             {
                 return (CellVerticalAlignment)i;
             }
