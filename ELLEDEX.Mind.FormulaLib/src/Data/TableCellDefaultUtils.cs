@@ -56,7 +56,7 @@ namespace ELLEDEX.Mind.FormulaLib.Data
             if (alignment == CellHorizontalAlignment.Left || alignment == CellHorizontalAlignment.Center ||
                 alignment == CellHorizontalAlignment.Right || alignment == CellHorizontalAlignment.Stretch)
             {
-                return (CellHorizontalAlignment)i;
+                return alignment;
             }
 
             return default(CellHorizontalAlignment);
@@ -68,7 +68,7 @@ namespace ELLEDEX.Mind.FormulaLib.Data
             if (alignment == CellVerticalAlignment.Center || alignment == CellVerticalAlignment.Stretch ||
                 alignment == CellVerticalAlignment.Top || alignment == CellVerticalAlignment.Bottom)
             {
-                return (CellVerticalAlignment)i;
+                return alignment;
             }
 
             return default(CellVerticalAlignment);
