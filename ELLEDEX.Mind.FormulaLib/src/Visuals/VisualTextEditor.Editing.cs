@@ -893,7 +893,7 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                                     {
                                         range = new ELLEDEX.Business.Model.Basic.Range(insertLocation - 1, 1);
                                     }
-                                    string ss = m_originalText.Substring(range.Location, range.Length);
+                                    string removedText = m_originalText.Substring(range.Location, range.Length);
                                     this.RemoveText("Backward", range);
                                     this.SendAssociate(this.GetAssosiateText());
                                 }

@@ -685,11 +685,11 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 // selection inside a formula adds no link.
                 if (this._SelectedRange.Length > 0)
                 {
-                    string s = m_originalText.Substring(_SelectedRange.Location, _SelectedRange.Length);
-                    if (!string.IsNullOrEmpty(s))
+                    string selectedText = m_originalText.Substring(_SelectedRange.Location, _SelectedRange.Length);
+                    if (!string.IsNullOrEmpty(selectedText))
                     {
                         linkModel.LinkRange = new Range(_SelectedRange.Location, _SelectedRange.Length);
-                        linkModel.LinkText = s;
+                        linkModel.LinkText = selectedText;
                     }
                     else
                     {
