@@ -28,7 +28,7 @@ namespace ELLEDEX.MapLibrary.Map
             {
                 // Saved here and written back after the try/catch, so selection calls made while
                 // moving nodes act as if multi-select were on.
-                bool flag = this.isMultiSelecting;
+                bool wasMultiSelecting = this.isMultiSelecting;
                 this.isMultiSelecting = true;
                 try
                 {
@@ -100,8 +100,8 @@ namespace ELLEDEX.MapLibrary.Map
                         // offset goes to every dragged node. For example, a source of (100,50) and
                         // a drop at (130,40) give (30,-10).
                         var draggNode = draggedNodes[0];
-                        Point vector2 = new Point(draggNode.Location.X - this._dragNodeSourceLocation.X, draggNode.Location.Y - this._dragNodeSourceLocation.Y);
-                        this.RecordUndoActionForNodeMove(vector2, draggedNodes, false);
+                        Point dragOffset = new Point(draggNode.Location.X - this._dragNodeSourceLocation.X, draggNode.Location.Y - this._dragNodeSourceLocation.Y);
+                        this.RecordUndoActionForNodeMove(dragOffset, draggedNodes, false);
                         this.isDragging = false;
                         return;
                     }
@@ -160,13 +160,13 @@ namespace ELLEDEX.MapLibrary.Map
                             && !(draggingNode.LayoutType == PageLayoutType.ctLayout && draggingNode.Location.X < 0.0) 
                             && !(draggingNode.LayoutType == PageLayoutType.fbLayout && draggingNode.Location.Y < 0.0))
                         {
-                            MindBaseNode mindBaseNode2 = draggedNodes[0];
-                            Point vector3 = new Point(mindBaseNode2.Location.X - this._dragNodeSourceLocation.X, mindBaseNode2.Location.Y - this._dragNodeSourceLocation.Y);
-                            this.RecordUndoActionForNodeMove(vector3, draggedNodes, false);
+                            MindBaseNode labelNode = draggedNodes[0];
+                            Point dragOffset = new Point(labelNode.Location.X - this._dragNodeSourceLocation.X, labelNode.Location.Y - this._dragNodeSourceLocation.Y);
+                            this.RecordUndoActionForNodeMove(dragOffset, draggedNodes, false);
                             this.isDragging = false;
                             // The offset is taken from the parent's location. A label at (260,80)
                             // under a parent at (200,100) stores "60,-20".
-                            mindBaseNode2.NodeModel.LabelNodePosition = string.Format("{0},{1}", draggingNode.Location.X - mindBaseNode2.ParentNode.Location.X, draggingNode.Location.Y - mindBaseNode2.ParentNode.Location.Y);
+                            labelNode.NodeModel.LabelNodePosition = string.Format("{0},{1}", draggingNode.Location.X - labelNode.ParentNode.Location.X, draggingNode.Location.Y - labelNode.ParentNode.Location.Y);
                             draggingNode.NodeModel.CoordinatesAfterDragging = draggingNode.Location;
                             draggingNode.RelativePostion = null;
                             draggingNode.SaveData();
@@ -208,7 +208,7 @@ namespace ELLEDEX.MapLibrary.Map
                 {
                     Logger.LogException("鼠标抬起后处理DragNode出错", ex);
                 }
-                this.isMultiSelecting = flag;
+                this.isMultiSelecting = wasMultiSelecting;
             }
         }
 
@@ -480,32 +480,32 @@ namespace ELLEDEX.MapLibrary.Map
         {
             if (this.RootNode.LayoutType == PageLayoutType.fbLayout)
             {
-                double num = mindBase.Width - (positionInMap.X - nodeInMap.X);
-                if (num < mindBase.Width / 3.0)
+                double distanceFromFarEdge = mindBase.Width - (positionInMap.X - nodeInMap.X);
+                if (distanceFromFarEdge < mindBase.Width / 3.0)
                 {
                     return -1;
                 }
-                if (num > mindBase.Width / 3.0 && num < mindBase.Width * 2.0 / 3.0)
+                if (distanceFromFarEdge > mindBase.Width / 3.0 && distanceFromFarEdge < mindBase.Width * 2.0 / 3.0)
                 {
                     return 1;
                 }
-                if (num > mindBase.Width * 2.0 / 3.0)
+                if (distanceFromFarEdge > mindBase.Width * 2.0 / 3.0)
                 {
                     return -2;
                 }
             }
             else
             {
-                double num = mindBase.Height - (positionInMap.Y - nodeInMap.Y);
-                if (num < mindBase.Height / 3.0)
+                double distanceFromFarEdge = mindBase.Height - (positionInMap.Y - nodeInMap.Y);
+                if (distanceFromFarEdge < mindBase.Height / 3.0)
                 {
                     return 0;
                 }
-                if (num > mindBase.Height / 3.0 && num < mindBase.Height * 2.0 / 3.0)
+                if (distanceFromFarEdge > mindBase.Height / 3.0 && distanceFromFarEdge < mindBase.Height * 2.0 / 3.0)
                 {
                     return 1;
                 }
-                if (num > mindBase.Height * 2.0 / 3.0)
+                if (distanceFromFarEdge > mindBase.Height * 2.0 / 3.0)
                 {
                     return 2;
                 }
@@ -650,24 +650,24 @@ namespace ELLEDEX.MapLibrary.Map
             List<MindBaseNode> childNodes = mindBaseNodeNode.Map.RootNode.ChildNodes;
             if (childNodes.Count > 1)
             {
-                int num = childNodes.FindIndex((MindBaseNode item) => item.Equals(mindBaseNodeNode));
+                int index = childNodes.FindIndex((MindBaseNode item) => item.Equals(mindBaseNodeNode));
                 if (direction == Direction.Up)
                 {
-                    num--;
-                    if (num < 0)
+                    index--;
+                    if (index < 0)
                     {
                         return childNodes[childNodes.Count - 1];
                     }
-                    return childNodes[num];
+                    return childNodes[index];
                 }
                 else
                 {
-                    num++;
-                    if (num >= childNodes.Count)
+                    index++;
+                    if (index >= childNodes.Count)
                     {
                         return childNodes[0];
                     }
-                    return childNodes[num];
+                    return childNodes[index];
                 }
             }
             return null;
@@ -681,13 +681,13 @@ namespace ELLEDEX.MapLibrary.Map
         /// </summary>
         private MindBaseNode ClassicalLayoutFindNextNode(MindBaseNode HoriLayoutLayoutNode, Direction direction, bool isSelectNode = false)
         {
-            bool flag = false;
-            List<MindBaseNode> list = null;
+            bool isOnLeftSide = false;
+            List<MindBaseNode> sideChildren = null;
             List<MindBaseNode> leftChildren = HoriLayoutLayoutNode.GetRootNode().LeftChildren;
             List<MindBaseNode> rightChildren = HoriLayoutLayoutNode.GetRootNode().RightChildren;
             // true when the node is on the root's left side. Non-main nodes are passed to the
             // layout helper for Up and Down.
-            flag = HoriLayoutLayoutNode.GetRootNode().LeftChildren.Contains(HoriLayoutLayoutNode);
+            isOnLeftSide = HoriLayoutLayoutNode.GetRootNode().LeftChildren.Contains(HoriLayoutLayoutNode);
             if (direction == Direction.None)
             {
                 return null;
@@ -698,7 +698,7 @@ namespace ELLEDEX.MapLibrary.Map
                 {
                     return this._layoutHelper.GetNextNodeInDirection(HoriLayoutLayoutNode, direction);
                 }
-                if (flag)
+                if (isOnLeftSide)
                 {
                     if (direction == Direction.Left)
                     {
@@ -727,49 +727,49 @@ namespace ELLEDEX.MapLibrary.Map
             {
                 if (HoriLayoutLayoutNode.IsMainNode())
                 {
-                    if (flag)
+                    if (isOnLeftSide)
                     {
-                        list = leftChildren;
+                        sideChildren = leftChildren;
                     }
                     else
                     {
-                        list = rightChildren;
+                        sideChildren = rightChildren;
                     }
                 }
                 else
                 {
                     return this._layoutHelper.GetNextNodeInDirection(HoriLayoutLayoutNode, direction);
                 }
-                if (list.Count > 1)
+                if (sideChildren.Count > 1)
                 {
-                    int num = list.FindIndex((MindBaseNode item) => item.Equals(HoriLayoutLayoutNode));
-                    if (num < 0 || num >= list.Count)
+                    int index = sideChildren.FindIndex((MindBaseNode item) => item.Equals(HoriLayoutLayoutNode));
+                    if (index < 0 || index >= sideChildren.Count)
                     {
                         return null;
                     }
                     if (direction == Direction.Up)
                     {
-                        if (num - 1 >= 0)
+                        if (index - 1 >= 0)
                         {
-                            return list[num - 1];
+                            return sideChildren[index - 1];
                         }
                         if (isSelectNode)
                         {
                             return null;
                         }
-                        return list[list.Count - 1];
+                        return sideChildren[sideChildren.Count - 1];
                     }
                     else
                     {
-                        if (num + 1 < list.Count)
+                        if (index + 1 < sideChildren.Count)
                         {
-                            return list[num + 1];
+                            return sideChildren[index + 1];
                         }
                         if (isSelectNode)
                         {
                             return null;
                         }
-                        return list[0];
+                        return sideChildren[0];
                     }
                 }
                 else
@@ -787,22 +787,22 @@ namespace ELLEDEX.MapLibrary.Map
         {
             double viewportWidth = this.ScrollView.ViewportWidth;
             double viewportHeight = this.ScrollView.ViewportHeight;
-            double num = this.ScrollView.HorizontalOffset + offsetX;
-            double num2 = this.ScrollView.VerticalOffset + offsetY;
-            if (num + viewportWidth > base.Width)
+            double horizontalOffset = this.ScrollView.HorizontalOffset + offsetX;
+            double verticalOffset = this.ScrollView.VerticalOffset + offsetY;
+            if (horizontalOffset + viewportWidth > base.Width)
             {
-                num = base.Width - viewportWidth;
+                horizontalOffset = base.Width - viewportWidth;
             }
-            if (num2 + viewportHeight > base.Height)
+            if (verticalOffset + viewportHeight > base.Height)
             {
-                num2 = base.Height - viewportHeight;
+                verticalOffset = base.Height - viewportHeight;
             }
-            if (num > 0.0 || num2 > 0.0)
+            if (horizontalOffset > 0.0 || verticalOffset > 0.0)
             {
                 this.ScrollToPoint(new Point
                 {
-                    X = num,
-                    Y = num2
+                    X = horizontalOffset,
+                    Y = verticalOffset
                 });
             }
         }
@@ -813,11 +813,11 @@ namespace ELLEDEX.MapLibrary.Map
         /// </summary>
         private void RenderLayoutGuideLine(ref Point nodeLocation)
         {
-            List<NodesDirectionInfo> list = this.freeLayoutHelper.FindFreeLayoutNode(nodeLocation);
-            List<LayoutGuidelineInfo> list2 = this.freeLayoutHelper.GetLayoutGuideLines(list, nodeLocation);
-            this.freeLayoutHelper.LocateNodebyGuidlines(list2, ref nodeLocation);
-            List<LayoutArrowsInfo> list3 = this.freeLayoutHelper.AnalyzebyGuidelines(list2, list);
-            this.freeLayoutHelper.LocateNodebyNodeGaps(list3, ref nodeLocation);
+            List<NodesDirectionInfo> nodesBySide = this.freeLayoutHelper.FindFreeLayoutNode(nodeLocation);
+            List<LayoutGuidelineInfo> guideLines = this.freeLayoutHelper.GetLayoutGuideLines(nodesBySide, nodeLocation);
+            this.freeLayoutHelper.LocateNodebyGuidlines(guideLines, ref nodeLocation);
+            List<LayoutArrowsInfo> gapArrows = this.freeLayoutHelper.AnalyzebyGuidelines(guideLines, nodesBySide);
+            this.freeLayoutHelper.LocateNodebyNodeGaps(gapArrows, ref nodeLocation);
         }
 
         /// <summary>
