@@ -331,8 +331,8 @@ namespace ELLEDEX.MapLibrary.Map
                     System.Collections.ObjectModel.ObservableCollection<ELLEDEX.Business.Model.Node.NodeModel> children = parentModel.Children;
                     for (int i = 0; i < children.Count; i++)
                     {
-                        ELLEDEX.MapLibrary.Node.MindBaseNode mindBaseNode2 = map.LoadNodeData(children[i], shouldAddToMap);
-                        parentNode.AddChildNode(mindBaseNode2, null, true);
+                        ELLEDEX.MapLibrary.Node.MindBaseNode childNode = map.LoadNodeData(children[i], shouldAddToMap);
+                        parentNode.AddChildNode(childNode, null, true);
                     }
                 }
 

@@ -289,10 +289,10 @@ namespace ELLEDEX.MapLibrary.Map
             // already shares the tip node's parent.
             if (showTipKind == 2 || showTipKind == -2)
             {
-                NodeIndex nodeIndex2 = targetNode.GetNodeIndex();
-                if (nodeIndex2.TotalIndex == 0 || targetNode.NodeModel.Parent == tipShownNode.NodeModel.Parent)
+                NodeIndex targetNodeIndex = targetNode.GetNodeIndex();
+                if (targetNodeIndex.TotalIndex == 0 || targetNode.NodeModel.Parent == tipShownNode.NodeModel.Parent)
                 {
-                    nodeIndex = nodeIndex2;
+                    nodeIndex = targetNodeIndex;
                 }
             }
             else if (targetNode.NodeModel.Parent != tipShownNode.NodeModel.Parent)
@@ -536,14 +536,14 @@ namespace ELLEDEX.MapLibrary.Map
         /// Sets descendants only. Callers set the node's own number first. ChildNodes is read
         /// without a null check, so it must be non-null at every level.
         /// </summary>
-        private void RecursiveChangeNodeColorNumber(MindBaseNode mindBaseNode, int num)
+        private void RecursiveChangeNodeColorNumber(MindBaseNode mindBaseNode, int colorNumber)
         {
             if (mindBaseNode.ChildNodes.Count > 0)
             {
                 foreach (var child in mindBaseNode.ChildNodes)
                 {
-                    child.MainNodeColorNumber = num;
-                    this.RecursiveChangeNodeColorNumber(child, num);
+                    child.MainNodeColorNumber = colorNumber;
+                    this.RecursiveChangeNodeColorNumber(child, colorNumber);
                 }
             }
         }

@@ -464,9 +464,9 @@ namespace ELLEDEX.MapLibrary.Map
                 }
             }
         }
-        private void ReadAssociate(Associate obj)
+        private void ReadAssociate(Associate associate)
         {
-            if (obj == null)
+            if (associate == null)
             {
                 return;
             }
@@ -476,14 +476,14 @@ namespace ELLEDEX.MapLibrary.Map
             }
 
             // 对应 FormulaTextEditor 中 需要插入关联知识的 Location，同时还能插入关联知识才进行插入
-            Range range = new Range(obj.TextRange.Location, obj.TextRange.Length);
-            if (!string.IsNullOrEmpty(obj.textData))
+            Range range = new Range(associate.TextRange.Location, associate.TextRange.Length);
+            if (!string.IsNullOrEmpty(associate.textData))
             {
-                this.CurrentEditNode.InsertLatex(obj.textData, obj.movefor, range, true);
+                this.CurrentEditNode.InsertLatex(associate.textData, associate.movefor, range, true);
             }
             else
             {
-                this.CurrentEditNode.InsertLatex(obj.latex, obj.movefor, range, true);
+                this.CurrentEditNode.InsertLatex(associate.latex, associate.movefor, range, true);
             }
             ProgressAssociateTextEvent?.Invoke(CurrentEditNode, null, "");
         }
