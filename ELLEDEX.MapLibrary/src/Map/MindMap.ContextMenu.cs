@@ -177,22 +177,22 @@ namespace ELLEDEX.MapLibrary.Map
                         // the values must stay matched to these labels.
                         itemAlignmentStyle.Items.Add(WPFUtil.CreateMenuItem(LanguageHelper.GetValue("AlignLeft"),
                                                             new RoutedEventHandler(Item_NodesPosAlign_Click),
-                                                            0, "icon_layoutAlign_Left", _newBtnSize));
+                                                            (int)NodesPosAlign.V_Left, "icon_layoutAlign_Left", _newBtnSize));
                         itemAlignmentStyle.Items.Add(WPFUtil.CreateMenuItem(LanguageHelper.GetValue("AlignHorizontalCenter"),
                                                             new RoutedEventHandler(Item_NodesPosAlign_Click),
-                                                            1, "icon_layoutAlign_HC", _newBtnSize));
+                                                            (int)NodesPosAlign.V_Middle, "icon_layoutAlign_HC", _newBtnSize));
                         itemAlignmentStyle.Items.Add(WPFUtil.CreateMenuItem(LanguageHelper.GetValue("AlignRight"),
                                                             new RoutedEventHandler(Item_NodesPosAlign_Click),
-                                                            2, "icon_layoutAlign_Right", _newBtnSize));
+                                                            (int)NodesPosAlign.V_Right, "icon_layoutAlign_Right", _newBtnSize));
                         itemAlignmentStyle.Items.Add(WPFUtil.CreateMenuItem(LanguageHelper.GetValue("TopAlign"),
                                                             new RoutedEventHandler(Item_NodesPosAlign_Click),
-                                                            3, "icon_layoutAlign_Top", _newBtnSize));
+                                                            (int)NodesPosAlign.H_Top, "icon_layoutAlign_Top", _newBtnSize));
                         itemAlignmentStyle.Items.Add(WPFUtil.CreateMenuItem(LanguageHelper.GetValue("CenterAlignVertically"),
                                                             new RoutedEventHandler(Item_NodesPosAlign_Click),
-                                                            4, "icon_layoutAlign_VC", _newBtnSize));
+                                                            (int)NodesPosAlign.H_Middle, "icon_layoutAlign_VC", _newBtnSize));
                         itemAlignmentStyle.Items.Add(WPFUtil.CreateMenuItem(LanguageHelper.GetValue("AlignBottom"),
                                                             new RoutedEventHandler(Item_NodesPosAlign_Click),
-                                                            5, "icon_layoutAlign_Bottom", _newBtnSize));
+                                                            (int)NodesPosAlign.H_Bottom, "icon_layoutAlign_Bottom", _newBtnSize));
                         // The whole submenu is greyed out when IsNodesPosAlignEnable reports that
                         // the current selection cannot be aligned.
                         itemAlignmentStyle.IsEnabled = IsNodesPosAlignEnable();
@@ -203,10 +203,10 @@ namespace ELLEDEX.MapLibrary.Map
                         // of the order in which they are listed; the handler depends on the
                         // number, not on the position in the submenu.
                         itemIsometric.Items.Add(WPFUtil.CreateMenuItem(LanguageHelper.GetValue("VerticalIsometric"),
-                            new RoutedEventHandler(Item_NodesSpaceSame_Click), 1, 
+                            new RoutedEventHandler(Item_NodesSpaceSame_Click), (int)NodesSpace.V_Same, 
                             "icon_layoutAlign_equalSpaceV", _newBtnSize));
                         itemIsometric.Items.Add(WPFUtil.CreateMenuItem(LanguageHelper.GetValue("HorizontalIsometric"),
-                            new RoutedEventHandler(Item_NodesSpaceSame_Click), 0,
+                            new RoutedEventHandler(Item_NodesSpaceSame_Click), (int)NodesSpace.H_Same,
                             "icon_layoutAlign_equalSpaceH", _newBtnSize));
                         // Greyed out when IsNodesSpaceSameEnable reports that the current
                         // selection cannot be spaced evenly.
