@@ -222,9 +222,9 @@ namespace ELLEDEX.MapLibrary.Data
                 // stays as it was.
                 if (!string.IsNullOrEmpty(content))
                 {
-                    List<string> dic = JsonConvert.DeserializeObject<List<string>>(content);
+                    List<string> accounts = JsonConvert.DeserializeObject<List<string>>(content);
                     infoAccounts.Clear();
-                    infoAccounts.AddRange(dic);
+                    infoAccounts.AddRange(accounts);
                 }
             }
             catch (Exception ex)

@@ -125,13 +125,13 @@ namespace ELLEDEX.MapLibrary.Data
                     try
                     {
                         ImageRecord record = new ImageRecord(((MMNodeBase)NodeModel).identifier, NodeModel.ImageUrl, this.NodeModel.ImgRotateAngle);
-                        List<ImageRecord> list = new List<ImageRecord>();
-                        list.Add(record);
+                        List<ImageRecord> records = new List<ImageRecord>();
+                        records.Add(record);
                         var serverHelp = new ServerHelp();
 
                         // Passed by ref so that a request stored in the field can be aborted by
                         // Cancel.
-                        var info = serverHelp.RequestImageURIs(list, ref this.httpWebRequest);
+                        var info = serverHelp.RequestImageURIs(records, ref this.httpWebRequest);
                         // Only state "200" with an entry for this identifier counts. Otherwise the
                         // stored URL is kept.
                         if (info != null && !string.IsNullOrEmpty(info.state) && info.state.Equals("200") && info.imageMap.TryGetValue(identifier, out ImageURLs urls))
