@@ -108,7 +108,7 @@ namespace ELLEDEX.MapLibrary.FlowChart {
                 // Coordinates are truncated to whole pixels, so 12.7 becomes 12.
                 lineData.fPoint = new Point((int)pt.X, (int)pt.Y);
                 UpdatePointInNode(pt, lineData, strFrom);
-                var renderData = new LineRenderData(1, true, true);
+                var renderData = new LineRenderData(RenderMode.Selected, true, true);
                 // The connector is drawn from the hovered shape only when that shape is not the
                 // one it already belongs to.
                 if (OverData.node != Line.AttachedNode) {
@@ -127,7 +127,7 @@ namespace ELLEDEX.MapLibrary.FlowChart {
                 lineData.eID = "";
                 lineData.ePoint = new Point((int)pt.X, (int)pt.Y);
                 UpdatePointInNode(pt, lineData, strFrom);
-                var renderData = new LineRenderData(1, true, true);
+                var renderData = new LineRenderData(RenderMode.Selected, true, true);
                 renderData.flowLineData = lineData;
                 Line.Render(renderData);
             }
@@ -169,7 +169,7 @@ namespace ELLEDEX.MapLibrary.FlowChart {
                 lineData.fPos = 5;
                 lineData.fPoint = new Point((int)pt.X, (int)pt.Y);
                 if (UpdatePointInNode(pt, lineData)) {
-                    var renderData = new LineRenderData(1, true, true);
+                    var renderData = new LineRenderData(RenderMode.Selected, true, true);
                     var node = OverData.node;
                     // A start dropped on empty space is attached to the root node.
                     if (node == null) {

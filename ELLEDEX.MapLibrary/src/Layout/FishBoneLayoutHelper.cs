@@ -663,11 +663,11 @@ namespace ELLEDEX.MapLibrary.Layout
             Point _startPoint = AttachLine.StartPoint, _endPoint = AttachLine.EndPoint;
             // Any mode other than 2 draws from the drag line's points. Mode 1 also uses the
             // selection color.
-            if (renderData.Mode != 2)
+            if (renderData.Mode != RenderMode.DropLine)
             {
                 _startPoint = AttachLine.DragLine.StartPoint;
                 _endPoint = AttachLine.DragLine.EndPoint;
-                if (renderData.Mode == 1)
+                if (renderData.Mode == RenderMode.Selected)
                 {
                     useColor = AttachLine.SelectColor;
                 }

@@ -494,12 +494,12 @@ namespace ELLEDEX.MapLibrary.Layout
 
             // Mode 2 keeps the line's own points. Any other mode uses the drag line's points, and
             // mode 1 also draws with the selection colour.
-            if (renderData.Mode != 2)
+            if (renderData.Mode != RenderMode.DropLine)
             {
                 _startPoint = AttachLine.DragLine.StartPoint;
                 _endPoint = AttachLine.DragLine.EndPoint;
 
-                if (renderData.Mode == 1)
+                if (renderData.Mode == RenderMode.Selected)
                 {
                     dragLineColor = AttachLine.SelectColor;
                 }

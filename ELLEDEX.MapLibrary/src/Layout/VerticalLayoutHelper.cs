@@ -813,11 +813,11 @@ namespace ELLEDEX.MapLibrary.Layout
 
             // Mode 2 draws the stored line; any other mode draws the drag preview, and mode 1 also
             // uses the selection colour.
-            if (renderData.Mode != 2)
+            if (renderData.Mode != RenderMode.DropLine)
             {
                 startPoint = AttachLine.DragLine.StartPoint;
                 endPoint = AttachLine.DragLine.EndPoint;
-                if (renderData.Mode == 1)
+                if (renderData.Mode == RenderMode.Selected)
                 {
                     lineColor = AttachLine.SelectColor;
                 }

@@ -278,7 +278,7 @@ namespace ELLEDEX.MapLibrary.Line
             {
                 return;
             }
-            LineRenderData renderData = new LineRenderData(1, true, true);
+            LineRenderData renderData = new LineRenderData(RenderMode.Selected, true, true);
             ConnectLineModel lineModel = GetConnectLineModel();
             if (this.Points == null)
             {
@@ -603,7 +603,7 @@ namespace ELLEDEX.MapLibrary.Line
             // only when it is selected.
             if (renderData == null)
             {
-                renderData = new LineRenderData(Selected ? 1 : 0, true, true);
+                renderData = new LineRenderData(Selected ? RenderMode.Selected : 0, true, true);
                 renderData.RenderWhilePrint = inPrint;
                 ConnectLineModel LineData = GetConnectLineModel();
                 renderData.connectorData = LineData;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using ELLEDEX.MapLibrary.Layout;
 using ELLEDEX.MapLibrary.Node;
 
 namespace ELLEDEX.MapLibrary.Line {
@@ -73,7 +74,7 @@ namespace ELLEDEX.MapLibrary.Line {
                 // point 1 by (5,3).
                 lineData.Points[1] += offSetPt;
                 UpdatePointInNode(pt, lineData, strFrom);
-                LineRenderData renderData = new LineRenderData(1, true, true);
+                LineRenderData renderData = new LineRenderData(RenderMode.Selected, true, true);
                 // StartNode is set only when hovering a different topic, so the preview starts
                 // there instead of at the attached node.
                 if (OverData.node != Line.AttachedNode) {
@@ -97,7 +98,7 @@ namespace ELLEDEX.MapLibrary.Line {
 
                 UpdatePointInNode(pt, lineData, strFrom);
                 // Mode 1 makes Render draw a mode 0 pass first, then this preview pass.
-                var renderData = new LineRenderData(1, true, true);
+                var renderData = new LineRenderData(RenderMode.Selected, true, true);
                 renderData.connectorData = lineData;
                 Line.Render(renderData);
             }

@@ -184,7 +184,7 @@ namespace ELLEDEX.MapLibrary.Line {
             using (var dc = RenderOpen()) {
 				// A preview draws a mode 0 base pass first, then the preview pass in the same
 				// context.
-				if (renderData?.Mode == 1) {
+				if (renderData?.Mode == RenderMode.Selected) {
 					LineRenderData tmpData = new LineRenderData(0, false, false);
 					tmpData.flowLineData = renderData.flowLineData;
 					tmpData.connectorData = renderData.connectorData;
@@ -196,7 +196,7 @@ namespace ELLEDEX.MapLibrary.Line {
 		}
 		virtual public void RenderInContext(DrawingContext dc, LineRenderData renderData = null, bool inPrint = false) {
 			if (renderData == null) {
-				renderData = new LineRenderData(2, true, true);
+				renderData = new LineRenderData(RenderMode.DropLine, true, true);
 			}
 			Map.LayoutHelper.DrawLine(this, dc, renderData);
 		}
@@ -224,7 +224,7 @@ namespace ELLEDEX.MapLibrary.Line {
 			Rect startRect = new Rect(startPoint.X - capSize, startPoint.Y - capSize, capSize * 2, capSize * 2);
 			Rect endRect = new Rect(endPoint.X - capSize, endPoint.Y - capSize, capSize * 2, capSize * 2);
 			//需要拖拽手柄
-				if (renderData.Mode != 1) {
+				if (renderData.Mode != RenderMode.Selected) {
 					StartPointRect = startRect;
 					EndPointRect = endRect;
 				}
@@ -239,7 +239,7 @@ namespace ELLEDEX.MapLibrary.Line {
 				LineColor = string.IsNullOrEmpty(AttachedNode.NodeModel.BackColor) ? Utils.BrushFromRgbaStr("#fff7e2"): Utils.BrushFromRgbaStr(AttachedNode.NodeModel.BackColor);
 			}
 
-			if (renderData.Mode != 1) {
+			if (renderData.Mode != RenderMode.Selected) {
 				var pen = new Pen(LineColor, thickness);
 				pen.StartLineCap = PenLineCap.Round;
 				pen.EndLineCap = PenLineCap.Round;
@@ -264,7 +264,7 @@ namespace ELLEDEX.MapLibrary.Line {
             double thickness = Map.GetLineThicknessIndexValue(AttachedNode, this);
             double capSize = CapSize;
 			double backThickNess = thickness + 1;       	//后面粗厚度
-				if (renderData.Mode != 1) {
+				if (renderData.Mode != RenderMode.Selected) {
 					var pen = new Pen(LineColor, thickness);
 					pen.StartLineCap = PenLineCap.Round;
 					pen.EndLineCap = PenLineCap.Round;

@@ -92,7 +92,7 @@ namespace ELLEDEX.MapLibrary.Line
                 EndPoint = pt;
             }
 
-            Line.Render(new LineRenderData(1, true, true));
+            Line.Render(new LineRenderData(RenderMode.Selected, true, true));
             return true;
         }
 

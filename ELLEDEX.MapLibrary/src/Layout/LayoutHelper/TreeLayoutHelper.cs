@@ -1322,11 +1322,11 @@ namespace ELLEDEX.MapLibrary.Layout.LayoutHelper
             Point endPoint = AttachLine.EndPoint;
             // Mode 2 draws the line where it sits. Other modes use the drag line's ends, and mode
             // 1 also uses the selection colour.
-            if (renderData.Mode != 2)
+            if (renderData.Mode != RenderMode.DropLine)
             {
                 startPoint = AttachLine.DragLine.StartPoint;
                 endPoint = AttachLine.DragLine.EndPoint;
-                if (renderData.Mode == 1)
+                if (renderData.Mode == RenderMode.Selected)
                 {
                     lineColor = AttachLine.SelectColor;
                 }
