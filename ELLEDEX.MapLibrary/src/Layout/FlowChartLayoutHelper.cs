@@ -336,8 +336,8 @@ namespace ELLEDEX.MapLibrary.Layout
             {
                 double x = 0;
                 double y = 0;
-                x = (((FrameworkElement)map).Width - totalSize.Width) / 2;
-                y = (((FrameworkElement)map).Height - totalSize.Height) / 2;
+                x = (map.Width - totalSize.Width) / 2;
+                y = (map.Height - totalSize.Height) / 2;
                 center = new Point(x, y);
 
                 if (!node.NodeModel.RelativeLocation.HasValue)

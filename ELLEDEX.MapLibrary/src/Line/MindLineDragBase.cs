@@ -447,7 +447,7 @@ namespace ELLEDEX.MapLibrary.Line
                 return;
             }
 
-            if (((MMMapBase)Line.AttachedNode.Map.MapModel).isFreelayout == false)
+            if (Line.AttachedNode.Map.MapModel.isFreelayout == false)
             {
                 return;
             }
@@ -472,7 +472,7 @@ namespace ELLEDEX.MapLibrary.Line
             // selected end.
             if (Line.SelectedType == LineSelectType.None) return;
 
-            if (((MMMapBase)Line.AttachedNode.Map.MapModel).isFreelayout == false) return;
+            if (Line.AttachedNode.Map.MapModel.isFreelayout == false) return;
 
             // Needs all four sides, since the indexes below use enum value - 1.
             if (ListPointInNode.Count < 4) return;

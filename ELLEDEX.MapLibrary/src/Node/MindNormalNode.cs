@@ -1757,7 +1757,7 @@ namespace ELLEDEX.MapLibrary.Node
             if ((this.CommentVisual != null) && this.CommentVisual.IsAbove(mapP))
             {
                 Point point = fun(this.CommentVisual.Position);
-                CommentPop.Instance.Show(new Point(point.X + 20.0, point.Y + 10.0), ((MMNodeBase)this.NodeModel).comment);
+                CommentPop.Instance.Show(new Point(point.X + 20.0, point.Y + 10.0), this.NodeModel.comment);
             }
             else if ((this.CommentVisual != null) && !this.CommentVisual.IsAbove(mapP))
             {
@@ -3188,7 +3188,7 @@ namespace ELLEDEX.MapLibrary.Node
             double y;
             if (this.Map.MapModel.LayoutType == PageLayoutType.VerticalLayout)
             {
-                x = (double)(this.Width / 2.0) + this.Location.X;
+                x = (this.Width / 2.0) + this.Location.X;
                 y = this.Location.Y + this.Height;
             }
             else if (this.Map.MapModel.LayoutType == PageLayoutType.HorizonLayout)
@@ -3218,7 +3218,7 @@ namespace ELLEDEX.MapLibrary.Node
             double y;
             if (this.Map.MapModel.LayoutType == PageLayoutType.VerticalLayout)
             {
-                x = (double)(this.Width / 2.0) + this.Location.X;
+                x = (this.Width / 2.0) + this.Location.X;
                 y = this.Location.Y;
             }
             else if (this.Map.MapModel.LayoutType == PageLayoutType.HorizonLayout)
