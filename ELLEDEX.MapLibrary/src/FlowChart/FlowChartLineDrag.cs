@@ -104,7 +104,7 @@ namespace ELLEDEX.MapLibrary.FlowChart {
                 FlowChartLineModel lineData = Line.GetFlowChartLineModel();
                 // Start at position 5 with a free point until UpdatePointInNode finds a shape side
                 // to snap to.
-                lineData.fPos = 5;
+                lineData.fPos = (int)PointInNodeType.Position;
                 // Coordinates are truncated to whole pixels, so 12.7 becomes 12.
                 lineData.fPoint = new Point((int)pt.X, (int)pt.Y);
                 UpdatePointInNode(pt, lineData, strFrom);
@@ -166,7 +166,7 @@ namespace ELLEDEX.MapLibrary.FlowChart {
             if (Line.SelectedType == LineSelectType.Start) {
                 FlowChartLineModel lineData = Line.GetFlowChartLineModel();
                 if (lineData == null) return;
-                lineData.fPos = 5;
+                lineData.fPos = (int)PointInNodeType.Position;
                 lineData.fPoint = new Point((int)pt.X, (int)pt.Y);
                 if (UpdatePointInNode(pt, lineData)) {
                     var renderData = new LineRenderData(RenderMode.Selected, true, true);

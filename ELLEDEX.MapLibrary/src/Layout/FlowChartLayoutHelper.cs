@@ -547,11 +547,11 @@ namespace ELLEDEX.MapLibrary.Layout
                 {
                     // A position code of 5 marks a free endpoint. Its stored point is shifted by
                     // the free layout offset each time it is read from the node.
-                    if (lineModel.fPos == 5)
+                    if (lineModel.fPos == (int)PointInNodeType.Position)
                     {
                         lineModel.fPoint = new Point(lineModel.fPoint.X + FreeLayoutHelper.OffSet.X, lineModel.fPoint.Y + FreeLayoutHelper.OffSet.Y);
                     }
-                    if (lineModel.ePos == 5)
+                    if (lineModel.ePos == (int)PointInNodeType.Position)
                     {
                         lineModel.ePoint = new Point(lineModel.ePoint.X + FreeLayoutHelper.OffSet.X, lineModel.ePoint.Y + FreeLayoutHelper.OffSet.Y);
                     }
