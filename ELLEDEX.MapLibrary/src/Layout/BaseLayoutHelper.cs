@@ -339,7 +339,7 @@ namespace ELLEDEX.MapLibrary.Layout
             }
 
             // This reads the node's own map helper, not this instance.
-            if (node.Map.LayoutHelper.PrintMode == 1)
+            if (node.Map.LayoutHelper.PrintMode == Constant.Enums.PrintMode.LogicCountPage)
             {
                 return true;
             }
@@ -1256,7 +1256,7 @@ namespace ELLEDEX.MapLibrary.Layout
             }
             if (node.ChildNodes != null && node.ChildNodes.Count > 0)
             {
-                if (node.Map.LayoutHelper.IsPrintMode && node.Map.LayoutHelper.PrintMode == 1)
+                if (node.Map.LayoutHelper.IsPrintMode && node.Map.LayoutHelper.PrintMode == Constant.Enums.PrintMode.LogicCountPage)
                 {
                     return true;
                 }
