@@ -695,10 +695,10 @@ namespace ELLEDEX.MapLibrary.Layout
 		 * */
         private static MindBaseNode CompareBiggerArea(MindBaseNode node1, MindBaseNode node2)
         {
-            var item1 = node1.LayoutPosiUtil.TotalNeedsSize.Width * node1.LayoutPosiUtil.TotalNeedsSize.Height;
-            var item2 = node2.LayoutPosiUtil.TotalNeedsSize.Width * node2.LayoutPosiUtil.TotalNeedsSize.Height;
+            var area1 = node1.LayoutPosiUtil.TotalNeedsSize.Width * node1.LayoutPosiUtil.TotalNeedsSize.Height;
+            var area2 = node2.LayoutPosiUtil.TotalNeedsSize.Width * node2.LayoutPosiUtil.TotalNeedsSize.Height;
 
-            return item1 > item2 ? node1 : node2;
+            return area1 > area2 ? node1 : node2;
         }
 
         /// <summary>

@@ -814,20 +814,20 @@ namespace ELLEDEX.MapLibrary.Layout
         /// {108,160,212} pair only index 0, because 10 and 12 reach the 15 limit and are not
         /// paired.
         /// </summary>
-        public List<LayoutValuePair> GetLayoutValuePairs(double[] num1, double[] num2)
+        public List<LayoutValuePair> GetLayoutValuePairs(double[] starts, double[] ends)
         {
             List<LayoutValuePair> arrayInfo = new List<LayoutValuePair>();
-            int count = num1.Length;
-            if (count != 0 && count == num2.Length)
+            int count = starts.Length;
+            if (count != 0 && count == ends.Length)
             {
                 for (int i = 0; i < count; i++)
                 {
-                    if (Math.Abs(num1[i] - num2[i]) < LineTolerance)
+                    if (Math.Abs(starts[i] - ends[i]) < LineTolerance)
                     {
                         LayoutValuePair pair = new LayoutValuePair();
                         pair.Index = i;
-                        pair.Start = num1[i];
-                        pair.End = num2[i];
+                        pair.Start = starts[i];
+                        pair.End = ends[i];
                         arrayInfo.Add(pair);
                     }
                 }
@@ -913,25 +913,25 @@ namespace ELLEDEX.MapLibrary.Layout
                                 List<LayoutValuePair> pairs = GetLayoutValuePairs(olds, news);
                                 Point sPoint = new Point();
                                 Point ePoint = new Point();
-                                foreach (var item1 in pairs)
+                                foreach (var pair in pairs)
                                 {
                                     // A node on the left draws its guide from its own x to the
                                     // dragged node's right edge. A node on the right draws from
                                     // its right edge to the dragged node's x.
                                     if (item.Direction == LayoutDirection.Left)
                                     {
-                                        sPoint = new Point(x1, item1.Start);
-                                        ePoint = new Point(rightX_dragNode, item1.End);
+                                        sPoint = new Point(x1, pair.Start);
+                                        ePoint = new Point(rightX_dragNode, pair.End);
                                     }
                                     else
                                     {
-                                        sPoint = new Point(rightX_frontNode, item1.Start);
-                                        ePoint = new Point(newX, item1.End);
+                                        sPoint = new Point(rightX_frontNode, pair.Start);
+                                        ePoint = new Point(newX, pair.End);
                                     }
                                     LayoutGuidelineInfo guidLine = new LayoutGuidelineInfo();
                                     guidLine.StartPoint = sPoint;
                                     guidLine.DragPoint = ePoint;
-                                    guidLine.GuidePosIndex = item1.Index;
+                                    guidLine.GuidePosIndex = pair.Index;
                                     guidLine.TargetNode = frontNode;
                                     // The distance the dragged node would need to move for this
                                     // guide to line up exactly. It is used to rank the candidates.
@@ -949,23 +949,23 @@ namespace ELLEDEX.MapLibrary.Layout
                                 List<LayoutValuePair> xPairs = GetLayoutValuePairs(xOlds, xNews);
                                 Point xSPoint = new Point();
                                 Point xEPoint = new Point();
-                                foreach (var item1 in xPairs)
+                                foreach (var pair in xPairs)
                                 {
                                     if (item.Direction == LayoutDirection.Up)
                                     {
-                                        xSPoint = new Point(item1.Start, y1);
-                                        xEPoint = new Point(item1.End, bottomY_dragNode);
+                                        xSPoint = new Point(pair.Start, y1);
+                                        xEPoint = new Point(pair.End, bottomY_dragNode);
                                     }
                                     else
                                     {
-                                        xSPoint = new Point(item1.Start, bottomY_frontNode);
-                                        xEPoint = new Point(item1.End, newY);
+                                        xSPoint = new Point(pair.Start, bottomY_frontNode);
+                                        xEPoint = new Point(pair.End, newY);
                                     }
                                     LayoutGuidelineInfo guidLine = new LayoutGuidelineInfo();
                                     guidLine.StartPoint = xSPoint;
                                     guidLine.DragPoint = xEPoint;
                                     guidLine.TargetNode = frontNode;
-                                    guidLine.GuidePosIndex = item1.Index;
+                                    guidLine.GuidePosIndex = pair.Index;
                                     guidLine.NeedMoveValue = Math.Abs(xSPoint.X - xEPoint.X);
                                     guidLine.Direction = item.Direction;
                                     yGuideLines.Add(guidLine);

@@ -170,8 +170,8 @@ namespace ELLEDEX.MapLibrary.Layout
             if (ptList != null && ptList.Count >= 2)
             {
                 Point prev = ptList[0];
-                int num = ptList.Count;
-                for (int i = 1; i < num; i++)
+                int pointCount = ptList.Count;
+                for (int i = 1; i < pointCount; i++)
                 {
                     Point temp = ptList[i];
                     Vector v = prev - temp;
