@@ -431,13 +431,13 @@ namespace ELLEDEX.MapLibrary.Line
             // cap-rect at point
             Rect rect = new Rect(startPoint.X - capSize, startPoint.Y - capSize, capSize * 2, capSize * 2);
             double di = PenWidth;
-            Rect rect2 = rect;
+            Rect innerRect = rect;
             // The inner square is shrunk by PenWidth on every side, so brushBg shows as a 2-unit
             // border. With capSize below 2 the inset empties the rectangle.
-            rect2.Inflate(-di, -di);
+            innerRect.Inflate(-di, -di);
 
             dc.DrawRectangle(brushBg, null, rect);
-            dc.DrawRectangle(brushFg, null, rect2);
+            dc.DrawRectangle(brushFg, null, innerRect);
         }
 
         protected virtual void _DrawCapPoint(DrawingContext dc, Point startPoint, Point endPoint, double capSize, LineRenderData renderData, BaseLineInfo LayInfo)

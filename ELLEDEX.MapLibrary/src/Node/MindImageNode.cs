@@ -126,10 +126,10 @@ namespace ELLEDEX.MapLibrary.Node
             if (!string.IsNullOrEmpty(nodeModel.ImageUrl))
             {
                 Business.Model.Adapter.Server.ServerHelp _serverHelp = new Business.Model.Adapter.Server.ServerHelp();
-                byte[] array = _serverHelp.DownloadImage(nodeModel.ImageUrl, ImageUtil.CreateImageResPath(nodeModel.Identifier));
-                if(array != null && array.Length > 0)
+                byte[] imageBytes = _serverHelp.DownloadImage(nodeModel.ImageUrl, ImageUtil.CreateImageResPath(nodeModel.Identifier));
+                if(imageBytes != null && imageBytes.Length > 0)
                 {
-                    BitmapSource imageFromPath = ByteArrayToBitmapImage(array);
+                    BitmapSource imageFromPath = ByteArrayToBitmapImage(imageBytes);
                     if (imageFromPath == null)
                         return;
                     BitmapSource rotatedImage = GetRotatedImage(imageFromPath);
