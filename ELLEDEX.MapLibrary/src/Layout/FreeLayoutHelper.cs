@@ -816,7 +816,7 @@ namespace ELLEDEX.MapLibrary.Layout
         /// </summary>
         public List<LayoutValuePair> GetLayoutValuePairs(double[] starts, double[] ends)
         {
-            List<LayoutValuePair> arrayInfo = new List<LayoutValuePair>();
+            List<LayoutValuePair> pairs = new List<LayoutValuePair>();
             int count = starts.Length;
             if (count != 0 && count == ends.Length)
             {
@@ -828,11 +828,11 @@ namespace ELLEDEX.MapLibrary.Layout
                         pair.Index = i;
                         pair.Start = starts[i];
                         pair.End = ends[i];
-                        arrayInfo.Add(pair);
+                        pairs.Add(pair);
                     }
                 }
             }
-            return arrayInfo;
+            return pairs;
         }
 
         /// <summary>

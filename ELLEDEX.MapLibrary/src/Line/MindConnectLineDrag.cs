@@ -134,15 +134,15 @@ namespace ELLEDEX.MapLibrary.Line {
                     // Points is nulled before the move, so the committed data keeps no dragged
                     // control points.
                     lineData.Points = null;
-                    var ConXia = OverData.node;
-                    if (ConXia == null) {
+                    var dropNode = OverData.node;
+                    if (dropNode == null) {
                         // Releasing over empty space falls back to the current node, which leads
                         // to a plain redraw.
-                        ConXia = this.Line.AttachedNode;
+                        dropNode = this.Line.AttachedNode;
                     }
-                    if (this.Line.AttachedNode != ConXia) {
-                        this.Line.AttachedNode.MoveLineDataWithUndo(lineData, ConXia, true, true, true);
-                        // OverData.node is non-null here because ConXia differs from AttachedNode
+                    if (this.Line.AttachedNode != dropNode) {
+                        this.Line.AttachedNode.MoveLineDataWithUndo(lineData, dropNode, true, true, true);
+                        // OverData.node is non-null here because dropNode differs from AttachedNode
                         // only when a topic was hovered.
                         var resultLine = OverData.node.GetAttachLine(this.Line.LineID);
                         //选中连线

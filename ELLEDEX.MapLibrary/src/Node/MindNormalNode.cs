@@ -448,11 +448,11 @@ namespace ELLEDEX.MapLibrary.Node
             return null;
         }
 
-        private void TextEditor_FormulaEditingStateChanged(bool boolean)
+        private void TextEditor_FormulaEditingStateChanged(bool isEditingFormula)
         {
             if (Map != null)
             {
-                if (boolean)
+                if (isEditingFormula)
                 {
                     Map.OpenFormulaKeyboard();
                 }
