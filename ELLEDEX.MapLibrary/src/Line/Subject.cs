@@ -27,30 +27,30 @@ namespace ELLEDEX.MapLibrary.Line
         /// <summary>
         /// add a observer
         /// </summary>
-        /// <param name="obj"></param>
+        /// <param name="observer"></param>
         /// <returns></returns>
-        public bool Attach(Observer obj)
+        public bool Attach(Observer observer)
         {
             // Duplicates are refused, so each observer is notified at most once per change.
-            if (ListObserver.Contains(obj))
+            if (ListObserver.Contains(observer))
             {
                 return false;
             }
-            ListObserver.Add(obj);
+            ListObserver.Add(observer);
             return true;
         }
         /// <summary>
         /// remove a observer
         /// </summary>
-        /// <param name="obj"></param>
+        /// <param name="observer"></param>
         /// <returns></returns>
-        public bool Detach(Observer obj)
+        public bool Detach(Observer observer)
         {
-            if (!ListObserver.Contains(obj))
+            if (!ListObserver.Contains(observer))
             {
                 return false;
             }
-            ListObserver.Remove(obj);
+            ListObserver.Remove(observer);
             return true;
         }
 
@@ -63,11 +63,11 @@ namespace ELLEDEX.MapLibrary.Line
         public void Notify(object from, String key, Object value)
         {
             this.Data[key] = value;
-            foreach (Observer obj in ListObserver)
+            foreach (Observer observer in ListObserver)
             {
-                if (obj != from)
+                if (observer != from)
                 {
-                    obj.OnPropertyChanged(key, value);
+                    observer.OnPropertyChanged(key, value);
                 }
 
             }

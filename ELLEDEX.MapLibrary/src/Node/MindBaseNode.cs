@@ -3204,8 +3204,8 @@ namespace ELLEDEX.MapLibrary.Node
                     if (iD.GetDataPresent(System.Windows.Forms.DataFormats.Bitmap))
                     {
                         System.Drawing.Bitmap bitmap = (System.Drawing.Bitmap)iD.GetData(System.Windows.DataFormats.Bitmap);
-                        BitmapImage b = BitmapToBitmapImage(bitmap);
-                        Map.NewImageNode(this, b);
+                        BitmapImage bitmapImage = BitmapToBitmapImage(bitmap);
+                        Map.NewImageNode(this, bitmapImage);
 
                         return true;
                     }
