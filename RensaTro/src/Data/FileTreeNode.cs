@@ -618,18 +618,18 @@ namespace RensaTro.Data
                 List<object> nodes = dragContent.Items.Reverse().ToList();
                 SelectedNodes = new List<FileTreeNode>();
                 List<FileTreeNode> dragNodes = new List<FileTreeNode>();
-                foreach (var obj1 in nodes)
+                foreach (var item in nodes)
                 {
-                    if (obj1 is FileTreeNode node)
+                    if (item is FileTreeNode node)
                     {
-                        if (obj1.Equals(this))
+                        if (item.Equals(this))
                         {
                             return;
                         }
                         //不能拖动到父节点中
                         for (FileTreeNode p = this.Parent; p != null; p = p.Parent)
                         {
-                            if (p == obj1)
+                            if (p == item)
                             {
                                 return;
                             }
@@ -711,18 +711,18 @@ namespace RensaTro.Data
                 List<object> nodes = dragContent.Items.Reverse().ToList();
                 List<FileTreeNode> SelectedNodes = new List<FileTreeNode>();
                 List<FileTreeNode> dragNodes = new List<FileTreeNode>();
-                foreach (var obj1 in nodes)
+                foreach (var item in nodes)
                 {
-                    if (obj1 is FileTreeNode node)
+                    if (item is FileTreeNode node)
                     {
-                        if (obj1.Equals(this))
+                        if (item.Equals(this))
                         {
                             return;
                         }
                         //不能拖动到父节点中
                         for (FileTreeNode p = this.Parent; p != null; p = p.Parent)
                         {
-                            if (p == obj1)
+                            if (p == item)
                             {
                                 return;
                             }
@@ -959,27 +959,27 @@ namespace RensaTro.Data
                 List<FileTreeNode> SelectedNodes = new List<FileTreeNode>();
                 DataInstanceManager.DataTransactionChangeAction(() =>
                 {
-                    foreach (var obj1 in content.Items.Reverse())
+                    foreach (var item in content.Items.Reverse())
                     {
-                        if (obj1 is FileTreeNode)
+                        if (item is FileTreeNode)
                         {
-                            if (obj1.Equals(this))
+                            if (item.Equals(this))
                             {
-                                SelectedNodes.Add((FileTreeNode)obj1);
+                                SelectedNodes.Add((FileTreeNode)item);
                                 return;
                             }
 
                             //不能拖动到父节点中
                             for (FileTreeNode p = this.Parent; p != null; p = p.Parent)
                             {
-                                if (p == obj1)
+                                if (p == item)
                                 {
-                                    SelectedNodes.Add((FileTreeNode)obj1);
+                                    SelectedNodes.Add((FileTreeNode)item);
                                     return;
                                 }
                             }
 
-                            FileTreeNode node = (FileTreeNode)obj1;
+                            FileTreeNode node = (FileTreeNode)item;
                             node.AddTo(this);
                             SelectedNodes.Add(node);
                         }
