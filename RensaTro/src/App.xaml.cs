@@ -777,9 +777,8 @@ namespace RensaTro
                 errMsg.Append("程序发生致命错误，将终止，请联系运营商！\n");
             errMsg.Append("捕获未处理异常：");
             // ExceptionObject need not be an Exception. Other objects are appended as they are.
-            if (e.ExceptionObject is Exception)
+            if (e.ExceptionObject is Exception eo)
             {
-                Exception eo = (Exception)e.ExceptionObject;
                 if (eo.InnerException != null)
                 {
                     TrackManager.Instance.RecordException("非UI线程异常捕获 Inner", eo.InnerException);

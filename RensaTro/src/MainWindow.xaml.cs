@@ -2355,16 +2355,14 @@ namespace RensaTro
         {
             foreach (var v in TopMenu.Menu.Items)
             {
-                if (v is MenuItem)
+                if (v is MenuItem item)
                 {
-                    MenuItem item = v as MenuItem;
                     if (item.Tag.ToString().Equals("window") && item.HasItems)
                     {
                         foreach (var v1 in item.Items)
                         {
-                            if (v1 is MenuItem)
+                            if (v1 is MenuItem item1)
                             {
-                                MenuItem item1 = v1 as MenuItem;
                                 if (item1.Tag.ToString().Equals("maxSize"))
                                 {
                                     item1.IsEnabled = !isMaxSize;

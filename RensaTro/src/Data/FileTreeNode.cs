@@ -662,11 +662,10 @@ namespace RensaTro.Data
                     {
                         return;
                     }
-                    foreach (var node in SelectedNodes)
+                    foreach (var selectedNode in SelectedNodes)
                     {
-                        if (node != null)
+                        if (selectedNode != null)
                         {
-                            var selectedNode = node as FileTreeNode;
                             if (selectedNode.Parent == this)
                             {
                                 var temp = Children.IndexOf(selectedNode);

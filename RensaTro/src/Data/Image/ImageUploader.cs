@@ -643,7 +643,7 @@ namespace RensaTro.Data.Image
         private void ResizeNodeImageIfNeed(FileInfo fileInfo, string imagePath)
         {
             //文件大于图片大小限制，进行压缩
-            long maxFileLimit = (long)1024 * 1024 * (long)ImageMaxSize;
+            long maxFileLimit = (long)1024 * 1024 * ImageMaxSize;
             if (fileInfo.Length > maxFileLimit)
             {
                 //计算出压缩比
