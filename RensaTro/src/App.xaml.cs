@@ -702,7 +702,7 @@ namespace RensaTro
                 }
             }
             string familyName = FontUtil.DefaultFontFamily.Source;
-            int fontStyle = (int)0;
+            int fontStyle = (int)CustomFontStyle.Regular;
             GlyphRunTextDrawer drawer = NodeRender.GetInstance().AddTextDrawerByFontIfNot(familyName, fontStyle);
             if (drawer != null)
             {

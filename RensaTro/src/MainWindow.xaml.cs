@@ -1199,7 +1199,7 @@ namespace RensaTro
                 }
             }
             string defaultFont = FontUtil.DefaultFontFamily.Source;
-            int fontStyle = 0;
+            int fontStyle = (int)CustomFontStyle.Regular;
             GlyphRunTextDrawer defaultDrawer = nodeRender.AddTextDrawerByFontIfNot(defaultFont, fontStyle);
             if (defaultDrawer != null)
             {
