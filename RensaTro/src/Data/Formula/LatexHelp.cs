@@ -60,10 +60,10 @@ namespace RensaTro.Data.Formula
         public bool IsTwin(string ID)
         {
             if (string.IsNullOrEmpty(Twin)) return false;
-            string[] arr = Twin.Split(',');
-            foreach (string ss in arr)
+            string[] twinIds = Twin.Split(',');
+            foreach (string twinId in twinIds)
             {
-                if (ss.Equals(ID))
+                if (twinId.Equals(ID))
                     return true;
             }
             return false;
@@ -219,11 +219,11 @@ namespace RensaTro.Data.Formula
         {
             PListRoot root = null;
             string LatexListPath = "RensaTro.Resource.Formula." + resourceName + ".plist";
-            System.IO.Stream a = Assembly.GetExecutingAssembly().GetManifestResourceStream(LatexListPath);
+            System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(LatexListPath);
 
             try
             {
-                root = PList.PListRoot.Load(a);
+                root = PList.PListRoot.Load(stream);
             }
             catch (Exception ex)
             {

@@ -264,16 +264,16 @@ namespace RensaTro.Data.Image
                 }
             }
 
-            Dictionary<string, int> dictionary = new Dictionary<string, int>();
-            dictionary.Add("waiting", waitingCount);
-            dictionary.Add("failed", FailedImageUploadModels.Count);
+            Dictionary<string, int> statusCounts = new Dictionary<string, int>();
+            statusCounts.Add("waiting", waitingCount);
+            statusCounts.Add("failed", FailedImageUploadModels.Count);
 
-            EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<ImageUploadingStatusEvent>().Publish(dictionary);
+            EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<ImageUploadingStatusEvent>().Publish(statusCounts);
             // The pool is empty only when GetImageUploadTask found nothing to start, meaning the
             // queue was drained.
             if (UploadingTaskPool.Count == 0)
             {
-                EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<ImageUploadSuccessStatusEvent>().Publish(dictionary);
+                EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<ImageUploadSuccessStatusEvent>().Publish(statusCounts);
                 if (UploadFinishedCallback != null)
                 {
                     UploadFinishedCallback();
@@ -461,11 +461,11 @@ namespace RensaTro.Data.Image
                 return;
             }
 
-            Dictionary<string, int> dictionary = new Dictionary<string, int>();
-            dictionary.Add("waiting", ImageUploadModels.Count);
-            dictionary.Add("failed", 0);
+            Dictionary<string, int> statusCounts = new Dictionary<string, int>();
+            statusCounts.Add("waiting", ImageUploadModels.Count);
+            statusCounts.Add("failed", 0);
 
-            EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<ImageUploadingStatusEvent>().Publish(dictionary);
+            EventAggregatorRepository.GetInstance().eventAggregator.GetEvent<ImageUploadingStatusEvent>().Publish(statusCounts);
 
             lock (locker)
             {

@@ -261,18 +261,18 @@ namespace RensaTro.Data.Setting
                     int i = 0;
                     foreach (var item in items)
                     {
-                        string str = "";
+                        string argb = "";
                         if (isBorder)
                         {
-                            str = Utils.BrushToArgbStr(item.BorderBrush);
+                            argb = Utils.BrushToArgbStr(item.BorderBrush);
                         }
                         else
                         {
-                            str = Utils.BrushToArgbStr(item.ContentBrush);
+                            argb = Utils.BrushToArgbStr(item.ContentBrush);
                         }
-                        if (!string.IsNullOrEmpty(str))
+                        if (!string.IsNullOrEmpty(argb))
                         {
-                            cache += str;
+                            cache += argb;
                             if (i < CacheCount - 1)
                             {
                                 cache += ",";

@@ -279,17 +279,17 @@ namespace RensaTro.Data.Sync
         /// <returns></returns>
         public static bool IsFileContainedInMaps(MapModel mapModel, List<MapModel> mapModels)
         {
-            var flag = false;
+            var contained = false;
             foreach (var map in mapModels)
             {
                 var subMaps = map.GetAllMapModel();
                 // The match is by reference, not by Identifier, so an equal-id copy from another
                 // tree does not count.
-                var t = subMaps.Find(p => p == mapModel);
-                if (t != null) return true;
+                var match = subMaps.Find(p => p == mapModel);
+                if (match != null) return true;
             }
 
-            return flag;
+            return contained;
         }
     }
 }
