@@ -2353,19 +2353,19 @@ namespace RensaTro
         /// </summary>
         private void RefreshMaxAndNormalToolStripItemState(bool isMaxSize)
         {
-            foreach (var v in TopMenu.Menu.Items)
+            foreach (var entry in TopMenu.Menu.Items)
             {
-                if (v is MenuItem item)
+                if (entry is MenuItem item)
                 {
                     if (item.Tag.ToString().Equals("window") && item.HasItems)
                     {
-                        foreach (var v1 in item.Items)
+                        foreach (var subEntry in item.Items)
                         {
-                            if (v1 is MenuItem item1)
+                            if (subEntry is MenuItem subItem)
                             {
-                                if (item1.Tag.ToString().Equals("maxSize"))
+                                if (subItem.Tag.ToString().Equals("maxSize"))
                                 {
-                                    item1.IsEnabled = !isMaxSize;
+                                    subItem.IsEnabled = !isMaxSize;
                                 }
                             }
 
