@@ -167,10 +167,10 @@ namespace RensaTro.Data {
                         Application.Current?.Dispatcher.Invoke(() => {
                             var windows = Application.Current.Windows;
                             if (windows != null && windows.Count > 0) {
-                                foreach (var temp in windows) {
-                                    var ws = temp as MainWindow;
-                                    if (ws != null) {
-                                        ws.Activate();
+                                foreach (var window in windows) {
+                                    var mainWindow = window as MainWindow;
+                                    if (mainWindow != null) {
+                                        mainWindow.Activate();
                                         break;
                                     }
                                 }
@@ -267,24 +267,24 @@ namespace RensaTro.Data {
 
         //删除目录下的所有文件和文件夹，但保留目录
         private static void CleanFolder(string dir) {
-            foreach (string d in Directory.GetFileSystemEntries(dir)) {
-                if (File.Exists(d)) {
+            foreach (string entry in Directory.GetFileSystemEntries(dir)) {
+                if (File.Exists(entry)) {
                     try {
-                        FileInfo fi = new FileInfo(d);
+                        FileInfo fi = new FileInfo(entry);
                         if (fi.Attributes.ToString().IndexOf("ReadOnly") != -1)
                             fi.Attributes = FileAttributes.Normal;
 
-                        File.Delete(d);
+                        File.Delete(entry);
                     } catch {
                         // ignored
                     }
                 } else {
                     try {
-                        DirectoryInfo directoryInfo = new DirectoryInfo(d);
+                        DirectoryInfo directoryInfo = new DirectoryInfo(entry);
                         if (directoryInfo.GetFiles().Length != 0) {
                             CleanFolder(directoryInfo.FullName);
                         }
-                        Directory.Delete(d);
+                        Directory.Delete(entry);
                     } catch {
                         // ignored
                     }
