@@ -704,24 +704,24 @@ namespace RensaTro.View.LeftView
                 MenuItem conflictMenu = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ConflictResolution"));
                 contextMenu.Items.Add(conflictMenu);
 
-                MenuItem item0 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("UploadLocalFile"), item_HandleConflict_Upload_Click);
-                MenuItem item1 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("DownLoadCloudFile"), item_HandleConflict_Download_Click);
-                MenuItem item2 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("PreviewConflictingFiles"), item_HandleConflict_Preview_Click);
+                MenuItem uploadLocalItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("UploadLocalFile"), item_HandleConflict_Upload_Click);
+                MenuItem downloadCloudItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("DownLoadCloudFile"), item_HandleConflict_Download_Click);
+                MenuItem previewConflictItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("PreviewConflictingFiles"), item_HandleConflict_Preview_Click);
 
-                conflictMenu.Items.Add(item0);
-                conflictMenu.Items.Add(item1);
-                conflictMenu.Items.Add(item2);
+                conflictMenu.Items.Add(uploadLocalItem);
+                conflictMenu.Items.Add(downloadCloudItem);
+                conflictMenu.Items.Add(previewConflictItem);
 
                 contextMenu.Items.Add(new Separator());
             }
 
 
-            MenuItem item3 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ImportingFiles"), item_ImportFile_Click);
-            contextMenu.Items.Add(item3);
+            MenuItem importItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ImportingFiles"), item_ImportFile_Click);
+            contextMenu.Items.Add(importItem);
 
-            MenuItem item4 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ExportFile"), item_ExportFile_Click);
-            item4.IsEnabled = !isEmptyArea;
-            contextMenu.Items.Add(item4);
+            MenuItem exportItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ExportFile"), item_ExportFile_Click);
+            exportItem.IsEnabled = !isEmptyArea;
+            contextMenu.Items.Add(exportItem);
             contextMenu.Items.Add(new Separator());
 
             bool needSeparator = false;
@@ -729,59 +729,59 @@ namespace RensaTro.View.LeftView
             // use item_AutoSync_Click.
             if (WPFUtil.CurrentAppType() == WPFUtil.AppType.Local)
             {
-                MenuItem item7 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("SyncToCloud"), item_UploadFile_Click);
+                MenuItem syncItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("SyncToCloud"), item_UploadFile_Click);
                 if (_rightClickNode == null)
                 {
-                    item7.IsEnabled = false;
+                    syncItem.IsEnabled = false;
                 }
                 needSeparator = true;
-                contextMenu.Items.Add(item7);
+                contextMenu.Items.Add(syncItem);
             }
             else
             {
-                MenuItem item7 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("SyncToCloud"), item_AutoSync_Click);
+                MenuItem syncItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("SyncToCloud"), item_AutoSync_Click);
                 needSeparator = true;
-                contextMenu.Items.Add(item7);
+                contextMenu.Items.Add(syncItem);
             }
             if (needSeparator)
             {
                 contextMenu.Items.Add(new Separator());
             }
 
-            MenuItem item2m = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Copy"), item_Copy_Click);
-            item2m.IsEnabled = !isEmptyArea;
-            contextMenu.Items.Add(item2m);
+            MenuItem copyItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Copy"), item_Copy_Click);
+            copyItem.IsEnabled = !isEmptyArea;
+            contextMenu.Items.Add(copyItem);
 
-            MenuItem item3m = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Paste"), item_Paste_Click);
+            MenuItem pasteItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Paste"), item_Paste_Click);
             if (_isCopyProject)
             {
-                item3m.IsEnabled = true;
+                pasteItem.IsEnabled = true;
             }
             else
             {
-                item3m.IsEnabled = false;
+                pasteItem.IsEnabled = false;
             }
 
-            contextMenu.Items.Add(item3m);
+            contextMenu.Items.Add(pasteItem);
             contextMenu.Items.Add(new Separator());
 
-            MenuItem item4m = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Rename"), item_ReName_Click);
-            item4m.IsEnabled = !isEmptyArea;
-            contextMenu.Items.Add(item4m);
+            MenuItem renameItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Rename"), item_ReName_Click);
+            renameItem.IsEnabled = !isEmptyArea;
+            contextMenu.Items.Add(renameItem);
             contextMenu.Items.Add(new Separator());
 
-            MenuItem item5 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Delete"), item_Delete_Click);
-            item5.IsEnabled = !isEmptyArea;
-            contextMenu.Items.Add(item5);
+            MenuItem deleteItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Delete"), item_Delete_Click);
+            deleteItem.IsEnabled = !isEmptyArea;
+            contextMenu.Items.Add(deleteItem);
             contextMenu.Items.Add(new Separator());
 
 
-            MenuItem item6a = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ExpandAll"), item_ExpandAllNode_Click);
-            contextMenu.Items.Add(item6a);
+            MenuItem expandAllItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("ExpandAll"), item_ExpandAllNode_Click);
+            contextMenu.Items.Add(expandAllItem);
 
 
-            MenuItem item6 = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("CollapseAll"), item_CollapseAllNode_Click);
-            contextMenu.Items.Add(item6);
+            MenuItem collapseAllItem = MM.UI.Commons.Util.WPFUtil.CreateMenuItem(LanguageHelper.GetValue("CollapseAll"), item_CollapseAllNode_Click);
+            contextMenu.Items.Add(collapseAllItem);
 
             if (WPFUtil.CurrentAppType() != WPFUtil.AppType.Local)
             {

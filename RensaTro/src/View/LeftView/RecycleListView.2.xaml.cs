@@ -203,10 +203,10 @@ namespace RensaTro.View.LeftView
             }
             ContextMenu contextMenu = new ContextMenu();
             contextMenu.MaxHeight = 600;
-            var item1 = WPFUtil.CreateMenuItem("恢复", item_RestoreFile_Click);
-            contextMenu.Items.Add(item1);
-            var item2 = WPFUtil.CreateMenuItem("彻底删除", item_DeleteFile_Click);
-            contextMenu.Items.Add(item2);
+            var restoreItem = WPFUtil.CreateMenuItem("恢复", item_RestoreFile_Click);
+            contextMenu.Items.Add(restoreItem);
+            var deleteItem = WPFUtil.CreateMenuItem("彻底删除", item_DeleteFile_Click);
+            contextMenu.Items.Add(deleteItem);
 
             return contextMenu;
         }

@@ -188,12 +188,12 @@ namespace RensaTro.View.LeftView
             // 恢复文件
             if (node.Parent == null && treeView.SelectedItems.Count == 1)
             {
-                var item_Edit = WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Recover"), item_RestoreFile_Click);
-                mn.Items.Add(item_Edit);
+                var restoreItem = WPFUtil.CreateMenuItem(LanguageHelper.GetValue("Recover"), item_RestoreFile_Click);
+                mn.Items.Add(restoreItem);
 
             }
-            MenuItem item_Rename = WPFUtil.CreateMenuItem(LanguageHelper.GetValue("RemoveCompletely"), item_DeleteFile_Click);
-            mn.Items.Add(item_Rename);
+            MenuItem deleteItem = WPFUtil.CreateMenuItem(LanguageHelper.GetValue("RemoveCompletely"), item_DeleteFile_Click);
+            mn.Items.Add(deleteItem);
 
 
 
