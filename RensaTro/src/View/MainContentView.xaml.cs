@@ -310,14 +310,14 @@ namespace RensaTro.View
 				mapModel.ChildFileModels = childMapModels;
 				foreach (var child in childMapModels)
 				{
-					var t = fileMG.GetTreeNode(child.Identifier);
-					if (t == null)
+					var childTreeNode = fileMG.GetTreeNode(child.Identifier);
+					if (childTreeNode == null)
 						this.leftSplitView.fileListView.AddNewNode(child, subTreeNode, true);
 					else
 					{
-						if (t.Parent != null) t.Parent.Children.Remove(t);
-						subTreeNode.Children.Add(t);
-						t.Parent = subTreeNode;
+						if (childTreeNode.Parent != null) childTreeNode.Parent.Children.Remove(childTreeNode);
+						subTreeNode.Children.Add(childTreeNode);
+						childTreeNode.Parent = subTreeNode;
 					}
 				}
 				fileMG.SetSelectFile(subTreeNode.MapModel, true);
@@ -499,45 +499,45 @@ namespace RensaTro.View
 			// The moved node is detached first, from its parent's children or from the top-level
 			// list. It is then attached under the new parent, or at the top level when the parent
 			// has no tree node.
-			var t = fileMG.GetTreeNode(subMapModel.Identifier);
-			var p = fileMG.GetTreeNode(parentMapModel.Identifier);
-			if (t != null)
+			var movedTreeNode = fileMG.GetTreeNode(subMapModel.Identifier);
+			var parentTreeNode = fileMG.GetTreeNode(parentMapModel.Identifier);
+			if (movedTreeNode != null)
 			{
-				if (t.Parent != null) t.Parent.Children.Remove(t);
-				else fileMG.RemoveNode(t);
+				if (movedTreeNode.Parent != null) movedTreeNode.Parent.Children.Remove(movedTreeNode);
+				else fileMG.RemoveNode(movedTreeNode);
 			}
-			if (p != null)
+			if (parentTreeNode != null)
 			{
-				p.Children.Add(t);
-				t.Parent = p;
+				parentTreeNode.Children.Add(movedTreeNode);
+				movedTreeNode.Parent = parentTreeNode;
 			}
-			else fileMG.Nodes.Add(t);
+			else fileMG.Nodes.Add(movedTreeNode);
 		}
 
 		private void MindMap_DeleteFileNode(MapModel mapModel, bool includeChild)
 		{
 			var fileMG = this.leftSplitView.fileListView.FileMG;
-			var t = fileMG.GetTreeNode(mapModel.Identifier);
-			if (t != null)
+			var treeNode = fileMG.GetTreeNode(mapModel.Identifier);
+			if (treeNode != null)
 			{
 				// The children are snapshotted before removal. When includeChild is false they
 				// move up one level, to the removed node's parent or to the top-level list, so
 				// they are not deleted with it.
-				var childNodes = t.Children.ToList();
-				if (t.Parent != null)
+				var childNodes = treeNode.Children.ToList();
+				if (treeNode.Parent != null)
 				{
-					t.Parent.Children.Remove(t);
+					treeNode.Parent.Children.Remove(treeNode);
 					if (!includeChild && childNodes != null && childNodes.Count > 0)
 					{
 						foreach (var node in childNodes)
 						{
-							node.AddTo(t.Parent);
+							node.AddTo(treeNode.Parent);
 						}
 					}
 				}
 				else
 				{
-					fileMG.RemoveNode(t);
+					fileMG.RemoveNode(treeNode);
 					if (!includeChild && childNodes != null && childNodes.Count > 0)
 					{
 						fileMG.Nodes.AddRange(childNodes);
@@ -1234,8 +1234,8 @@ namespace RensaTro.View
 						var item = tabItem as MindTabItem;
 						if (item.Tag is FileTreeNode)
 						{
-							var v = item.Tag as FileTreeNode;
-							nodes.Add(v);
+							var fileNode = item.Tag as FileTreeNode;
+							nodes.Add(fileNode);
 						}
 					}
 					i++;
@@ -1260,14 +1260,14 @@ namespace RensaTro.View
 			int index = tabControl.SelectedIndex;
 			if (index >= 0 && tabControl.Items.Count > index)
 			{
-				var obj = tabControl.Items[index];
-				if (obj is MindTabItem)
+				var selectedTab = tabControl.Items[index];
+				if (selectedTab is MindTabItem)
 				{
-					var item = obj as MindTabItem;
+					var item = selectedTab as MindTabItem;
 					if (item.Tag is FileTreeNode)
 					{
-						var v = item.Tag as FileTreeNode;
-						fileMG.SetSelectFile(v.MapModel, true);
+						var fileNode = item.Tag as FileTreeNode;
+						fileMG.SetSelectFile(fileNode.MapModel, true);
 					}
 				}
 			}
@@ -1293,12 +1293,12 @@ namespace RensaTro.View
 			int i = 0;
 			List<MindTabItem> tabItems = new List<MindTabItem>();
 			int selectedIndex = -1;
-			foreach (var v in fileMG.TabNodes)
+			foreach (var tabNode in fileMG.TabNodes)
 			{
 				MindTabItem tabItem = new MindTabItem();
-				tabItem.Header = v.MapModel.Name;
-				tabItem.Tag = v;
-				if (v.MapModel == this.centerPanel.mindMap.MapModel)
+				tabItem.Header = tabNode.MapModel.Name;
+				tabItem.Tag = tabNode;
+				if (tabNode.MapModel == this.centerPanel.mindMap.MapModel)
 				{
 					selectedIndex = i;
 				}
@@ -1471,8 +1471,8 @@ namespace RensaTro.View
 						var item = tabItem as MindTabItem;
 						if (item.Tag is FileTreeNode)
 						{
-							var v = item.Tag as FileTreeNode;
-							if (v.MapModel.Identifier == mapModel.Identifier)
+							var fileNode = item.Tag as FileTreeNode;
+							if (fileNode.MapModel.Identifier == mapModel.Identifier)
 							{
 								tabControl.SelectedIndex = i;
 								break;
