@@ -1058,8 +1058,7 @@ namespace RensaTro.View
 					var newPath = new List<string>();
 					foreach (var nId in mapInf.ParentPath)
 					{
-						string n = Utils.RemoveIdPrefix(nId);
-						newPath.Add(n);
+						newPath.Add(Utils.RemoveIdPrefix(nId));
 					}
 					mapInf.ParentPath = newPath;
 				}
@@ -1518,8 +1517,7 @@ namespace RensaTro.View
 				MindMap.LastRenderRect = System.Windows.Rect.Empty;
 				map.ConfigSkinInfo(skinInfo, skinIndex, layoutType, skinChange, nMode: nMode);
 				RightContentView.SettingTabPage.MapSetting.LineType = map.GetLineTypeIncludeSkin(null);
-				string c = map.GetLineColor(null);
-				RightContentView.SettingTabPage.MapSetting.LineColor = c;
+				RightContentView.SettingTabPage.MapSetting.LineColor = map.GetLineColor(null);
 				RightContentView.SettingTabPage.MapSetting.LineThickness = map.GetLineThickness();
 				RightContentView.SettingTabPage.MapSetting.LineCapTypes = map.GetLineCaps();
 				var contentPage = RightContentView.SettingTabPage;
