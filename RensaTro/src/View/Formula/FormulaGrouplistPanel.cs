@@ -73,9 +73,9 @@ namespace RensaTro.View.Formula
         public void UpdateDataContext(List<FormulaGroupModel> list)
         {
             formulaGroupModels.Clear();
-            list.ForEach(obj =>
+            list.ForEach(groupModel =>
             {
-                formulaGroupModels.Add(obj);
+                formulaGroupModels.Add(groupModel);
             });
             formulaGroupListView.SelectedItem = formulaGroupModels.FirstOrDefault();
         }
@@ -199,27 +199,27 @@ namespace RensaTro.View.Formula
         /// removing index 3 gives 2 and removing index 1 gives 2. A negative result is rejected by
         /// the check below, so null is returned only when no other item remains.
         /// </summary>
-        private FormulaGroupModel GetNearestItem(FormulaGroupModel obj)
+        private FormulaGroupModel GetNearestItem(FormulaGroupModel removedItem)
         {
-            int indexCounter = formulaGroupModels.IndexOf(obj);
-            int emailID = 0;
-            if (indexCounter >= (this.formulaGroupModels.Count - 1))
+            int removedIndex = formulaGroupModels.IndexOf(removedItem);
+            int nearestIndex = 0;
+            if (removedIndex >= (this.formulaGroupModels.Count - 1))
             {
-                emailID = indexCounter - 1;
+                nearestIndex = removedIndex - 1;
             }
             else
             {
-                emailID = indexCounter + 1;
+                nearestIndex = removedIndex + 1;
             }
-            if (emailID >= 0 && emailID <= (this.formulaGroupModels.Count - 1))
-                return this.formulaGroupModels[emailID];
+            if (nearestIndex >= 0 && nearestIndex <= (this.formulaGroupModels.Count - 1))
+                return this.formulaGroupModels[nearestIndex];
             return null;
         }
 
         private void RenameItem_Click(object sender, RoutedEventArgs e)
         {
-            FormulaGroupModel obj = (sender as MenuItem).DataContext as FormulaGroupModel;
-            RenameFormulaGroup(obj);
+            FormulaGroupModel selectedItem = (sender as MenuItem).DataContext as FormulaGroupModel;
+            RenameFormulaGroup(selectedItem);
         }
 
         private void RenameFormulaGroup(FormulaGroupModel formulaGroupModel)

@@ -88,16 +88,16 @@ namespace RensaTro.View.Formula
             selectHandler = handler;
             List<FormulaItemModel> formulaItemModels = formulaGroupModel.FormulaItemModels;
 
-            FormulaDataProcessor.GetInstance().TemplateItemModels.ForEach(obj => {
+            FormulaDataProcessor.GetInstance().TemplateItemModels.ForEach(templateItem => {
                 LatexModel latexModel = new LatexModel();
-                latexModel.SourceName = obj.SourceName;
-                latexModel.Latex = obj.Latex;
-                latexModel.Key = obj.Key;
+                latexModel.SourceName = templateItem.SourceName;
+                latexModel.Latex = templateItem.Latex;
+                latexModel.Key = templateItem.Key;
                 // Match is on the Latex string only, so an item is ticked if any group entry has
                 // the same Latex.
                 foreach (var subModel in formulaItemModels)
                 {
-                    if (subModel.Latex.Equals(obj.Latex))
+                    if (subModel.Latex.Equals(templateItem.Latex))
                     {
                         latexModel.IsAdded = true;
                         latexModels.Add(latexModel);
@@ -107,14 +107,14 @@ namespace RensaTro.View.Formula
                 templateLatexModels.Add(latexModel);
             });
 
-            FormulaDataProcessor.GetInstance().SymbolItemModels.ForEach(obj => {
+            FormulaDataProcessor.GetInstance().SymbolItemModels.ForEach(symbolItem => {
                 LatexModel latexModel = new LatexModel();
-                latexModel.SourceName = obj.SourceName;
-                latexModel.Latex = obj.Latex;
-                latexModel.Key = obj.Key;
+                latexModel.SourceName = symbolItem.SourceName;
+                latexModel.Latex = symbolItem.Latex;
+                latexModel.Key = symbolItem.Key;
                 foreach (var subModel in formulaItemModels)
                 {
-                    if (subModel.Latex.Equals(obj.Latex))
+                    if (subModel.Latex.Equals(symbolItem.Latex))
                     {
                         latexModel.IsAdded = true;
                         latexModels.Add(latexModel);
@@ -124,14 +124,14 @@ namespace RensaTro.View.Formula
                 symbolLatexModels.Add(latexModel);
             });
 
-            FormulaDataProcessor.GetInstance().GreekItemModels.ForEach(obj => {
+            FormulaDataProcessor.GetInstance().GreekItemModels.ForEach(greekItem => {
                 LatexModel latexModel = new LatexModel();
-                latexModel.SourceName = obj.SourceName;
-                latexModel.Latex = obj.Latex;
-                latexModel.Key = obj.Key;
+                latexModel.SourceName = greekItem.SourceName;
+                latexModel.Latex = greekItem.Latex;
+                latexModel.Key = greekItem.Key;
                 foreach (var subModel in formulaItemModels)
                 {
-                    if (subModel.Latex.Equals(obj.Latex))
+                    if (subModel.Latex.Equals(greekItem.Latex))
                     {
                         latexModel.IsAdded = true;
                         latexModels.Add(latexModel);
@@ -141,14 +141,14 @@ namespace RensaTro.View.Formula
                 greekLatexModels.Add(latexModel);
             });
 
-            FormulaDataProcessor.GetInstance().FunctionItemModels.ForEach(obj => {
+            FormulaDataProcessor.GetInstance().FunctionItemModels.ForEach(functionItem => {
                 LatexModel latexModel = new LatexModel();
-                latexModel.SourceName = obj.SourceName;
-                latexModel.Latex = obj.Latex;
-                latexModel.Key = obj.Key;
+                latexModel.SourceName = functionItem.SourceName;
+                latexModel.Latex = functionItem.Latex;
+                latexModel.Key = functionItem.Key;
                 foreach (var subModel in formulaItemModels)
                 {
-                    if (subModel.Latex.Equals(obj.Latex))
+                    if (subModel.Latex.Equals(functionItem.Latex))
                     {
                         latexModel.IsAdded = true;
                         latexModels.Add(latexModel);
@@ -221,13 +221,13 @@ namespace RensaTro.View.Formula
             if (latexModels != null && latexModels.Any())
             {
                 List<FormulaItemModel> result = new List<FormulaItemModel>();
-                latexModels.ForEach(obj =>
+                latexModels.ForEach(latexModel =>
                 {
                     FormulaItemModel itemModel = new FormulaItemModel();
                     itemModel.Identifier = Guid.NewGuid().ToString();
-                    itemModel.SourceName = obj.SourceName;
-                    itemModel.Latex = obj.Latex;
-                    itemModel.Key = obj.Key;
+                    itemModel.SourceName = latexModel.SourceName;
+                    itemModel.Latex = latexModel.Latex;
+                    itemModel.Key = latexModel.Key;
                     result.Add(itemModel);
                 });
                 selectHandler(result);

@@ -109,10 +109,10 @@ namespace RensaTro.View.Formula
             formulaItemModels.Clear();
             formulaItemModels.Add(addFormulaItemModel);
 
-            currFormulaGroupModel.FormulaItemModels.ForEach(obj =>
+            currFormulaGroupModel.FormulaItemModels.ForEach(formulaItem =>
             {
-                obj.Editing = isEdting;
-                formulaItemModels.Add(obj);
+                formulaItem.Editing = isEdting;
+                formulaItemModels.Add(formulaItem);
             });
         }
 
@@ -306,15 +306,15 @@ namespace RensaTro.View.Formula
 
                     currFormulaGroupModel.FormulaItemModels.Clear();
 
-                    result.ForEach(obj =>
+                    result.ForEach(formulaItem =>
                     {
-                        obj.GroupIdentifier = currFormulaGroupModel.Identifier;
+                        formulaItem.GroupIdentifier = currFormulaGroupModel.Identifier;
                         // The count is read before the add, so the new items get ItemIndex 0, 1, 2
                         // and so on in result order.
-                        obj.ItemIndex = currFormulaGroupModel.FormulaItemModels.Count;
-                        obj.Editing = isEdting;
-                        formulaItemModels.Add(obj);
-                        currFormulaGroupModel.FormulaItemModels.Add(obj);
+                        formulaItem.ItemIndex = currFormulaGroupModel.FormulaItemModels.Count;
+                        formulaItem.Editing = isEdting;
+                        formulaItemModels.Add(formulaItem);
+                        currFormulaGroupModel.FormulaItemModels.Add(formulaItem);
                     });
 
                     var transaction = new TransactionManager(DatabaseType.FormulaSymbolDb);
