@@ -143,8 +143,8 @@ namespace RensaTro.View.Cloud
 
             if (tempItem != null)
             {
-                object obj = tempItem.DataContext;
-                if (obj is FileTreeNode node)
+                object data = tempItem.DataContext;
+                if (data is FileTreeNode node)
                 {
                     // Marks the item under the cursor as right-clicked, separately from the
                     // selection.

@@ -60,11 +60,11 @@ namespace RensaTro.View.Cloud
                 this.FileMG.CurrentMapModel = null;
             }
 
-            foreach (var obj in this.treeView.SelectedItems)
+            foreach (var selectedItem in this.treeView.SelectedItems)
             {
-                if (obj is FileTreeNode)
+                if (selectedItem is FileTreeNode)
                 {
-                    (obj as FileTreeNode).FontColor = ConsoleColor.Black.ToString();
+                    (selectedItem as FileTreeNode).FontColor = ConsoleColor.Black.ToString();
                 }
             }
             this.treeView.SelectItems(new List<FileTreeNode>());

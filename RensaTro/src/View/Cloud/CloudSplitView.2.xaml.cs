@@ -417,21 +417,21 @@ namespace RensaTro.View.Cloud
                             }
 
                             //按照时间排序
-                            cloudRecycleList.Sort((obj1, obj2) =>
+                            cloudRecycleList.Sort((first, second) =>
                             {
                                 // Negating the comparison sorts newest first. With times 5 and 9,
                                 // the item recycled at 9 comes first.
-                                return obj1.recycleTime.CompareTo(obj2.recycleTime) * (-1);
+                                return first.recycleTime.CompareTo(second.recycleTime) * (-1);
                             });
                             List<MapModel> recycleList = new List<MapModel>();
 
-                            cloudRecycleList.ForEach(obj =>
+                            cloudRecycleList.ForEach(recycleItem =>
                             {
-                                if (obj.tfiles != null && obj.tfiles.Any())
+                                if (recycleItem.tfiles != null && recycleItem.tfiles.Any())
                                 {
                                     // Each recycle item carries its own file set, so relationships
                                     // are rebuilt per item and never across items.
-                                    List<MapModel> mapModels = obj.tfiles.ToModelList();
+                                    List<MapModel> mapModels = recycleItem.tfiles.ToModelList();
 
                                     //过滤根文件夹的展开和箭头状态
                                     mapModels.FindAll(p => p.ParentFileModel == null && p.FileType==MMMapType.NewFolder).ForEach(map =>
@@ -447,7 +447,7 @@ namespace RensaTro.View.Cloud
                                     //获取被删除的节点
                                     MapModel recycleMapNode = mapModels.Find(p =>
                                     {
-                                        return p.Identifier.Equals(obj.identifier);
+                                        return p.Identifier.Equals(recycleItem.identifier);
                                     });
 
                                     if (recycleMapNode != null)

@@ -392,13 +392,13 @@ namespace RensaTro.View.Cloud
               {
                 // Multiplying the comparison by -1 gives descending order. For example, recycle
                 // times 5, 9, 7 become 9, 7, 5.
-                cloudRecycleList.Sort((obj1, obj2) => obj1.recycleTime.CompareTo(obj2.recycleTime) * -1);//按回收时间降序排列
+                cloudRecycleList.Sort((first, second) => first.recycleTime.CompareTo(second.recycleTime) * -1);//按回收时间降序排列
 
                 List<MapModel> recycleList = new List<MapModel>();
-                cloudRecycleList.ForEach(obj => {
-                  if (obj.tfiles != null && obj.tfiles.Any())
+                cloudRecycleList.ForEach(recycleItem => {
+                  if (recycleItem.tfiles != null && recycleItem.tfiles.Any())
                   {
-                    List<MapModel> rebuildList = obj.tfiles.ToModelList();
+                    List<MapModel> rebuildList = recycleItem.tfiles.ToModelList();
                     // Top-level maps are collapsed before the parent and child links are rebuilt.
                     rebuildList.FindAll(p => p.ParentFileModel == null && p.FileType == MMMapType.MAP).ForEach(map =>
                     {
@@ -409,7 +409,7 @@ namespace RensaTro.View.Cloud
                     // Only the entry whose Identifier matches the item's identifier is listed.
                     // Items with no tfiles or no match are dropped, so the count covers listed
                     // items only.
-                    MapModel rebuildMap = rebuildList.Find(p => p.Identifier.Equals(obj.identifier));
+                    MapModel rebuildMap = rebuildList.Find(p => p.Identifier.Equals(recycleItem.identifier));
                     if (rebuildMap != null)
                     {
                       recycleList.Add(rebuildMap);
