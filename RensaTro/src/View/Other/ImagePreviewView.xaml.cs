@@ -39,8 +39,8 @@ public class ImagePreviewView : Canvas
   {
     // The size is copied from the map so the layout has a size to scroll; the DrawingVisual
     // children do not supply one.
-    this.Width = ((System.Windows.FrameworkElement)mindMap).Width;
-    this.Height = ((System.Windows.FrameworkElement)mindMap).Height;
+    this.Width = mindMap.Width;
+    this.Height = mindMap.Height;
 
     // Each call appends another visual and keeps the earlier ones.
     AddVisual(mindMap.GetNodeDrawingVisual(mindMap.RootNode,false));
