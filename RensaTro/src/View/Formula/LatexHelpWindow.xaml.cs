@@ -58,7 +58,7 @@ namespace RensaTro.View.Formula
         {
             LatexHelpBaseView view = GroupView.GetView(nID);
             if (view == null) return;
-            double nY = (view as LatexHelpBaseView).Position.Y;
+            double nY = view.Position.Y;
             ScrollView_Selected_From = strFrom;
             viewHelp.ScrollToVerticalOffset(nY);
         }

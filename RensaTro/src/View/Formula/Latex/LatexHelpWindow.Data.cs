@@ -81,7 +81,7 @@ namespace RensaTro.View.Formula.Latex
         {
             base.DumpPosition(strTitle);
             foreach (LatexHelpSubItemView view in Children)
-                view.DumpPosition("\t" + (view as LatexHelpSubItemView).Data.Title);
+                view.DumpPosition("\t" + view.Data.Title);
         }
         public override double GetHeight()
         {
