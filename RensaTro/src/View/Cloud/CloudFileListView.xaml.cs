@@ -70,9 +70,9 @@ namespace RensaTro.View.Cloud
 
             foreach (var selectedItem in this.treeView.SelectedItems)
             {
-                if (selectedItem is FileTreeNode)
+                if (selectedItem is FileTreeNode fileNode)
                 {
-                    (selectedItem as FileTreeNode).FontColor = ConsoleColor.Black.ToString();
+                    fileNode.FontColor = ConsoleColor.Black.ToString();
                 }
             }
             this.treeView.SelectItems(new List<FileTreeNode>());
@@ -137,9 +137,9 @@ namespace RensaTro.View.Cloud
             {
                 foreach (var item in e.ItemsToUnSelect)
                 {
-                    if (item is FileTreeNode)
+                    if (item is FileTreeNode fileNode)
                     {
-                        (item as FileTreeNode).FontColor = ConsoleColor.Black.ToString();
+                        fileNode.FontColor = ConsoleColor.Black.ToString();
                     }
                 }
             }

@@ -63,9 +63,9 @@ namespace RensaTro.View.Cloud
             {
                 foreach (var item in e.ItemsToUnSelect)
                 {
-                    if (item is FileTreeNode)
+                    if (item is FileTreeNode fileNode)
                     {
-                        (item as FileTreeNode).FontColor = (item as FileTreeNode).DefaultFontColor;
+                        fileNode.FontColor = fileNode.DefaultFontColor;
                     }
                 }
             }
@@ -96,9 +96,9 @@ namespace RensaTro.View.Cloud
         {
             foreach (var item in treeView.SelectedItems)
             {
-                if (item is FileTreeNode)
+                if (item is FileTreeNode fileNode)
                 {
-                    (item as FileTreeNode).FontColor = System.ConsoleColor.Black.ToString();
+                    fileNode.FontColor = System.ConsoleColor.Black.ToString();
                 }
             }
             treeView.SelectItems(new List<FileTreeNode>());

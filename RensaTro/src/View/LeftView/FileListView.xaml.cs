@@ -409,10 +409,8 @@ namespace RensaTro.View.LeftView
             {
 
                 object data = item.DataContext;
-                if (data is FileTreeNode)
+                if (data is FileTreeNode fileTreeNode)
                 {
-                    FileTreeNode fileTreeNode = (data as FileTreeNode);
-
                     FileMG.AddTabNodes(fileTreeNode);
                 }
             }
@@ -480,9 +478,9 @@ namespace RensaTro.View.LeftView
             FileMG.CurrentMapModel = null;
             foreach (var item in treeView.SelectedItems)
             {
-                if (item is FileTreeNode)
+                if (item is FileTreeNode fileNode)
                 {
-                    (item as FileTreeNode).FontColor = (item as FileTreeNode).DefaultFontColor;
+                    fileNode.FontColor = fileNode.DefaultFontColor;
 
                 }
             }
@@ -2419,9 +2417,9 @@ namespace RensaTro.View.LeftView
             {
                 foreach (var item in e.ItemsToUnSelect)
                 {
-                    if (item is FileTreeNode)
+                    if (item is FileTreeNode fileNode)
                     {
-                        (item as FileTreeNode).FontColor = (item as FileTreeNode).DefaultFontColor;
+                        fileNode.FontColor = fileNode.DefaultFontColor;
 
                     }
                 }
@@ -2431,9 +2429,8 @@ namespace RensaTro.View.LeftView
             {
                 foreach (var item in e.ItemsToSelect)
                 {
-                    if (item is FileTreeNode)
+                    if (item is FileTreeNode node)
                     {
-                        FileTreeNode node = (item as FileTreeNode);
                         currSelects.Add(node);
                     }
                 }

@@ -163,8 +163,8 @@ namespace RensaTro.View.LeftView
         {
             foreach (var item in this.treeView.SelectedItems)
             {
-                if (item is RecycleTreeNode)
-                    (item as RecycleTreeNode).FontColor = ConsoleColor.Black.ToString();
+                if (item is RecycleTreeNode recycleNode)
+                    recycleNode.FontColor = ConsoleColor.Black.ToString();
             }
             this.treeView.SelectItems(new List<FileTreeNode>());
         }
@@ -270,10 +270,10 @@ namespace RensaTro.View.LeftView
         private void TreeView_ItemLeave(TreeViewExItem item)
         {
             var data = item.DataContext;
-            if (data is RecycleTreeNode)
+            if (data is RecycleTreeNode recycleNode)
             {
-                (data as RecycleTreeNode).TextWidth = double.NaN;
-                (data as RecycleTreeNode).ShowRestoreFile = Visibility.Collapsed;
+                recycleNode.TextWidth = double.NaN;
+                recycleNode.ShowRestoreFile = Visibility.Collapsed;
             }
         }
 
