@@ -35,7 +35,7 @@ namespace RensaTro.View.TopMenu
         public delegate void DragMoveEvent();
         public delegate void NoArgsEvent();
 
-        private string _OpenImagePath = "";
+        private string _CheckImagePath = "";
         private bool _FormulaState = true;
         public event FileMenuEvent FileEvent;
         public event EditMenuEvent EditEevnt;
@@ -85,9 +85,9 @@ namespace RensaTro.View.TopMenu
         /// Forwards edit requests that arrive through the event aggregator, without recording a
         /// tracking event.
         /// </summary>
-        private void OnPasteCopyDelClicked(EditMenuType obj)
+        private void OnPasteCopyDelClicked(EditMenuType menuType)
         {
-            EditEevnt?.Invoke(obj);
+            EditEevnt?.Invoke(menuType);
         }
 
         private void OnSyncRecordEnabledStatusUpdated(bool opened)
@@ -176,8 +176,8 @@ namespace RensaTro.View.TopMenu
 
         public string CheckImagePath
         {
-            get => _OpenImagePath;
-            set => _OpenImagePath = value;
+            get => _CheckImagePath;
+            set => _CheckImagePath = value;
         }
 
         /// <summary>

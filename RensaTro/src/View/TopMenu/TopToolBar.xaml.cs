@@ -315,12 +315,12 @@ namespace RensaTro.View.TopMenu
             cbMenu.Items.Add(WPFUtil.CreateMenuItem("底部对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), 5, "icon_layoutAlign_Bottom", 13));
 
             cbMenu.Items.Add(new Separator());
-            MenuItem item1 = WPFUtil.CreateMenuItem("垂直等距", new RoutedEventHandler(Item_NodesSpaceSame_Click), 1, "icon_layoutAlign_equalSpaceV", 13);
-            item1.IsEnabled = _equalSpaceEnable;
-            cbMenu.Items.Add(item1);
-            MenuItem item2 = WPFUtil.CreateMenuItem("水平等距", new RoutedEventHandler(Item_NodesSpaceSame_Click), 0, "icon_layoutAlign_equalSpaceH", 13);
-            item2.IsEnabled = _equalSpaceEnable;
-            cbMenu.Items.Add(item2);
+            MenuItem equalSpaceVItem = WPFUtil.CreateMenuItem("垂直等距", new RoutedEventHandler(Item_NodesSpaceSame_Click), 1, "icon_layoutAlign_equalSpaceV", 13);
+            equalSpaceVItem.IsEnabled = _equalSpaceEnable;
+            cbMenu.Items.Add(equalSpaceVItem);
+            MenuItem equalSpaceHItem = WPFUtil.CreateMenuItem("水平等距", new RoutedEventHandler(Item_NodesSpaceSame_Click), 0, "icon_layoutAlign_equalSpaceH", 13);
+            equalSpaceHItem.IsEnabled = _equalSpaceEnable;
+            cbMenu.Items.Add(equalSpaceHItem);
 
             cbMenu.PlacementTarget = this.AlignPickBtn;
             cbMenu.Placement = PlacementMode.Bottom;
