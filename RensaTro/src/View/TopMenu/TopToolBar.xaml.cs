@@ -306,19 +306,19 @@ namespace RensaTro.View.TopMenu
             // next open.
             ContextMenu cbMenu = new ContextMenu();
             cbMenu.Style = null;
-            cbMenu.Items.Add(WPFUtil.CreateMenuItem("左对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), 0, "icon_layoutAlign_Left", 13));
-            cbMenu.Items.Add(WPFUtil.CreateMenuItem("水平居中对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), 1, "icon_layoutAlign_HC", 13));
-            cbMenu.Items.Add(WPFUtil.CreateMenuItem("右对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), 2, "icon_layoutAlign_Right", 13));
+            cbMenu.Items.Add(WPFUtil.CreateMenuItem("左对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), (int)NodesPosAlign.V_Left, "icon_layoutAlign_Left", 13));
+            cbMenu.Items.Add(WPFUtil.CreateMenuItem("水平居中对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), (int)NodesPosAlign.V_Middle, "icon_layoutAlign_HC", 13));
+            cbMenu.Items.Add(WPFUtil.CreateMenuItem("右对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), (int)NodesPosAlign.V_Right, "icon_layoutAlign_Right", 13));
 
-            cbMenu.Items.Add(WPFUtil.CreateMenuItem("顶部对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), 3, "icon_layoutAlign_Top", 13));
-            cbMenu.Items.Add(WPFUtil.CreateMenuItem("垂直居中对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), 4, "icon_layoutAlign_VC", 13));
-            cbMenu.Items.Add(WPFUtil.CreateMenuItem("底部对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), 5, "icon_layoutAlign_Bottom", 13));
+            cbMenu.Items.Add(WPFUtil.CreateMenuItem("顶部对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), (int)NodesPosAlign.H_Top, "icon_layoutAlign_Top", 13));
+            cbMenu.Items.Add(WPFUtil.CreateMenuItem("垂直居中对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), (int)NodesPosAlign.H_Middle, "icon_layoutAlign_VC", 13));
+            cbMenu.Items.Add(WPFUtil.CreateMenuItem("底部对齐", new RoutedEventHandler(Item_NodesPosAlign_Click), (int)NodesPosAlign.H_Bottom, "icon_layoutAlign_Bottom", 13));
 
             cbMenu.Items.Add(new Separator());
-            MenuItem equalSpaceVItem = WPFUtil.CreateMenuItem("垂直等距", new RoutedEventHandler(Item_NodesSpaceSame_Click), 1, "icon_layoutAlign_equalSpaceV", 13);
+            MenuItem equalSpaceVItem = WPFUtil.CreateMenuItem("垂直等距", new RoutedEventHandler(Item_NodesSpaceSame_Click), (int)NodesSpace.V_Same, "icon_layoutAlign_equalSpaceV", 13);
             equalSpaceVItem.IsEnabled = _equalSpaceEnable;
             cbMenu.Items.Add(equalSpaceVItem);
-            MenuItem equalSpaceHItem = WPFUtil.CreateMenuItem("水平等距", new RoutedEventHandler(Item_NodesSpaceSame_Click), 0, "icon_layoutAlign_equalSpaceH", 13);
+            MenuItem equalSpaceHItem = WPFUtil.CreateMenuItem("水平等距", new RoutedEventHandler(Item_NodesSpaceSame_Click), (int)NodesSpace.H_Same, "icon_layoutAlign_equalSpaceH", 13);
             equalSpaceHItem.IsEnabled = _equalSpaceEnable;
             cbMenu.Items.Add(equalSpaceHItem);
 
