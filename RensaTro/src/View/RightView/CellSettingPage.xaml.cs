@@ -349,27 +349,27 @@ namespace RensaTro.View.RightView
             var x = p.X;
             var y = p.Y;
 
-            var x1 = p.X + ownerWindow.Left;
-            var y1 = p.Y + ownerWindow.Top;
+            var screenX = p.X + ownerWindow.Left;
+            var screenY = p.Y + ownerWindow.Top;
 
             // Keeps a 250-wide popup on screen with 20 extra pixels. On a 1920-wide screen, a
-            // click at x1 = 1800 moves it to 1650.
-            if (x1 + 250 > SystemParameters.PrimaryScreenWidth)
+            // click at screenX = 1800 moves it to 1650.
+            if (screenX + 250 > SystemParameters.PrimaryScreenWidth)
             {
-                x1 = SystemParameters.PrimaryScreenWidth - 270.0;
+                screenX = SystemParameters.PrimaryScreenWidth - 270.0;
             }
-            // Same clamp vertically for a 600-high popup. On a 1080-high screen, y1 = 700 becomes
+            // Same clamp vertically for a 600-high popup. On a 1080-high screen, screenY = 700 becomes
             // 480.
-            if (y1 + 600 > SystemParameters.PrimaryScreenHeight)
+            if (screenY + 600 > SystemParameters.PrimaryScreenHeight)
             {
-                y1 = SystemParameters.PrimaryScreenHeight - 600;
+                screenY = SystemParameters.PrimaryScreenHeight - 600;
             }
 
-            x = x1 - ownerWindow.Left;
-            y = y1 - ownerWindow.Top;
+            x = screenX - ownerWindow.Left;
+            y = screenY - ownerWindow.Top;
 
-            Point p1 = new Point(x, y);
-            colorPickerWindow.Show(ownerWindow, p1);
+            Point popupPosition = new Point(x, y);
+            colorPickerWindow.Show(ownerWindow, popupPosition);
         }
 
         /// <summary>

@@ -389,19 +389,19 @@ namespace RensaTro.View.RightView
             AnalysisServices.SendDataBuriedPoint("连接线-箭头");
             NetPowAnalysisUnite.NetPowAnalysisManager.ReportPageLoad("连接线-箭头");
             int index = arrowBox.SelectedIndex;
-            LineCapType[] LineCapTypes = BaseLineHelper.ShareInstance().GetLineCapType(index);
+            LineCapType[] lineCaps = BaseLineHelper.ShareInstance().GetLineCapType(index);
             // The elements are copied into the existing array. This way the LineCapTypes setter
             // and SyncLineCap do not run, and holders of the array see the new caps.
-            this.LineCapTypes[0] = LineCapTypes[0];
-            this.LineCapTypes[1] = LineCapTypes[1];
+            this.LineCapTypes[0] = lineCaps[0];
+            this.LineCapTypes[1] = lineCaps[1];
             LineCapChanged?.Invoke(this);
             TrackManager.Instance.RecordEvent("其他", "连线箭头", string.Format("{0}", index));
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             // The popup is anchored at the button's bottom-right corner, in screen coordinates.
-            Size currentHalfSize = skinBtn.RenderSize;
-            var startPoint = skinBtn.PointToScreen(new Point(currentHalfSize.Width, currentHalfSize.Height));
+            Size buttonSize = skinBtn.RenderSize;
+            var startPoint = skinBtn.PointToScreen(new Point(buttonSize.Width, buttonSize.Height));
             SkinPopup.ShowInPosition(this, startPoint);
         }
         #endregion
@@ -775,8 +775,8 @@ namespace RensaTro.View.RightView
         private void ToggleSkin_Checked(Object sender, RoutedEventArgs e)
         {
             // Uses the same anchoring as Button_Click, here at the toggle's bottom-right corner.
-            Size currentHalfSize = toggleSkin.RenderSize;
-            var startPoint = toggleSkin.PointToScreen(new Point(currentHalfSize.Width, currentHalfSize.Height));
+            Size buttonSize = toggleSkin.RenderSize;
+            var startPoint = toggleSkin.PointToScreen(new Point(buttonSize.Width, buttonSize.Height));
             SkinPopup.ShowInPosition(this, startPoint);
 
 

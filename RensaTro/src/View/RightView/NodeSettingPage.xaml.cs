@@ -631,27 +631,27 @@ namespace RensaTro.View.RightView
             System.Windows.Window window = System.Windows.Window.GetWindow(this);
 
             Point location = Mouse.GetPosition(window);
-            double senderX = location.X;
-            double senderY = location.Y;
+            double relativeX = location.X;
+            double relativeY = location.Y;
             //调整位置 保证窗体在window范围内
-            double tmpX = location.X + window.Left;
-            double tmpY = location.Y + window.Top;
+            double screenX = location.X + window.Left;
+            double screenY = location.Y + window.Top;
 
-            if (tmpX + 250 > SystemParameters.PrimaryScreenWidth)
+            if (screenX + 250 > SystemParameters.PrimaryScreenWidth)
             {
-                tmpX = SystemParameters.PrimaryScreenWidth - 270;
+                screenX = SystemParameters.PrimaryScreenWidth - 270;
             }
-            if (tmpY + 600 > SystemParameters.PrimaryScreenHeight)
+            if (screenY + 600 > SystemParameters.PrimaryScreenHeight)
             {
-                tmpY = SystemParameters.PrimaryScreenHeight - 600;
+                screenY = SystemParameters.PrimaryScreenHeight - 600;
             }
             // The clamped point is turned back into window-relative values by subtracting Left and
             // Top before it is assigned.
-            senderX = tmpX - window.Left;
-            senderY = tmpY - window.Top;
+            relativeX = screenX - window.Left;
+            relativeY = screenY - window.Top;
 
-            colorPickerWindow.Left = senderX;
-            colorPickerWindow.Top = senderY;
+            colorPickerWindow.Left = relativeX;
+            colorPickerWindow.Top = relativeY;
 
             // ShowDialog blocks here until Confirmed, Canceled or some other path closes the
             // popup.

@@ -38,7 +38,7 @@ namespace RensaTro.View.RightView {
         private const int SET_MASK_MAP = 2;
         private const int SET_MASK_LINE = 4;
         private const int SET_MASK_CELL = 8;
-        private const int SET_MASK_LINE8 = 16;
+        private const int SET_MASK_CELL_NODE = 16;
         private const int SET_MASK_ABSTRACT = 32;
 
         private static SolidColorBrush _tabNormalBrush = new SolidColorBrush(Color.FromRgb(89, 110, 134));
@@ -111,21 +111,21 @@ namespace RensaTro.View.RightView {
                     window.Close();
                     return;
                 }
-                SolidColorBrush defaultBrush = picker.SelectedBrush;
+                SolidColorBrush selectedBrush = picker.SelectedBrush;
                 
                 switch (pickType) {
                     case ColorPickType.Text: {
-                            TextColorChanged?.Invoke(defaultBrush, false);
+                            TextColorChanged?.Invoke(selectedBrush, false);
                         }
                         break;
                     case ColorPickType.Back: {
                             nodeSetting.BackColor = picker.SelectedBrush;
-                            BackColorChanged?.Invoke(defaultBrush, false);
+                            BackColorChanged?.Invoke(selectedBrush, false);
                         }
                         break;
                     case ColorPickType.Border: {
                             nodeSetting.BorderColor = picker.SelectedBrush;
-                            BorderColorChanged?.Invoke(defaultBrush, false);
+                            BorderColorChanged?.Invoke(selectedBrush, false);
                         }
                         break;
 
@@ -136,20 +136,20 @@ namespace RensaTro.View.RightView {
                         }
                         break;
                     case ColorPickType.Bracket: {
-                            nodeSetting.bracketSetting.BracketBrush = defaultBrush;
-                            BracketColorChanged?.Invoke(defaultBrush, false);                         
+                            nodeSetting.bracketSetting.BracketBrush = selectedBrush;
+                            BracketColorChanged?.Invoke(selectedBrush, false);                         
                         }
                         break;
                     case ColorPickType.Line: {
                             MapSetting.LineColor = Utils.BrushToRgbaStr(picker.SelectedBrush);
-                            LineColorChanged?.Invoke(defaultBrush, false);
-                            ColorCacheManager.GetInstance().updateLineColorItem(defaultBrush);
+                            LineColorChanged?.Invoke(selectedBrush, false);
+                            ColorCacheManager.GetInstance().updateLineColorItem(selectedBrush);
                         }
                         break;
                     case ColorPickType.MapBack: {
                             MapSetting.MapBackColor = picker.SelectedBrush;
-                            MapBackColorChanged?.Invoke(defaultBrush, false);
-                            ColorCacheManager.GetInstance().UpdateMapColorItem(defaultBrush);
+                            MapBackColorChanged?.Invoke(selectedBrush, false);
+                            ColorCacheManager.GetInstance().UpdateMapColorItem(selectedBrush);
                         }
                         break;
                 }
@@ -207,7 +207,7 @@ namespace RensaTro.View.RightView {
 
         private void NodeSettingBtn_Click(object sender, RoutedEventArgs e) {
             // The label text doubles as the mode flag. Once a cell page is shown the left tab
-            // reads "单元格", and the two tabs switch between the CELL and LINE8 pages instead of the
+            // reads "单元格", and the two tabs switch between the CELL and CELL_NODE pages instead of the
             // node and map pages.
             if (LeftSettingLabel.Text == "单元格") {
                 SetCurrentTabPage(SET_MASK_CELL);
@@ -218,7 +218,7 @@ namespace RensaTro.View.RightView {
 
         private void LineSettingBtn_Click(object sender, RoutedEventArgs e) {
             if (LeftSettingLabel.Text == "单元格") {
-                SetCurrentTabPage(SET_MASK_LINE8);
+                SetCurrentTabPage(SET_MASK_CELL_NODE);
             } else {
                 SetCurrentTabPage(SET_MASK_MAP);
             }
@@ -308,11 +308,11 @@ namespace RensaTro.View.RightView {
 
             var bVisibleCell = false;
             // This is checked after ShowNodeSetting so that call sees the unmodified node flag.
-            // When both bits are set, CELL takes precedence over LINE8.
+            // When both bits are set, CELL takes precedence over CELL_NODE.
             if ((pageType & SET_MASK_CELL) == SET_MASK_CELL) {
                 bVisibleCell = true;
                 bVisibleNode = false;
-            } else if((pageType & SET_MASK_LINE8) == SET_MASK_LINE8) {
+            } else if((pageType & SET_MASK_CELL_NODE) == SET_MASK_CELL_NODE) {
                 bVisibleCell = true;
                 bVisibleNode = true;
             }
@@ -321,7 +321,7 @@ namespace RensaTro.View.RightView {
             RightSettingLabel.Text = bVisibleCell ? "节点样式" : rightLabel;
             // ShowCellSetting runs last and always rewrites both tabs' checked state and label
             // colours, replacing what ShowMapSetting and ShowNodeSetting set. It also recomputes
-            // nodeSetting visibility from the cell-adjusted flags. For example, SET_MASK_LINE8
+            // nodeSetting visibility from the cell-adjusted flags. For example, SET_MASK_CELL_NODE
             // alone leaves nodeSetting hidden after ShowNodeSetting, and this call then shows it
             // with the right tab highlighted.
             ShowCellSetting(bVisibleNode, bVisibleCell, bVisibleLine || bVisibleBracket);
