@@ -43,7 +43,7 @@ namespace RensaTro.View.RightView
 
         public static readonly DependencyProperty LineBrushProperty = DependencyProperty.Register("LineBrush", typeof(Brush), typeof(MapSettingPage), new PropertyMetadata(Brushes.White));
 
-        public static readonly DependencyProperty LayoutIndexProperty = DependencyProperty.Register("LayoutIndex", typeof(int), typeof(MapSettingPage), new PropertyMetadata((int)0));
+        public static readonly DependencyProperty LayoutIndexProperty = DependencyProperty.Register("LayoutIndex", typeof(int), typeof(MapSettingPage), new PropertyMetadata(0));
         public static readonly DependencyProperty ThemeSourceProperty = DependencyProperty.Register("ThemeSource", typeof(string), typeof(MapSettingPage), new PropertyMetadata(""));
         public static readonly DependencyProperty GloablPropertyVisibilityProperty = DependencyProperty.Register("GloablPropertyVisibility", typeof(Visibility), typeof(MapSettingPage), new PropertyMetadata(Visibility.Visible));
 

@@ -571,7 +571,7 @@ namespace RensaTro.View.RightView
 
                 var color = picker.SelectedBrush;
 
-                var colorStr = Utils.BrushToArgbStr(color as SolidColorBrush);
+                var colorStr = Utils.BrushToArgbStr(color);
 
                 switch (colorType)
                 {

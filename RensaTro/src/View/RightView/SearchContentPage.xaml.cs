@@ -53,9 +53,8 @@ namespace RensaTro.View.RightView {
         private void SearchListView_OnSelecting(object sender, SelectionChangedCancelEventArgs e) {
             if (e.ItemsToSelect != null)
                 foreach (var item in e.ItemsToSelect)
-                    if (item is SearchNode) {
-                        var tag = item as SearchNode;
-                        SearchItemSelected?.Invoke(tag);
+                    if (item is SearchNode searchNode) {
+                        SearchItemSelected?.Invoke(searchNode);
                         return;
                     }
         }

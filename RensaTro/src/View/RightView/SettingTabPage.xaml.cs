@@ -195,8 +195,7 @@ namespace RensaTro.View.RightView {
         }
 
         private void Picker_Loaded(object sender, RoutedEventArgs e) {
-            if (sender is ColorPicker) {
-                ColorPicker picker = sender as ColorPicker;
+            if (sender is ColorPicker picker) {
                 // With no default brush, the picker keeps its own initial selection.
                 if (currentNodeColor != null) {
                     picker.SelectedBrush = currentNodeColor;
@@ -332,14 +331,14 @@ namespace RensaTro.View.RightView {
             
             // Scrolls by half the wheel delta, clamped to the scrollable range, so one notch of
             // 120 moves 60 units.
-            double changeDistance = Math.Abs((double)(distance / 2));
+            double changeDistance = Math.Abs(distance / 2);
 
             double offsetOfScrollViewer = 0;   
 
             if (distance > 0){
-                offsetOfScrollViewer = Math.Max(0, (double)(scrollViewer.VerticalOffset - changeDistance));
+                offsetOfScrollViewer = Math.Max(0, scrollViewer.VerticalOffset - changeDistance);
             } else {
-                offsetOfScrollViewer = Math.Min(scrollViewer.ScrollableHeight, (double)(scrollViewer.VerticalOffset + changeDistance));
+                offsetOfScrollViewer = Math.Min(scrollViewer.ScrollableHeight, scrollViewer.VerticalOffset + changeDistance);
             }
 
             // Skips the call when already at the limit in that direction.
