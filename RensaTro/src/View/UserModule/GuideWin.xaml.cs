@@ -24,10 +24,10 @@ namespace RensaTro.View.UserModule
         }
         /// <summary>
         /// Sizes and places the overlay over the owner window and shows the first hint at once.
-        /// index starts at 0, so the first hint is numbered 1; gl must have at least one item, or
+        /// index starts at 0, so the first hint is numbered 1; guides must have at least one item, or
         /// list[0] throws.
         /// </summary>
-        public GuideWin(Window win, List<GuidVo> gl)
+        public GuideWin(Window win, List<GuidVo> guides)
         {
             InitializeComponent();
             Height = win.ActualHeight;
@@ -36,7 +36,7 @@ namespace RensaTro.View.UserModule
             Left = win.Left;
             Top = win.Top;
             this.Owner = win;
-            list = gl;
+            list = guides;
             this.Show(index + 1, list.Count(), list[index], Visibility.Visible);
 
         }
@@ -44,33 +44,33 @@ namespace RensaTro.View.UserModule
         /// <summary>
         /// 动态展示
         /// </summary>
-        private void Show(int xh, int total, GuidVo guidVo, Visibility vis = Visibility.Visible)
+        private void Show(int stepNumber, int total, GuidVo guidVo, Visibility vis = Visibility.Visible)
         {
             // The position is relative to the control's own window. It lines up with this overlay
             // only because the constructor copied that window's Left, Top and size.
             var position = guidVo.Uc.TransformToAncestor(Window.GetWindow(guidVo.Uc)).Transform(new Point(0, 0));
-            RectangleGeometry rg1 = new RectangleGeometry();
-            rg1.Rect = new Rect(0, 0, Width, Height);
+            RectangleGeometry windowRect = new RectangleGeometry();
+            windowRect.Rect = new Rect(0, 0, Width, Height);
             // The union with the full-window rectangle refills the previous hole. The exclude
             // below then cuts a hole only around the current control.
-            borGeometry = Geometry.Combine((Geometry)borGeometry, (Geometry)rg1, GeometryCombineMode.Union, null);
+            borGeometry = Geometry.Combine((Geometry)borGeometry, (Geometry)windowRect, GeometryCombineMode.Union, null);
             this.bor.Clip = borGeometry;
-            RectangleGeometry rg = new RectangleGeometry();
+            RectangleGeometry holeRect = new RectangleGeometry();
             // The second hint gets a taller cut-out: it starts 25 px above the control and is 30
             // px taller, instead of a 5 px margin all round.
-            if (xh == 2)
+            if (stepNumber == 2)
             {
-                rg.Rect = new Rect(position.X, position.Y - 25, guidVo.Uc.ActualWidth + 10, guidVo.Uc.ActualHeight + 30);
+                holeRect.Rect = new Rect(position.X, position.Y - 25, guidVo.Uc.ActualWidth + 10, guidVo.Uc.ActualHeight + 30);
 
             }
             else
             {
-                rg.Rect = new Rect(position.X - 5, position.Y - 5, guidVo.Uc.ActualWidth + 10, guidVo.Uc.ActualHeight + 10);
+                holeRect.Rect = new Rect(position.X - 5, position.Y - 5, guidVo.Uc.ActualWidth + 10, guidVo.Uc.ActualHeight + 10);
             }
-            borGeometry = Geometry.Combine((Geometry)borGeometry, (Geometry)rg, GeometryCombineMode.Exclude, null);
+            borGeometry = Geometry.Combine((Geometry)borGeometry, (Geometry)holeRect, GeometryCombineMode.Exclude, null);
             this.bor.Clip = borGeometry;
 
-            Controls.NewbieGuide newbieGuide = new Controls.NewbieGuide(xh.ToString(), total, guidVo, vis);
+            Controls.NewbieGuide newbieGuide = new Controls.NewbieGuide(stepNumber.ToString(), total, guidVo, vis);
             if (guidVo.ViewPlacement == GuidVo.Placement.Right)
             {
                 // The hint box is put 390 px to the left of the control, level with its top.

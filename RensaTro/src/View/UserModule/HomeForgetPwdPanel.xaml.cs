@@ -120,14 +120,14 @@ namespace RensaTro.View.UserModule
             }
 
             ServerHelp http = new ServerHelp();
-            string verifyCode = http.GetVerifyCode(email, 2);
+            string resultCode = http.GetVerifyCode(email, 2);
             // The result is a status string. Null or empty is treated as failure.
-            if (string.IsNullOrEmpty(verifyCode))
+            if (string.IsNullOrEmpty(resultCode))
             {
                 ShowMessage(LanguageHelper.GetValue("FailedGetVerificationCode"), 0);
                 return;
             }
-            switch (verifyCode)
+            switch (resultCode)
             {
                 // Only "200" starts the countdown. Any other code leaves the button enabled for
                 // another try.

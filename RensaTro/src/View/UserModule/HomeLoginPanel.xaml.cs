@@ -141,20 +141,20 @@ namespace RensaTro.View.UserModule
 
                 state = list.FirstOrDefault();
 
-                var text = list.LastOrDefault();
+                var token = list.LastOrDefault();
 
                 if (state.Equals("200"))
                 {
-                    if (string.IsNullOrEmpty(text))
+                    if (string.IsNullOrEmpty(token))
                     {
                         MessageBox.Show("服务器数据异常");
                         return;
                     }
 
-                    User.Instance.token = text;
+                    User.Instance.token = token;
                     User.Instance.isOnline = true;
-                    var spname = System.Text.RegularExpressions.Regex.Split(User.Instance.Email, "@");
-                    User.Instance.Name = spname.Length > 0 ? spname[0] : User.Instance.Email;
+                    var emailParts = System.Text.RegularExpressions.Regex.Split(User.Instance.Email, "@");
+                    User.Instance.Name = emailParts.Length > 0 ? emailParts[0] : User.Instance.Email;
                     //分享文件的账号密码不记录
                     if (User.Instance.Email == User.ShareEmail)
                     {

@@ -334,8 +334,8 @@ namespace RensaTro.View.UserModule
 
                              foreach (var item in cloudMaps)
                              {
-                                 var maps = item.GetNodeModels().ToList();
-                                 nodeModels.AddRange(maps);
+                                 var nodes = item.GetNodeModels().ToList();
+                                 nodeModels.AddRange(nodes);
                              }
 
                              MapRepository mapRepository = new MapRepository(DatabaseType.RESOURCE);
@@ -346,9 +346,9 @@ namespace RensaTro.View.UserModule
                              {
                                  mapRepository.SaveToDatabase(cloudMaps);
                              },
-                             (bool success2) =>
+                             (bool mapsSaved) =>
                              {
-                                 if (!success2)
+                                 if (!mapsSaved)
                                  {
                                      mapRepository.RollBack();
                                      Application.Current?.Dispatcher.Invoke(() =>
@@ -366,9 +366,9 @@ namespace RensaTro.View.UserModule
                                  {
                                      nodeRepository.SaveToDatabase(nodeModels);
                                  },
-                                 (bool success3) =>
+                                 (bool nodesSaved) =>
                                  {
-                                     if (!success3)
+                                     if (!nodesSaved)
                                      {
                                          // On node failure only the node repository is rolled
                                          // back. The maps written by the earlier transaction are

@@ -12,10 +12,10 @@ namespace RensaTro.View.UserModule.Controls
     {
         public event Action nextHintEvent;
 
-        public NewbieGuide(string xh, int total, GuidVo guidVo, Visibility vis)
+        public NewbieGuide(string stepNumber, int total, GuidVo guidVo, Visibility vis)
         {
             InitializeComponent();
-            stepTb.Text = $"{xh}/{total}";
+            stepTb.Text = $"{stepNumber}/{total}";
             nextBtn.Visibility = vis;
             doneBtn.Visibility = vis == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
         }

@@ -234,12 +234,12 @@ namespace RensaTro.View.UserModule
                 // Cleared before the check so a failed attempt leaves no token from an earlier
                 // success.
                 ELLEDEX.Constant.User.Instance.tempToken = "";
-                var resultAccount = new ELLEDEX.Business.Model.Adapter.Server.ServerHelp();
+                var serverHelp = new ELLEDEX.Business.Model.Adapter.Server.ServerHelp();
                 string resultCode = string.Empty;
 
                 // The token is the return value and the status arrives through resultCode. Only a
                 // "200" status causes the token to be stored.
-                var token = resultAccount.CheckVerifyCode(emailTest, verifyTest, ref resultCode);
+                var token = serverHelp.CheckVerifyCode(emailTest, verifyTest, ref resultCode);
                 string errMsg = string.Empty;
                 if (!string.IsNullOrEmpty(resultCode))
                 {

@@ -18,10 +18,10 @@ namespace RensaTro.View.UserModule
         private bool isReady;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        private void OnPropertyChanged(string status)
+        private void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
-                PropertyChanged(this, new PropertyChangedEventArgs(status));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public UserAgreementWindow()

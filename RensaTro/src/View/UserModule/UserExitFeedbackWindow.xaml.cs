@@ -98,13 +98,13 @@ namespace RensaTro.View.UserModule
                           " 联系方式:" + contact;
             AnalysisServices.SendDataBuriedPoint(content);
             NetPowAnalysisManager.ReportPageLoad(content);
-            var flag = Rb_GoodExperience.IsChecked == true;
+            var isGoodExperience = Rb_GoodExperience.IsChecked == true;
             // Feedback counts as given only when contact details were entered; a rating alone is
             // reported but not recorded.
             if (!string.IsNullOrWhiteSpace(contact))
             {
                 ConfigHelper.RecordFeedbackHasBeenGiven();
-                SelfBuiltWarehouseDataUpload.SatisfyDataUpload("思维导图", flag, contact);
+                SelfBuiltWarehouseDataUpload.SatisfyDataUpload("思维导图", isGoodExperience, contact);
 
             }
 

@@ -217,24 +217,24 @@ namespace RensaTro.View.UserModule
         /// </summary>
         private UserControl FindMostTopControl()
         {
-            UserControl leastUserControl = null;
+            UserControl topUserControl = null;
             foreach (UserControl userControl in userControls)
             {
-                if (null == leastUserControl)
+                if (null == topUserControl)
                 {
-                    leastUserControl = userControl;
+                    topUserControl = userControl;
                 }
                 else
                 {
-                    int leastZIndex = Panel.GetZIndex(leastUserControl);
-                    int zindex = Panel.GetZIndex(userControl);
-                    if (leastZIndex < zindex)
+                    int topZIndex = Panel.GetZIndex(topUserControl);
+                    int zIndex = Panel.GetZIndex(userControl);
+                    if (topZIndex < zIndex)
                     {
-                        leastUserControl = userControl;
+                        topUserControl = userControl;
                     }
                 }
             }
-            return leastUserControl;
+            return topUserControl;
         }
 
         /// <summary>
@@ -251,9 +251,9 @@ namespace RensaTro.View.UserModule
                 }
                 else
                 {
-                    int mostBottomGap = Panel.GetZIndex(mostBottomUserControl);
-                    int gap = Panel.GetZIndex(userControl);
-                    if (mostBottomGap > gap)
+                    int mostBottomZIndex = Panel.GetZIndex(mostBottomUserControl);
+                    int zIndex = Panel.GetZIndex(userControl);
+                    if (mostBottomZIndex > zIndex)
                     {
                         mostBottomUserControl = userControl;
                     }
