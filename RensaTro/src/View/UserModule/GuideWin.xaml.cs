@@ -53,7 +53,7 @@ namespace RensaTro.View.UserModule
             windowRect.Rect = new Rect(0, 0, Width, Height);
             // The union with the full-window rectangle refills the previous hole. The exclude
             // below then cuts a hole only around the current control.
-            borGeometry = Geometry.Combine((Geometry)borGeometry, (Geometry)windowRect, GeometryCombineMode.Union, null);
+            borGeometry = Geometry.Combine(borGeometry, windowRect, GeometryCombineMode.Union, null);
             this.bor.Clip = borGeometry;
             RectangleGeometry holeRect = new RectangleGeometry();
             // The second hint gets a taller cut-out: it starts 25 px above the control and is 30
@@ -67,7 +67,7 @@ namespace RensaTro.View.UserModule
             {
                 holeRect.Rect = new Rect(position.X - 5, position.Y - 5, guidVo.Uc.ActualWidth + 10, guidVo.Uc.ActualHeight + 10);
             }
-            borGeometry = Geometry.Combine((Geometry)borGeometry, (Geometry)holeRect, GeometryCombineMode.Exclude, null);
+            borGeometry = Geometry.Combine(borGeometry, holeRect, GeometryCombineMode.Exclude, null);
             this.bor.Clip = borGeometry;
 
             Controls.NewbieGuide newbieGuide = new Controls.NewbieGuide(stepNumber.ToString(), total, guidVo, vis);
