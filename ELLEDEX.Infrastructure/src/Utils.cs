@@ -570,7 +570,7 @@ namespace ELLEDEX.Infrastructure
         /// 循环检查当前系统语言是否改变
         /// </summary>
         /// <returns></returns>
-        public static async void HairjurNalllairmo()
+        public static async void WatchKeyboardLanguage()
         {
             string currentLanguage = string.Empty;
             while (true)

@@ -209,7 +209,7 @@ public partial class CenterPanel : Grid, INotifyPropertyChanged
         // formula mode without a message.
         this.ShowFormulaPanelView(false);
         this.UpdateFormulaModeSign();
-        Utils.HairjurNalllairmo();
+        Utils.WatchKeyboardLanguage();
     }
 
     private readonly double _MaxScale = 4;
