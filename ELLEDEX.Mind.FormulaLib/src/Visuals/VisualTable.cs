@@ -1035,11 +1035,11 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
         {
         }
 
-        private void Editor_FormulaEditingStateChanged(bool boolean)
+        private void Editor_FormulaEditingStateChanged(bool isEditingFormula)
         {
             if (FormulaEditStateChangedEvent != null)
             {
-                FormulaEditStateChangedEvent(boolean);
+                FormulaEditStateChangedEvent(isEditingFormula);
             }
         }
 
