@@ -2084,7 +2084,7 @@ namespace RensaTro
                                         if (node != null)
                                         {
                                             map.NewTextNode(node, false, true, null, null);
-                                            MainContentView.RightContentView.SettingTabPage.SetCurrentTabPage(8);
+                                            MainContentView.RightContentView.SettingTabPage.SetCurrentTabPage((int)TabPageType.CellSetting);
                                             e.Handled = true;
                                         }
                                     }

@@ -146,11 +146,11 @@ namespace RensaTro.View
 			if (value)
 			{
 				// A table being active opens settings page 8. Otherwise page 1 opens.
-				this.RightContentView.SettingTabPage.SetCurrentTabPage(8);
+				this.RightContentView.SettingTabPage.SetCurrentTabPage((int)TabPageType.CellSetting);
 			}
 			else
 			{
-				this.RightContentView.SettingTabPage.SetCurrentTabPage(1);
+				this.RightContentView.SettingTabPage.SetCurrentTabPage((int)TabPageType.NodeSetting);
 			}
 		}
 
