@@ -1089,7 +1089,7 @@ namespace RensaTro.View
 			{
 				var selectedMap = searchNode.Tag as MapModel;
 				this.leftSplitView.fileListView.FileMG.SetSelectFile(selectedMap, true);
-				SelfBuiltWarehouseDataUpload.AppearanceDataUpload("文件搜索");//用户操作日志统计：文件搜索定位文件
+				SelfBuiltWarehouseDataUpload.SearchDataUpload("文件搜索");//用户操作日志统计：文件搜索定位文件
 			}
 			else if (searchNode.Tag is NodeModel)
 			{
@@ -1102,7 +1102,7 @@ namespace RensaTro.View
 				{
 					this.centerPanel.mindMap.SelectNode(selectedNodeModel);
 				}));
-				SelfBuiltWarehouseDataUpload.AppearanceDataUpload("节点搜索");//用户操作日志统计：节点搜索定位文件
+				SelfBuiltWarehouseDataUpload.SearchDataUpload("节点搜索");//用户操作日志统计：节点搜索定位文件
 			}
 		}
 

@@ -136,11 +136,8 @@ namespace ELLEDEX.IncidentReporting
         /// 搜索
         /// </summary>
         /// <param name="Type">搜索类型。取值：文件搜索、节点搜索</param>
-        public static void AppearanceDataUpload(string Type)
+        public static void SearchDataUpload(string Type)
         {
-            // This overload shares its name with the appearance method and differs only in having
-            // one parameter. The event is search, not appearance, so a call with two arguments
-            // goes to the appearance event instead.
             string mainEventName = "搜索";
             List<KeyValuePair<string, object>> keyValuePairs = new List<KeyValuePair<string, object>>()
             {
