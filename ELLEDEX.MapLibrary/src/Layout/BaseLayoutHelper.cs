@@ -644,7 +644,7 @@ namespace ELLEDEX.MapLibrary.Layout
                     }
                     break;
                 case Direction.Right:
-                    if (sourceNode.ContentRect.Right < targetNode.ContentRect.Right && sourceNode.ContentRect.Left < targetNode.ContentRect.Left)
+                    if (sourceNode.ContentRect.Left > targetNode.ContentRect.Left && sourceNode.ContentRect.Right > targetNode.ContentRect.Right)
                     {
                         double dx = Math.Max(Math.Max(sourceRect.X - targetPosition.X, 0), targetPosition.X - sourceRect.Right);
                         double dy = Math.Max(Math.Max(sourceRect.Y - targetPosition.Y, 0), targetPosition.Y - sourceRect.Bottom);
@@ -652,7 +652,7 @@ namespace ELLEDEX.MapLibrary.Layout
                     }
                     break;
                 case Direction.Left:
-                    if (sourceNode.ContentRect.Left > targetNode.ContentRect.Left && sourceNode.ContentRect.Right > targetNode.ContentRect.Right)
+                    if (sourceNode.ContentRect.Right < targetNode.ContentRect.Right && sourceNode.ContentRect.Left < targetNode.ContentRect.Left)
                     {
                         double dx = Math.Max(Math.Max(sourceRect.X - targetPosition.X, 0), targetPosition.X - sourceRect.Right);
                         double dy = Math.Max(Math.Max(sourceRect.Y - targetPosition.Y, 0), targetPosition.Y - sourceRect.Bottom);
