@@ -365,12 +365,11 @@ namespace ELLEDEX.MapLibrary.Layout
                     {
                         if (child.RelativePostion.HasValue)
                         {
-                            Point center1 = node.RelativePostion.Value;
-                            node.RelativePostion = origin.Add(center1);
+                            MoveNodeBranchWithOffset(child, origin);
                         }
                     }
 
-                    LayoutNodes(child, origin, needSettingLocation);
+                    LayoutNodes(child, origin);
                 }
             }
         }
