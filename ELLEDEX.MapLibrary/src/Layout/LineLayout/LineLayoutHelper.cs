@@ -623,11 +623,11 @@ namespace ELLEDEX.MapLibrary.Layout.LineLayout
                     // The start is shifted toward the side where the child lies.
                     if (startPoint.X > endPoint.X)
                     {
-                        _offset = (factorX * roundOffsetMax);
+                        _offset = (-factorX) * roundOffsetMax;
                     }
                     else
                     {
-                        _offset = (-factorX) * roundOffsetMax;
+                        _offset = (factorX * roundOffsetMax);
                     }
 
                     startPoint = new Point(startPoint.X + _offset, startPoint.Y);

@@ -229,11 +229,11 @@ namespace ELLEDEX.MapLibrary.Layout.LineLayout
                         // the curve leaves the parent already shifted.
                         if (startPoint.X > endPoint.X)
                         {
-                            offsetX = a * offsetMax;
+                            offsetX = -a * offsetMax;
                         }
                         else
                         {
-                            offsetX = -a * offsetMax;
+                            offsetX = a * offsetMax;
                         }
                         startPoint = new Point(startPoint.X+offsetX, startPoint.Y);
                         tp = startPoint;
