@@ -972,7 +972,7 @@ namespace RensaTro
                                 {
 
                                     //Close Loading
-                                    if (loadingWindow != null && loadingWindow.Visibility == Visibility.Visible)
+                                    if (loadingWindow != null && this.Dispatcher.Invoke(() => loadingWindow.Visibility) == Visibility.Visible)
                                     {
                                         this.Dispatcher.Invoke(() =>
                                         {
