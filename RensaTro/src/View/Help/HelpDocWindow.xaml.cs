@@ -77,10 +77,8 @@ namespace RensaTro.View.Help
                 MapModel helpMap = await ImportHelpDoc(docFilePath);
                 ELLEDEX.MapLibrary.Data.SkinInfo skinInfo = SkinManager.GetSkinInfo(helpMap);
                 await centerPanel.mindMap.LoadData(helpMap, skinInfo, DatabaseType.Sqlite, false);
-
+                finishedLoad = true;
             }));
-
-            finishedLoad = true;
         }
 
         /// <summary>
