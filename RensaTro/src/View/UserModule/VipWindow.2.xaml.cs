@@ -93,11 +93,13 @@ namespace RensaTro.View.UserModule
             GoogleTrackManager.Instance.RecordViewVIP(_instance._functionID);
 
             _instance.ShowSuccess(false);
-            // Polling starts before the goods check, so it also runs when loading the goods fails.
+            // Polling starts before the goods check, so it also starts when loading the goods fails;
+            // the window is then marked closed, which stops it.
             _instance.LoadSuccessInquiry();
 
             if (goodsInfo == null)
             {
+                _instance.isClosed = true;
                 Logger.LogException("goodsInfo为null,请求商品信息失败！", null);
                 MindMessageBox.ShowError("请求商品信息失败！");
                 return _instance;

@@ -67,9 +67,11 @@ namespace RensaTro.View.UserModule
             // Started before ShowDialog, because ShowDialog blocks until the window closes.
             _instance.LoadSuccessInquiry();
 
-            // When there are no goods, returns without showing the dialog.
+            // When there are no goods, returns without showing the dialog, marked closed so the
+            // polling loop stops and the next call builds a fresh window.
             if (goodsInfo == null)
             {
+                _instance.isClosed = true;
                 Logger.LogException("goodsInfo为null,请求商品信息失败！", null);
                 MindMessageBox.ShowError("请求商品信息失败！", null);
                 return _instance;

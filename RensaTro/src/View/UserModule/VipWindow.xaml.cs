@@ -176,7 +176,9 @@ namespace RensaTro.View.UserModule
             _instance.LoadSuccessInquiry();
             if (goodsInfo == null)
             {
-                // Returns without calling ShowDialog.
+                // Returns without calling ShowDialog, marked closed so the polling loop stops and
+                // the next call builds a fresh window.
+                _instance.isClosed = true;
                 Logger.LogException("goodsInfo为null,请求商品信息失败！", null);
                 MindMessageBox.ShowError("请求商品信息失败！");
                 return _instance;
