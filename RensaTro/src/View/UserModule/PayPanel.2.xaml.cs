@@ -106,8 +106,8 @@ namespace RensaTro.View.UserModule
                 if (!isRecommend) //如果没有推荐商品则相应对应界面上的二维码，并将选中的支付按钮设置为第一个
                 {
                     var goodsInfo = goodsInfos[0];
-                    requestPayLink(goodsInfo);
                     CurrentGoodsInfo = goodsInfos[0];//CurrentGoodsInfo为Panel中当前选中套餐的信息
+                    requestPayLink(goodsInfo);
                     DataContext = CurrentGoodsInfo;//绑定页面信息，包括二维码及二维码下方的显示
                     payBtn0.IsSelected = true;
                 }
@@ -151,7 +151,12 @@ namespace RensaTro.View.UserModule
                 var bitmapImage = UIUtil.GeneratorQRCode(goodsInfo.PayLink);//根据URL，生成对应的二维码
                 if (bitmapImage != null)
                 {
-                    imgQRCode.Source = bitmapImage; //用生成的二维码更换当前界面的二维码
+                    // A request that finishes after another package was chosen leaves the shown
+                    // code in place.
+                    if (goodsInfo == CurrentGoodsInfo)
+                    {
+                        imgQRCode.Source = bitmapImage; //用生成的二维码更换当前界面的二维码
+                    }
                 }
                 else
                 {

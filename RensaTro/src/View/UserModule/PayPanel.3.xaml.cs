@@ -103,9 +103,9 @@ namespace RensaTro.View.UserModule
                 if (!hasRecommended)//没有推荐信息的话选第一个
                 {
                     var goodsInfo = goodsInfos[0];
+                    this.CurrentGoodsInfo = goodsInfos[0];
                     RequestPayLink(goodsInfo);
 
-                    this.CurrentGoodsInfo = goodsInfos[0];
                     this.Dispatcher.Invoke(() =>
                     {
                         this.DataContext = CurrentGoodsInfo;
@@ -135,7 +135,12 @@ namespace RensaTro.View.UserModule
                 BitmapImage bitmap = UIUtil.GeneratorQRCode(goodsInfo.PayLink);
                 if (bitmap != null)
                 {
-                    imgQRCode.Source = bitmap;
+                    // A request that finishes after another package was chosen leaves the shown
+                    // code in place.
+                    if (goodsInfo == CurrentGoodsInfo)
+                    {
+                        imgQRCode.Source = bitmap;
+                    }
                 }
                 else
                 {

@@ -281,9 +281,9 @@ namespace RensaTro.View.UserModule
             this.Dispatcher.Invoke(
                 () =>
                 {
-                    // When PayLink is null, both the previous QR image and the loading image stay
-                    // as they are.
-                    if (goodsInfo.PayLink != null)
+                    // When PayLink is null, or a request finishes after another package was
+                    // chosen, both the previous QR image and the loading image stay as they are.
+                    if (goodsInfo.PayLink != null && goodsInfo == CurrentGoodsInfo)
                     {
                         var bitmapImage = UIUtil.GeneratorQRCode(goodsInfo.PayLink);
                         if (bitmapImage != null)
