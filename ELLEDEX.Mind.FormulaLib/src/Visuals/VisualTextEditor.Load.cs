@@ -311,12 +311,11 @@ namespace ELLEDEX.Mind.FormulaLib.Visuals
                 // Blocks are processed in text order, so each one's Location is checked against
                 // the text as earlier blocks have already changed it.
                 editors = editors.OrderBy((EditorBlock e) => e.Location).ToList();
+                // offset counts the spaces inserted for earlier blocks and moves each later
+                // block's Location past them.
+                int offset = 0;
                 foreach (EditorBlock item in editors)
                 {
-                    // offset starts at zero on every pass, so adding it to Location has no effect;
-                    // a space inserted for an earlier block does not move the Location of later
-                    // blocks.
-                    int offset = 0;
                     item.Location += offset;
                     // A block whose Location falls outside the current text is skipped and is
                     // missing from both returned lists. Its Location may already have been shifted
