@@ -561,9 +561,9 @@ namespace ELLEDEX.MapLibrary.Layout
                 foreach (var bracket in node.Brackets)
                 {
                     MindBracketNode bracketNode = bracket.BracketNode;
-                    Size bracketNeedSize = GetTotalNeedsSizeForNode(bracketNode);
                     if (bracketNode != null)
                     {
+                        Size bracketNeedSize = GetTotalNeedsSizeForNode(bracketNode);
                         Range range = bracket.Range;
                         List<MindBaseNode> nodes = node.GetChildNodeByRange(bracket.Range, BaseLayoutHelper.RangeBracketNode);
                         Rect rc = GetRectForNodes(nodes);
