@@ -165,9 +165,9 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream stream = httpWebResponse.GetResponseStream())
+                        using (Stream stream = GetBodyStream(httpWebResponse))
                         {
-                            long fileLength = httpWebResponse.ContentLength;
+                            long fileLength = httpWebResponse.ContentLength >= 0 ? httpWebResponse.ContentLength : stream.Length;
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
@@ -227,9 +227,9 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream stream = httpWebResponse.GetResponseStream())
+                        using (Stream stream = GetBodyStream(httpWebResponse))
                         {
-                            long fileLength = httpWebResponse.ContentLength;
+                            long fileLength = httpWebResponse.ContentLength >= 0 ? httpWebResponse.ContentLength : stream.Length;
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
@@ -772,11 +772,11 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream stream = httpWebResponse.GetResponseStream())
+                        using (Stream stream = GetBodyStream(httpWebResponse))
                         {
                             using (StreamReader streamReader = new StreamReader(stream, Encoding.UTF8))
                             {
-                                long fileLength = httpWebResponse.ContentLength;
+                                long fileLength = httpWebResponse.ContentLength >= 0 ? httpWebResponse.ContentLength : stream.Length;
                                 byte[] buffer = new byte[fileLength];
                                 int byteRead = 0;
                                 int byteDownloadTotal = 0;
@@ -1121,11 +1121,12 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream stream = httpWebResponse.GetResponseStream())
+                        using (Stream stream = GetBodyStream(httpWebResponse))
                         {
-                            // ContentLength sets the size of the buffer, and the loop reads until
+                            // ContentLength (for a chunked reply, the length of the body read
+                            // into memory) sets the size of the buffer, and the loop reads until
                             // that many bytes have arrived.
-                            long fileLength = httpWebResponse.ContentLength;
+                            long fileLength = httpWebResponse.ContentLength >= 0 ? httpWebResponse.ContentLength : stream.Length;
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
@@ -1235,6 +1236,21 @@ namespace ELLEDEX.Infrastructure
                 // earlier value.
                 collection[name] = value;
             }
+        }
+        /// <summary>
+        /// A chunked reply has no Content-Length (ContentLength is -1), so its body is read into
+        /// memory first and the download loops take its length from there.
+        /// </summary>
+        private static Stream GetBodyStream(HttpWebResponse httpWebResponse)
+        {
+            Stream stream = httpWebResponse.GetResponseStream();
+            if (httpWebResponse.ContentLength >= 0)
+                return stream;
+            MemoryStream body = new MemoryStream();
+            using (stream)
+                stream.CopyTo(body);
+            body.Position = 0;
+            return body;
         }
         #region 获取当前软件设备信息
         private string GetUserAgent()

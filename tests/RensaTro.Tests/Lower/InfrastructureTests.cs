@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using ELLEDEX.Infrastructure;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
@@ -53,6 +55,34 @@ namespace RensaTro.Tests.Lower
             var secret = DESEncrypt.Encrypt("token-123");
             Assert.NotEqual("token-123", secret);
             Assert.Equal("token-123", DESEncrypt.Decrypt(secret));
+        }
+
+        [Fact]
+        public void NetworkPostReadsAChunkedReply()
+        {
+            var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                listener.BeginGetContext(ar =>
+                {
+                    var response = listener.EndGetContext(ar).Response;
+                    response.SendChunked = true;
+                    var body = System.Text.Encoding.UTF8.GetBytes("{\"code\":0}");
+                    response.OutputStream.Write(body, 0, body.Length);
+                    response.Close();
+                }, null);
+                string result = null, state = null;
+
+                new NetworkHelp().Post(url, new Dictionary<string, string>(), (progress, text, s) => { result = text; state = s; });
+
+                Assert.Equal("200", state);
+                Assert.Equal("{\"code\":0}", result);
+            }
         }
     }
 }
