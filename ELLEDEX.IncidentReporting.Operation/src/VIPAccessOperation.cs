@@ -12,11 +12,11 @@ namespace ELLEDEX.IncidentReporting.Operation
         /// <summary>
         /// VIP时长/天
         /// </summary>
-        public bool Days { get; set; }
+        public int Days { get; set; }
         /// <summary>
         /// 自动保存次数
         /// </summary>
-        public bool Counts { get; set; }
+        public int Counts { get; set; }
         /// <summary>
         /// 是否购买
         /// </summary>
