@@ -83,6 +83,14 @@ namespace RensaTro.Tests.Data
         }
 
         [Fact]
+        public void MapCountsAsModifiedOnlyWithAModifyTimeOtherThanItsUploadTime()
+        {
+            Assert.False(SyncUtils.IsFileModifyed(new MapModel { UploadTime = Synced, ModifyTime = Synced }));
+            Assert.True(SyncUtils.IsFileModifyed(new MapModel { UploadTime = Synced, ModifyTime = Later }));
+            Assert.True(SyncUtils.IsFileModifyed(new MapModel { ModifyTime = Later }));
+        }
+
+        [Fact]
         public void FormulaItemsLoadIntoTheFourDefaultGroupsInListOrder()
         {
             var processor = FormulaDataProcessor.GetInstance();

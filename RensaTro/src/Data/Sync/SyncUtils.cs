@@ -44,7 +44,7 @@ namespace RensaTro.Data.Sync
         /// <returns></returns>
         public static bool IsFileModifyed(ELLEDEX.Business.Model.Map.MapModel mapModel)
         {
-            if (mapModel.UploadTime.Equals(mapModel.UploadTime))
+            if (!string.IsNullOrEmpty(mapModel.ModifyTime) && !mapModel.ModifyTime.Equals(mapModel.UploadTime))
             {
                 return true;
             }
