@@ -376,8 +376,8 @@ namespace RensaTro.Data
         {
             // Returns a new list of objects; the input list is not reordered. Order comes from
             // string comparison of UploadTime, so every map needs a non-null UploadTime, and the
-            // result is chronological only if the text format sorts that way. desc = false
-            // reverses the comparison.
+            // result is chronological only if the text format sorts that way. desc (the default)
+            // puts the latest UploadTime first; desc = false puts the earliest first.
             List<object> list = new List<object>();
             list.AddRange(mapModels);
             list.Sort((obj1, obj2) =>
@@ -386,7 +386,7 @@ namespace RensaTro.Data
                 MapModel model2 = obj2 as MapModel;
                 string time1 = model1.UploadTime;
                 string time2 = model2.UploadTime;
-                return time1.CompareTo(time2) * (desc ? 1 : -1);
+                return time1.CompareTo(time2) * (desc ? -1 : 1);
             });
             return list;
         }

@@ -4,6 +4,7 @@ using ELLEDEX.Business.Model.Formula;
 using ELLEDEX.Business.Model.Map;
 using ELLEDEX.Constant.Enums;
 using PList;
+using RensaTro.Data;
 using RensaTro.Data.Formula;
 using RensaTro.Data.Sync;
 using Xunit;
@@ -88,6 +89,15 @@ namespace RensaTro.Tests.Data
             Assert.False(SyncUtils.IsFileModifyed(new MapModel { UploadTime = Synced, ModifyTime = Synced }));
             Assert.True(SyncUtils.IsFileModifyed(new MapModel { UploadTime = Synced, ModifyTime = Later }));
             Assert.True(SyncUtils.IsFileModifyed(new MapModel { ModifyTime = Later }));
+        }
+
+        [Fact]
+        public void ReorderPutsTheNewestUploadFirstByDefaultAndTheOldestFirstWhenNotDescending()
+        {
+            var older = new MapModel { UploadTime = Synced };
+            var newer = new MapModel { UploadTime = Later };
+            Assert.Equal(new object[] { newer, older }, CloudDataTransMg.ReorderMapData(new System.Collections.Generic.List<MapModel> { older, newer }));
+            Assert.Equal(new object[] { older, newer }, CloudDataTransMg.ReorderMapData(new System.Collections.Generic.List<MapModel> { newer, older }, false));
         }
 
         [Fact]
