@@ -161,9 +161,9 @@ namespace RensaTro.Data
         /// </summary>
         public void RequestCloudRecycleMapData(MapModel mapModel, FileSyncManager.RequestCloudMapCallback callback)
         {
-            try
+            Task.Run(() =>
             {
-                Task.Run(() =>
+                try
                 {
                     if (httpWebRequest != null)
                     {
@@ -198,15 +198,15 @@ namespace RensaTro.Data
                         DataRequestResult result = new DataRequestResult();
                         callback?.Invoke(false, result);
                     }
-                });
-            }
-            catch (Exception ex)
-            {
-                Logger.LogException("加载云端文件节点数据时出错!", ex);
-                DataRequestResult result = new DataRequestResult();
-                result.State = "500";
-                callback?.Invoke(false, result);
-            }
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogException("加载云端文件节点数据时出错!", ex);
+                    DataRequestResult result = new DataRequestResult();
+                    result.State = "500";
+                    callback?.Invoke(false, result);
+                }
+            });
         }
 
         /// <summary>
