@@ -988,7 +988,7 @@ namespace RensaTro.View.LeftView
                     {
                         var originalFile = mapModel.ConflictOriginalFile;
                         relatedTreeNode = allTreeNodes.FirstOrDefault(p => p.MapModel.Identifier.Equals(originalFile.Identifier));
-                        if (treeNode != null && treeNode.Parent == null && relatedTreeNode != null && relatedTreeNode == null)
+                        if (treeNode != null && treeNode.Parent == null && relatedTreeNode != null && relatedTreeNode.Parent == null)
                         {
                             //根节点没发生变化，子节点发生了冲突变化，无需从树上消除标记
                             return;
@@ -1028,7 +1028,7 @@ namespace RensaTro.View.LeftView
                     {
                         var conflictFile = mapModel.ConflictFile;
                         relatedTreeNode = allTreeNodes.FirstOrDefault(p => p.MapModel.Identifier.Equals(conflictFile.Identifier));
-                        if (treeNode != null && treeNode.Parent == null && relatedTreeNode != null && relatedTreeNode == null)
+                        if (treeNode != null && treeNode.Parent == null && relatedTreeNode != null && relatedTreeNode.Parent == null)
                         {
                             //根节点没发生变化，子节点发生了冲突变化，无需从树上消除标记
                             return;
