@@ -372,16 +372,16 @@ namespace RensaTro.View.LeftView
                             }
                         }));
 
-                        // The node list changes on the UI thread. After the removal the bin is
-                        // reloaded and the next map is selected.
+                        // The node list changes on the UI thread. After the removal the next map
+                        // is selected from the list as it stands, then the bin is reloaded.
                         this.Dispatcher.Invoke(
                            new Action(() =>
                            {
                                RecycleMG.DeleteNode(treeNode);
-                               //刷新回收站
-                               this.UpdateRecycleList();
                                //然后打开另一个文档                           
                                OpenNextRecycleRecordFile();
+                               //刷新回收站
+                               this.UpdateRecycleList();
                            }));
                     }
                     else

@@ -412,8 +412,8 @@ namespace RensaTro.View.LeftView
                             }
                         });
 
-                        // Runs after the busy window is closed. Tree nodes are removed before the
-                        // list reloads from the database.
+                        // Runs after the busy window is closed. Tree nodes are removed and the next
+                        // record is selected before the list reloads from the database.
                         Dispatcher.Invoke(() =>
                         {
                             foreach (var recycleTreeNode in recycleTreeNodes)
@@ -421,8 +421,8 @@ namespace RensaTro.View.LeftView
                                 RecycleMG.DeleteNode(recycleTreeNode);
                             }
                             //刷新回收站和切换光标
-                            UpdateRecycleList();
                             OpenNextRecycleRecordFile();
+                            UpdateRecycleList();
                         });
                     }
                     else
