@@ -165,9 +165,8 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream stream = GetBodyStream(httpWebResponse))
+                        using (Stream stream = GetBodyStream(httpWebResponse, out long fileLength))
                         {
-                            long fileLength = httpWebResponse.ContentLength >= 0 ? httpWebResponse.ContentLength : stream.Length;
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
@@ -227,9 +226,8 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream stream = GetBodyStream(httpWebResponse))
+                        using (Stream stream = GetBodyStream(httpWebResponse, out long fileLength))
                         {
-                            long fileLength = httpWebResponse.ContentLength >= 0 ? httpWebResponse.ContentLength : stream.Length;
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
@@ -772,11 +770,10 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream stream = GetBodyStream(httpWebResponse))
+                        using (Stream stream = GetBodyStream(httpWebResponse, out long fileLength))
                         {
                             using (StreamReader streamReader = new StreamReader(stream, Encoding.UTF8))
                             {
-                                long fileLength = httpWebResponse.ContentLength >= 0 ? httpWebResponse.ContentLength : stream.Length;
                                 byte[] buffer = new byte[fileLength];
                                 int byteRead = 0;
                                 int byteDownloadTotal = 0;
@@ -1121,12 +1118,11 @@ namespace ELLEDEX.Infrastructure
                 {
                     if (httpWebResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream stream = GetBodyStream(httpWebResponse))
+                        using (Stream stream = GetBodyStream(httpWebResponse, out long fileLength))
                         {
-                            // ContentLength (for a chunked reply, the length of the body read
-                            // into memory) sets the size of the buffer, and the loop reads until
+                            // fileLength (ContentLength, or for a chunked reply the length of the
+                            // body read into memory) sets the size of the buffer, and the loop reads until
                             // that many bytes have arrived.
-                            long fileLength = httpWebResponse.ContentLength >= 0 ? httpWebResponse.ContentLength : stream.Length;
                             byte[] buffer = new byte[fileLength];
                             int byteRead = 0;
                             int byteDownloadTotal = 0;
@@ -1241,15 +1237,17 @@ namespace ELLEDEX.Infrastructure
         /// A chunked reply has no Content-Length (ContentLength is -1), so its body is read into
         /// memory first and the download loops take its length from there.
         /// </summary>
-        private static Stream GetBodyStream(HttpWebResponse httpWebResponse)
+        private static Stream GetBodyStream(HttpWebResponse httpWebResponse, out long length)
         {
             Stream stream = httpWebResponse.GetResponseStream();
-            if (httpWebResponse.ContentLength >= 0)
+            length = httpWebResponse.ContentLength;
+            if (length >= 0)
                 return stream;
             MemoryStream body = new MemoryStream();
             using (stream)
                 stream.CopyTo(body);
             body.Position = 0;
+            length = body.Length;
             return body;
         }
         #region 获取当前软件设备信息
